@@ -1,0 +1,1 @@
+namespace RogueGolf.Core{public sealed class Replica{public RunSnapshot Current{get;private set;}string session="";public void Reset(string expectedSession){session=expectedSession;Current=null;}public bool Accept(RunSnapshot snapshot){if(snapshot.Session!=session)return false;if(Current!=null&&snapshot.Revision<=Current.Revision)return false;Current=snapshot;return true;}}}

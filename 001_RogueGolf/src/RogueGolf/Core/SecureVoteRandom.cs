@@ -1,0 +1,2 @@
+using System;using System.Security.Cryptography;
+namespace RogueGolf.Core{public static class SecureVoteRandom{public static int Next(int count){if(count<=0)throw new ArgumentOutOfRangeException(nameof(count));var space=(1UL<<32)-((1UL<<32)%(uint)count);var buffer=new byte[4];using var generator=RandomNumberGenerator.Create();uint value;do{generator.GetBytes(buffer);value=BitConverter.ToUInt32(buffer,0);}while(value>=space);return(int)(value%(uint)count);}}}

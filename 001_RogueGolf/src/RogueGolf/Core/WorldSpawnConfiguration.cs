@@ -1,0 +1,2 @@
+namespace RogueGolf.Core
+{public enum EffectDuration{Run,OneHole}}
