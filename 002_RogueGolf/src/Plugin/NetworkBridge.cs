@@ -134,7 +134,7 @@ internal sealed class NetworkBridge : IDisposable
             if (Replica.Current == null && NetworkTime.time >= helloAt)
             {
                 helloAt = NetworkTime.time + 2;
-                NetworkClient.Send(new RogueClientMessage { Data = Wire.Encode(new Packet { Kind = PacketKind.ClientHello, Session = host, Nonce = nonce, Capabilities = plugin.Capabilities }) });
+                NetworkClient.Send(new RogueClientMessage { Data = Wire.Encode(new Packet { Kind = PacketKind.Hello, Session = host, Nonce = nonce, Capabilities = plugin.Capabilities }) });
             }
         }
     }
@@ -173,9 +173,9 @@ internal sealed class NetworkBridge : IDisposable
             var p = Wire.Decode(message.Data);
             // Admission proofs come before the session check, because a peer that is still pending
             // is only judged by ReceiveProof.
-            if (p.Kind == PacketKind.ClientAdmission) { ReceiveProof(c, p); return; }
+            if (p.Kind == PacketKind.Proof) { ReceiveProof(c, p); return; }
             if (p.Session != Session) return;
-            if (p.Kind == PacketKind.ClientHello)
+            if (p.Kind == PacketKind.Hello)
             {
                 if (!admission.Verified(c.connectionId) || !MemberMatches(c, p.Nonce)) return;
                 if (p.Capabilities != plugin.Capabilities) { plugin.NetLog("Peer physics capabilities differ; excluded from readiness"); return; }
@@ -206,7 +206,7 @@ internal sealed class NetworkBridge : IDisposable
         try
         {
             var p = Wire.Decode(message.Data);
-            if (p.Kind == PacketKind.ServerChallenge || p.Kind == PacketKind.ServerAdmission) { ReceiveAdmission(p); return; }
+            if (p.Kind == PacketKind.Challenge || p.Kind == PacketKind.Admitted) { ReceiveAdmission(p); return; }
             // Snapshots are dropped until the admission acknowledgement arrives, and those tagged
             // with another session are dropped as well.
             if (!clientAdmitted) return;
@@ -235,7 +235,7 @@ internal sealed class NetworkBridge : IDisposable
         if (Replica.Current is not { } snapshot || !clientRegistered) return;
         var packet = new Packet
         {
-            Kind = breakTie ? PacketKind.TieBreak : PacketKind.Vote,
+            Kind = breakTie ? PacketKind.BreakTie : PacketKind.Vote,
             Session = snapshot.Session, RunId = snapshot.RunId, VoteId = snapshot.VoteId, Option = option,
             Sequence = ++intentSequence
         };
@@ -322,7 +322,7 @@ internal sealed class NetworkBridge : IDisposable
         admission.Begin(c.connectionId, token, Now);
         pendingConnections[c.connectionId] = c;
         // The challenge is queued and sent only by TickAdmission, once the lobby is private.
-        challenges[c.connectionId] = AdmissionPacket(PacketKind.ServerChallenge, token);
+        challenges[c.connectionId] = AdmissionPacket(PacketKind.Challenge, token);
         plugin.NetLog("Admission pending connection=" + c.connectionId + "; native player registration held");
         return false;
     }
@@ -402,7 +402,7 @@ internal sealed class NetworkBridge : IDisposable
         }
         // The acknowledgement echoes the peer's nonce; the client requires it to equal the
         // challenge it answered.
-        c.Send(new RogueServerMessage { Data = Wire.Encode(AdmissionPacket(PacketKind.ServerAdmission, p.Nonce)) });
+        c.Send(new RogueServerMessage { Data = Wire.Encode(AdmissionPacket(PacketKind.Admitted, p.Nonce)) });
         plugin.NetLog("Admission verified connection=" + c.connectionId);
         plugin.Publish();
     }
@@ -412,7 +412,7 @@ internal sealed class NetworkBridge : IDisposable
         // A listen host's own client never takes part in challenge exchange.
         if (NetworkServer.active) return;
         if (!IsPrivateSession || !Matches(p)) { RejectHost("Matching RogueGolf private host required."); return; }
-        if (p.Kind == PacketKind.ServerChallenge)
+        if (p.Kind == PacketKind.Challenge)
         {
             // A second challenge after admission means the host identity changed, so the client
             // disconnects.
@@ -424,7 +424,7 @@ internal sealed class NetworkBridge : IDisposable
             expectedHost = p.Session; challenge = p.Nonce; Replica.Reset(expectedHost);
             NetworkClient.Send(new RogueClientMessage { Data = Wire.Encode(new Packet
             {
-                Kind = PacketKind.ClientAdmission, Session = expectedHost, Nonce = challenge,
+                Kind = PacketKind.Proof, Session = expectedHost, Nonce = challenge,
                 Build = plugin.BuildFingerprint, Policy = 1,
                 Capabilities = plugin.Capabilities
             }) });

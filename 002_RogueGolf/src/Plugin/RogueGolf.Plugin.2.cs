@@ -260,7 +260,7 @@ namespace RogueGolf.Plugin
                 if (uiTitleFont != null) Logger.LogInfo($"[UI] Native heading font={uiTitleFont.name}");
             }
             bool pauseMenu=Paused&&(NetworkServer.active||NetworkClient.active);
-            string mode=testingOpen?"testing":MatchSetupVisible&&NetworkServer.active?setupOpen?"setup":"setupLink":pauseMenu?"pause":SummaryVisible?"summary":OverlayVisible&&!NativeMenuFocused?"vote":View!=null&&View.State==RunState.Playing&&InputAvailable?"hud":"none";
+            string mode=testingOpen?"testing":MatchSetupVisible&&NetworkServer.active?setupOpen?"setup":"setupLink":pauseMenu?"pause":SummaryVisible?"summary":OverlayVisible&&!NativeMenuFocused?"vote":View!=null&&View.State==RunState.PlayingHole&&InputAvailable?"hud":"none";
             // RenderUi rebuilds the whole canvas only when this key changes. Anything that alters
             // what is drawn must be part of the key or clear uiKey. The vote key carries whole
             // seconds of network time so the countdown redraws once per second, and an expired
@@ -283,7 +283,7 @@ namespace RogueGolf.Plugin
             // Min gives -1 and Max lifts it back to 0, so selected is never negative.
             selected=Math.Max(0,Math.Min(selected,uiActions.Count-1));
         }
-        string SkipLabel(RunSnapshot s) => s.ModifierMode ? s.Progression.Skips == SkipMode.Unlimited ? "Unlimited skips" : s.Progression.Skips == SkipMode.None ? "No skips" : s.Progression.Skips == SkipMode.Personal ? $"{(s.PersonalSkips.TryGetValue(s.Recipient,out int p)?p:0)} personal skips left" : $"{s.Skips} shared skips left" : $"{s.Skips} skips left";
+        string SkipLabel(RunSnapshot s) => s.ModifierMode ? s.Progression.Skips == SkipMode.Unlimited ? "Unlimited skips" : s.Progression.Skips == SkipMode.Disabled ? "No skips" : s.Progression.Skips == SkipMode.PerPlayer ? $"{(s.PersonalSkips.TryGetValue(s.Recipient,out int p)?p:0)} personal skips left" : $"{s.Skips} shared skips left" : $"{s.Skips} skips left";
         void Pager(RectTransform p,int page,int pages,System.Action previous,System.Action next)
         {
             Button(p,20,519,110,33,"Previous",previous,active:page>0);Label(p,145,524,210,26,$"Page {page+1} of {pages}",16,Muted,false);
@@ -310,7 +310,7 @@ namespace RogueGolf.Plugin
         static bool Powerful(ItemType item) => item is ItemType.BlackHole or ItemType.Blunderbuss or ItemType.GravityHole or ItemType.Rocket or ItemType.Tractorbeam or ItemType.TrafficMachinegun;
         bool AllowsContext(ModifierDefinition definition)
         {
-            if (definition.Rule == Mechanic.TrafficAiming && !formula1Available) return false;
+            if (definition.Rule == Mechanic.Formula1 && !formula1Available) return false;
             if (definition.Channel.HasFlag(EffectChannel.Traffic))
             {
                 // Outside the hole sequence the check looks at live spawners. Otherwise it uses
@@ -323,25 +323,25 @@ namespace RogueGolf.Plugin
         }
         void ConfigureWorldChannels()
         {
-            Channel(EffectChannel.Pickups, () => { NativeHook(typeof(ItemSpawnerSettings),"get_RespawnTime",null,nameof(ScaleRespawn),null); NativeHook(typeof(ItemPool),nameof(ItemPool.GetWeightedRandomItem),nameof(SelectWeightedItem)); });
+            Channel(EffectChannel.ItemSpawn, () => { NativeHook(typeof(ItemSpawnerSettings),"get_RespawnTime",null,nameof(ScaleRespawn),null); NativeHook(typeof(ItemPool),nameof(ItemPool.GetWeightedRandomItem),nameof(SelectWeightedItem)); });
             // These methods are required. A missing one throws so the channel fails its setup
             // instead of failing later in play.
             Channel(EffectChannel.Inventory, () => { removeItem = AccessTools.DeclaredMethod(typeof(PlayerInventory), "RemoveItemAt") ?? throw new MissingMethodException("RemoveItemAt"); NativeHook(typeof(ItemData),"get_MaxUses",null,nameof(ScaleAmmo),null); NativeHook(typeof(PlayerInventory),nameof(PlayerInventory.TryUseItem),nameof(RestrictItemUse)); });
             ConfigureFormula1(null);
-            Channel(EffectChannel.StrokePenalty, () => { if (AccessTools.DeclaredMethod(typeof(CourseManager), "GetSortedPlayerStates") == null) throw new MissingMethodException("Leaderboard"); });
+            Channel(EffectChannel.Ranking, () => { if (AccessTools.DeclaredMethod(typeof(CourseManager), "GetSortedPlayerStates") == null) throw new MissingMethodException("Leaderboard"); });
             Channel(EffectChannel.Traffic, () => NativeHook(typeof(TrafficSpawner),"OnBUpdate",nameof(BeforeTraffic),nameof(AfterTraffic)));
-            Channel(EffectChannel.ChaseCamera, () => { if (AccessTools.DeclaredMethod(typeof(Entity),"InformTeleported") == null) throw new MissingMethodException("Entity teleport"); });
-            Channel(EffectChannel.ItemExplosions, () => { explodeRocket = AccessTools.DeclaredMethod(typeof(Rocket), "ServerExplode") ?? throw new MissingMethodException("Native rocket explosion"); NativeHook(typeof(GolfBall),"OnCollisionEnter",null,nameof(BallImpact)); NativeHook(typeof(Hittable),"HitWithItemInternal",null,nameof(PlayerItemImpact)); NativeHook(typeof(Hittable),"HitWithGolfSwingInternal",null,nameof(PlayerClubImpact)); NativeHook(typeof(Hittable),"HitWithSwingProjectileInternal",null,nameof(PlayerProjectileImpact)); NativeHook(typeof(CourseManager),"InformPlayerKnockedOut",null,nameof(PlayerVehicleImpact)); NativeHook(typeof(PlayerGolfer),"ServerEliminate",nameof(BeforeElimination),nameof(AfterElimination)); NativeHook(typeof(CourseManager),"InformPlayerEliminated",nameof(ConfirmedElimination)); NativeHook(typeof(ItemSettings),"get_RocketExplosionRange",null,nameof(ExplosionRange)); NativeHook(typeof(Hittable),"HitWithItem",nameof(AllowExplosionTarget));});
+            Channel(EffectChannel.Teleport, () => { if (AccessTools.DeclaredMethod(typeof(Entity),"InformTeleported") == null) throw new MissingMethodException("Entity teleport"); });
+            Channel(EffectChannel.Explosions, () => { explodeRocket = AccessTools.DeclaredMethod(typeof(Rocket), "ServerExplode") ?? throw new MissingMethodException("Native rocket explosion"); NativeHook(typeof(GolfBall),"OnCollisionEnter",null,nameof(BallImpact)); NativeHook(typeof(Hittable),"HitWithItemInternal",null,nameof(PlayerItemImpact)); NativeHook(typeof(Hittable),"HitWithGolfSwingInternal",null,nameof(PlayerClubImpact)); NativeHook(typeof(Hittable),"HitWithSwingProjectileInternal",null,nameof(PlayerProjectileImpact)); NativeHook(typeof(CourseManager),"InformPlayerKnockedOut",null,nameof(PlayerVehicleImpact)); NativeHook(typeof(PlayerGolfer),"ServerEliminate",nameof(BeforeElimination),nameof(AfterElimination)); NativeHook(typeof(CourseManager),"InformPlayerEliminated",nameof(ConfirmedElimination)); NativeHook(typeof(ItemSettings),"get_RocketExplosionRange",null,nameof(ExplosionRange)); NativeHook(typeof(Hittable),"HitWithItem",nameof(AllowExplosionTarget));});
         }
         /// <summary>
         /// The respawn time is divided by the factor and floored at 0.5 s. For example, 10 s with a
         /// factor of 4 gives 2.5 s.
         /// </summary>
-        static void ScaleRespawn(ref float __result) { if (Instance != null && Instance.effects[Parameter.Respawn] != 1) __result = Math.Max(.5f, __result / Instance.effects[Parameter.Respawn]); }
+        static void ScaleRespawn(ref float __result) { if (Instance != null && Instance.effects[Parameter.ItemRate] != 1) __result = Math.Max(.5f, __result / Instance.effects[Parameter.ItemRate]); }
         /// <summary>
         /// Only positive use counts are scaled, rounded up and capped at 100. For example, 3 uses
         /// at 1.5 gives ceil(4.5) = 5. Items without a use count, at 0 or below, stay unchanged.
         /// </summary>
-        static void ScaleAmmo(ref int __result) { if (Instance != null && Instance.effects[Parameter.BallEffect] != 1 && __result > 0) __result = Math.Min(100, (int)Math.Ceiling(__result * Instance.effects[Parameter.BallEffect])); }
+        static void ScaleAmmo(ref int __result) { if (Instance != null && Instance.effects[Parameter.Ammo] != 1 && __result > 0) __result = Math.Min(100, (int)Math.Ceiling(__result * Instance.effects[Parameter.Ammo])); }
     }
 }

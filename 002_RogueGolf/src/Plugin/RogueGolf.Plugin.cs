@@ -70,14 +70,14 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
                     // becomes 0, not -2.
                     tierWeights[index].Value = Math.Max(0, tierWeights[index].Value - 5);
                     SaveUiConfig();
-                }, Gold, host, glyph: SetupGlyph.Minus, glyphSize: 16);
+                }, Gold, host, glyph: SetupGlyph.Minus);
                 Label(panel, x + 24, y + 30, 41, 27, raw[row].ToString(), 16, null, true)
                     .alignment = TextAlignmentOptions.Center;
                 SetupAction(panel, x + 66, y + 32, 23, 23, () =>
                 {
                     tierWeights[index].Value = Math.Min(10000, tierWeights[index].Value + 5);
                     SaveUiConfig();
-                }, Gold, host, glyph: SetupGlyph.Plus, glyphSize: 16);
+                }, Gold, host, glyph: SetupGlyph.Plus);
             }
 
             SetupSurface(panel, 477, y + 8, 1, 51, SetupBorder);
@@ -104,7 +104,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         }
 
         SetupHelpBox(panel, "How rarity weights work", "Each card draws a tier first, then a modifier within that tier. Values are raw relative weights; bars show normalized percentages.", 559);
-        SetupArt(panel, 40, 566, 22, SetupGlyph.Info, size: 1);
+        SetupArt(panel, 40, 566, 22, SetupGlyph.Info, alpha: 1);
         // Moves the help title right by 25 units, the same amount its width shrinks, so it clears
         // the info glyph drawn just above.
         settingsHelpName.rectTransform.anchoredPosition += new Vector2(25, 0);
@@ -161,7 +161,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
 
     private bool InDrivingRange => SingletonBehaviour<DrivingRangeManager>.HasInstance;
     private bool RangeTesting => testingRangeId != "";
-    private bool EffectsPlaying => Run.State == RunState.Playing || RangeTesting;
+    private bool EffectsPlaying => Run.State == RunState.PlayingHole || RangeTesting;
     private string EffectRunId => RangeTesting ? testingRangeId : Run.RunId;
     private int TestHole => RangeTesting ? 0 : Run.HoleIndex;
 
@@ -202,7 +202,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // Driving-range testing needs the Modifiers stage with no run active. A course needs a
         // Modifiers run in the Playing state.
         if (InDrivingRange && stage.Value == PrototypeStage.Modifiers && !Run.Active) return true;
-        if (runStage == PrototypeStage.Modifiers && Run.State == RunState.Playing && modifiers != null) return true;
+        if (runStage == PrototypeStage.Modifiers && Run.State == RunState.PlayingHole && modifiers != null) return true;
         reason = "Start a RogueGolf course and enter a playing hole first.";
         return false;
     }
@@ -403,9 +403,9 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
                 else testingDraft.Add(id);
             }, chosen ? Gold : Green, chosen || status == "");
         }
-        Button(p, 24, 517, 112, 32, "Previous", () => { testingPage--; selected = 0; }, enabled: testingPage > 0);
+        Button(p, 24, 517, 112, 32, "Previous", () => { testingPage--; selected = 0; }, active: testingPage > 0);
         Label(p, 154, 522, 225, 26, $"Page {testingPage + 1} / {pages} · {testingDraft.Count} selected", 16, Muted);
-        Button(p, 406, 517, 112, 32, "Next", () => { testingPage++; selected = 0; }, enabled: testingPage < pages - 1);
+        Button(p, 406, 517, 112, 32, "Next", () => { testingPage++; selected = 0; }, active: testingPage < pages - 1);
         var detail = all.FirstOrDefault(d => d.Id == testingDetail);
         Label(p, 553, 112, 490, 45, detail?.Name ?? "Choose an effect", 27, null, true);
         Label(p, 553, 165, 480, 210, detail == null
@@ -450,7 +450,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             var method = AccessTools.DeclaredMethod(typeof(GolfBall), "OnModelOverride");
             // Invoked twice to prove that repeated refreshes don't compound the scale.
             method.Invoke(ball, null); method.Invoke(ball, null);
-            var factor = effects[Parameter.BallSize];
+            var factor = effects[Parameter.BallScale];
             // Children at 0.7 and 0.4 must end at exactly 0.7×factor and 0.4×factor, within 0.001.
             if (Math.Abs(mesh.transform.localScale.x - 0.7f * factor) > .001f ||
                 Math.Abs(skin.transform.localScale.x - 0.4f * factor) > .001f) throw new InvalidOperationException("Late visual scale incorrect or compounded");
@@ -467,13 +467,13 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     private void ProbePlayerImpact()
     {
         // This self-test expects the explosive-contacts rule to be active already.
-        if (!HasRule(Mechanic.ExplosiveContacts)) throw new InvalidOperationException("Apply explosive_collisions first");
+        if (!HasRule(Mechanic.ExplosiveCollisions)) throw new InvalidOperationException("Apply explosive_collisions first");
         var local = Players().First();
         var target = local.AsEntity.AsHittable;
         ResetImpactTracking();
         nextExplosion = 0;
-        PlayerItemImpact(target, ItemType.Boulder, local.Inventory);
-        PlayerItemImpact(target, ItemType.Landmine, local.Inventory);
+        PlayerItemImpact(target, ItemType.Boulder, local.Inventory, false);
+        PlayerItemImpact(target, ItemType.Landmine, local.Inventory, false);
         PlayerClubImpact(target, 1f, local.AsGolfer);
         PlayerProjectileImpact(target, local.AsGolfer.OwnBall.AsEntity.AsHittable, 1f, local.AsGolfer);
         // Water knockouts must not queue an impact. Together with the self-hits above, the queue

@@ -19,12 +19,12 @@ namespace RogueGolf.Plugin
             var p = Instance;
             // Returning true lets the original weighted pick run, so a luck of exactly 1, a
             // client, or no seeded random all leave drops untouched.
-            if (!p || !Mirror.NetworkServer.active || p.worldRandom == null || p.effects[Parameter.ItemLuck] == 1f) return true;
+            if (!p || !Mirror.NetworkServer.active || p.worldRandom == null || p.effects[Parameter.ItemQuality] == 1f) return true;
             // Zero-weight and None entries are dropped first so they can never be chosen and
             // cannot inflate the total.
             var chances = __instance.SpawnChances.Where(e => e.spawnChanceWeight > 0f && e.item != ItemType.None).ToArray();
             if (chances.Length == 0) return true;
-            float Weight(ItemPool.ItemSpawnChance e) => Powerful(e.item) ? e.spawnChanceWeight * p.effects[Parameter.ItemLuck] : e.spawnChanceWeight;
+            float Weight(ItemPool.ItemSpawnChance e) => Powerful(e.item) ? e.spawnChanceWeight * p.effects[Parameter.ItemQuality] : e.spawnChanceWeight;
             // The roll is uniform in [0, total weight); subtracting each weight in order picks an
             // entry with probability weight/total. Example: weights 3 and 1 with luck 2 on the
             // second give total 5, so a roll of 3.5 lands on the second.
@@ -165,12 +165,12 @@ namespace RogueGolf.Plugin
                     // HashSet.Add fails for players already served this hole, so each player gets
                     // loadout items once per hole, checked every half second.
                     if (info.AsGolfer.MatchResolution != PlayerMatchResolution.None || !grantedPlayers.Add(info.netId)) continue;
-                    if (HasRule(Mechanic.PowerReroll)) Reroll(info.Inventory, true);
+                    if (HasRule(Mechanic.TotalWar)) Reroll(info.Inventory, true);
                     else
                     {
-                        if (HasRule(Mechanic.BasicItem)) Grant(info.Inventory, ChooseItem(true, false), true);
-                        if (HasRule(Mechanic.RandomItem)) Grant(info.Inventory, ChooseItem(false, false), true);
-                        if (HasRule(Mechanic.SharedLoadout)) Grant(info.Inventory, sharedLoadout, true);
+                        if (HasRule(Mechanic.HotStart)) Grant(info.Inventory, ChooseItem(true, false), true);
+                        if (HasRule(Mechanic.RandomLoadout)) Grant(info.Inventory, ChooseItem(false, false), true);
+                        if (HasRule(Mechanic.EqualLoadout)) Grant(info.Inventory, sharedLoadout, true);
                     }
                     if (HasRule(Mechanic.LaserLoadout)) Grant(info.Inventory, ItemType.OrbitalLaser, true);
                     if (HasRule(Mechanic.MineLoadout)) Grant(info.Inventory, ItemType.Landmine, true);
@@ -182,7 +182,7 @@ namespace RogueGolf.Plugin
             foreach (var active in modifiers.Active)
             {
                 if (!active.Suspended && CanonicalCatalog.IsTimed(modifiers.Registry.Get(active.Id).Rule))
-                    changed |= modifiers.SetVariant(active.Id, modifiers.Registry.Get(active.Id).Rule == Mechanic.RotatingWind ? (active.Variant + 1) % 4 : worldRandom.Next(32));
+                    changed |= modifiers.SetVariant(active.Id, modifiers.Registry.Get(active.Id).Rule == Mechanic.GravityRoulette ? (active.Variant + 1) % 4 : worldRandom.Next(32));
             }
             if (changed)
             {
@@ -194,11 +194,11 @@ namespace RogueGolf.Plugin
             {
                 // Respawning or finished players are skipped so they do not receive items.
                 if (info.Movement.IsRespawning || info.AsGolfer.MatchResolution != PlayerMatchResolution.None) continue;
-                if (HasRule(Mechanic.PowerReroll)) Reroll(info.Inventory, true);
-                else if (HasRule(Mechanic.ItemReroll)) Reroll(info.Inventory, false);
-                else if (HasRule(Mechanic.ItemDrip)) Grant(info.Inventory, ChooseItem(false, false));
+                if (HasRule(Mechanic.TotalWar)) Reroll(info.Inventory, true);
+                else if (HasRule(Mechanic.ChaosLoadout)) Reroll(info.Inventory, false);
+                else if (HasRule(Mechanic.SuddenInventory)) Grant(info.Inventory, ChooseItem(false, false));
             }
-            if (HasRule(Mechanic.BallSwap)) SwapBalls();
+            if (HasRule(Mechanic.MusicalChairs)) SwapBalls();
             // Cycling effects need a refresh even when no values changed, but only if Publish was
             // not already called this tick.
             if (!changed && CurrentEffects.Any(e => !e.Suspended && EffectPresentation.HasCycle(modifiers.Registry.Get(e.Id).Rule))) Publish();
@@ -242,12 +242,12 @@ namespace RogueGolf.Plugin
         {
             var p = Instance;
             // Uses the stored death position when one exists, otherwise the current position.
-            if (p && Mirror.NetworkServer.active && p.HasRule(Mechanic.DeathExplosions)) p.TryExplosion(p.deathPositions.TryGetValue(eliminatedPlayer, out var position) ? position : eliminatedPlayer.transform.position, null, false);
+            if (p && Mirror.NetworkServer.active && p.HasRule(Mechanic.DeathExplosion)) p.TryExplosion(p.deathPositions.TryGetValue(eliminatedPlayer, out var position) ? position : eliminatedPlayer.transform.position, null, false);
         }
         private static void BallImpact(GolfBall __instance, Collision collision)
         {
             var p = Instance;
-            if (!p || !Mirror.NetworkServer.active || !p.HasRule(Mechanic.ImpactExplosions) || collision.relativeVelocity.magnitude < p.modifierSettings.ImpactThreshold) return;
+            if (!p || !Mirror.NetworkServer.active || !p.HasRule(Mechanic.ExplosiveCollisions) || collision.relativeVelocity.magnitude < p.modifierSettings.ImpactThreshold) return;
             // Hits on players do not trigger impact explosions.
             if (collision.collider.GetComponentInParent<PlayerInfo>()) return;
             for (var i = 0; i < collision.contactCount; i++)
@@ -273,13 +273,13 @@ namespace RogueGolf.Plugin
         private static void ExplosionRange(ref float __result)
         {
             // Big explosions double the radius, capped at 12.
-            if (Instance && Instance.creatingExplosion) __result = Math.Min(12f, Instance.modifierSettings.ExplosionRadius * (Instance.HasRule(Mechanic.BigExplosions) ? 2 : 1));
+            if (Instance && Instance.creatingExplosion) __result = Math.Min(12f, Instance.modifierSettings.ExplosionRadius * (Instance.HasRule(Mechanic.NuclearGolf) ? 2 : 1));
         }
         private void TryExplosion(Vector3 position, Hittable source = null, bool recipientOnly = false)
         {
             // The creatingExplosion check blocks re-entry from hits the blast itself causes;
             // cooldown and the cap of 24 per hole limit chain reactions.
-            if (!Mirror.NetworkServer.active || (!EffectsPlaying && Run.State != RunState.Testing) || creatingExplosion || Mirror.NetworkTime.time < nextExplosion || explosionsThisHole >= 24 || HasRule(Mechanic.Pacifist)) return;
+            if (!Mirror.NetworkServer.active || (!EffectsPlaying && Run.State != RunState.PlayingHole) || creatingExplosion || Mirror.NetworkTime.time < nextExplosion || explosionsThisHole >= 24 || HasRule(Mechanic.Pacifist)) return;
             if (source && ImpactBlocked(source)) return;
             if (recipientOnly && (!source || !source.AsEntity.IsPlayer)) return;
             if (!GameManager.ItemSettings.RocketPrefab) return;

@@ -11,27 +11,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
-using ConfigWeights =
-    System.Collections.Generic.Dictionary<
-        RogueGolf.Core.ModifierRarity,
-        System.Collections.Generic.Dictionary<
-            RogueGolf.Core.ModifierPolarity,
-            RogueGolf.Core.ConfigFloat
-        >
-    >;
-using ConfigCustomItemWeights =
-    System.Collections.Generic.Dictionary<
-        string,
-        RogueGolf.Core.ConfigFloat
-    >;
-using RuntimeSavedWeights =
-    System.Collections.Generic.Dictionary<
-        RogueGolf.Core.ModifierRarity,
-        System.Collections.Generic.Dictionary<
-            RogueGolf.Core.ModifierPolarity,
-            float
-        >
-    >;
 
 namespace RogueGolf.Plugin {
 public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
@@ -234,7 +213,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
         /// </summary>
         internal float Weight(ItemPool.ItemSpawnChance chance) {
             return chance.spawnChanceWeight * (Powerful(chance.item) ?
-                owner.effects[Parameter.PowerupPremiumMultiplier] : 1f);
+                owner.effects[Parameter.ItemQuality] : 1f);
         }
     }
     private sealed class DunkContext {

@@ -121,7 +121,7 @@ namespace RogueGolf.Plugin
             // A dummy destroyed elsewhere still leaves event bindings to undo.
             if (!dummy) { if (dummyUnbind.Count != 0) RemoveDummy(); return; }
             // Any change in session, scene, cheats or run state removes the golfer.
-            if (!Mirror.NetworkServer.active || Mirror.NetworkServer.connections.Count != 1 || !GameManager.LocalPlayerInfo || !enabledMode.Value || (SceneHandle)dummyScene != SceneManager.GetActiveScene().handle || !MatchSetupRules.IsCheatsEnabled() || bridge == null || !bridge.CanStart(out _) || ((!InDrivingRange || Run.Active) && Run.State != RunState.Active)) { RemoveDummy(); return; }
+            if (!Mirror.NetworkServer.active || Mirror.NetworkServer.connections.Count != 1 || !GameManager.LocalPlayerInfo || !enabledMode.Value || (SceneHandle)dummyScene != SceneManager.GetActiveScene().handle || !MatchSetupRules.IsCheatsEnabled() || bridge == null || !bridge.CanStart(out _) || ((!InDrivingRange || Run.Active) && Run.State != RunState.PlayingHole)) { RemoveDummy(); return; }
             // A dummy that falls 60 m below the host, or is flagged for reset, is moved back. A
             // failed reset removes it.
             if (dummyNeedsReset || dummy.transform.position.y < GameManager.LocalPlayerInfo.transform.position.y - 60f)
@@ -133,7 +133,7 @@ namespace RogueGolf.Plugin
 
         void ConfigureDunkGolf()
         {
-            Channel(EffectChannel.Gameplay, () =>
+            Channel(EffectChannel.HoleGeometry, () =>
             {
                 if (AccessTools.Field(typeof(BoundsManager), "greenBounds") == null) throw new MissingFieldException("BoundsManager.greenBounds");
                 NativeHook(typeof(GolfHoleTrigger), "OnTriggerEnter", "AllowRegularCup", null, null);
@@ -155,7 +155,7 @@ namespace RogueGolf.Plugin
         {
             // The server follows its own effect state; clients follow the published run view, so
             // both build the rim. Leaving the rule clears dunkFailed so a later run may try again.
-            if (!(Mirror.NetworkServer.active ? EffectsPlaying : View?.State == RunState.Active) || !HasRule(Mechanic.DunkGolf)) { StopDunkGolf(); dunkFailed = false; return; }
+            if (!(Mirror.NetworkServer.active ? EffectsPlaying : View?.State == RunState.PlayingHole) || !HasRule(Mechanic.DunkGolf)) { StopDunkGolf(); dunkFailed = false; return; }
             if (dunkFailed) return;
             try
             {
@@ -351,12 +351,12 @@ namespace RogueGolf.Plugin
         {
             // Impacts are ignored while an explosion is being created, while exploding golf is on,
             // and once 64 are already queued this tick.
-            if (!Mirror.NetworkServer.active || !EffectsPlaying || creatingExplosion || HasRule(Mechanic.ExplodingGolf) || !HasRule(Mechanic.PlayerExplosions) || target == null || !target.AsEntity.IsPlayer || ImpactBlocked(target) || pendingPlayerImpacts.Count >= 64) return;
+            if (!Mirror.NetworkServer.active || !EffectsPlaying || creatingExplosion || HasRule(Mechanic.NuclearGolf) || !HasRule(Mechanic.ExplosiveCollisions) || target == null || !target.AsEntity.IsPlayer || ImpactBlocked(target) || pendingPlayerImpacts.Count >= 64) return;
             pendingPlayerImpacts.Add(target);
         }
         void TickImpactTracking()
         {
-            if (!HasRule(Mechanic.PlayerExplosions)) { ResetImpactTracking(); return; }
+            if (!HasRule(Mechanic.ExplosiveCollisions)) { ResetImpactTracking(); return; }
             var now = NetworkTime.time;
             // A copy is iterated because entries are removed along the way.
             foreach (var item in impactRearming.ToArray())

@@ -55,7 +55,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     /// <summary>
     /// With gravity (0, -9.81, 0) and a Gravity effect of 0.5, carts get (0, -4.905, 0).
     /// </summary>
-    private static Vector3 EffectiveCartGravity() => Physics.gravity * (Instance != null && Instance.formula1Available ? Instance.effects[Parameter.Gravity] : 1);
+    private static Vector3 EffectiveCartGravity() => Physics.gravity * (Instance != null && Instance.formula1Available ? Instance.effects[Parameter.CartGravity] : 1);
     private static void ScaleCartSpeed(MatchSetupRules.Rule rule, ref float __result)
     {
         if (rule == MatchSetupRules.Rule.CartSpeed && Instance != null && Instance.formula1Available) __result *= Instance.effects[Parameter.CartSpeed];
@@ -149,7 +149,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             var awake = AccessTools.DeclaredMethod(typeof(GolfBall), "Awake", Type.EmptyTypes);
             if (awake == null) throw new MissingMethodException("GolfBall.Awake");
             harmony.Patch(awake, postfix: new(typeof(RogueGolfPlugin), nameof(BallCreated)));
-            Capabilities |= EffectChannel.Mass;
+            Capabilities |= EffectChannel.BallMass;
         }
         catch (Exception x) { Logger.LogWarning("[MODIFIER] Mass unavailable: " + x.Message); }
         ConfigurePhysicsChannels();
@@ -207,9 +207,9 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         BindScoringTriggers();
         // The old ammo factor is read before effects is replaced. Ammo is trimmed only when the
         // factor drops.
-        dampingTraced = false; var previousAmmo = effects[Parameter.InfiniteAmmo];
+        dampingTraced = false; var previousAmmo = effects[Parameter.Ammo];
         effects = values; RefreshMechanics();
-        if (values[Parameter.InfiniteAmmo] < previousAmmo) TrimAmmo();
+        if (values[Parameter.Ammo] < previousAmmo) TrimAmmo();
         sharedGravity.Underlying(new Vector3(baseline.X, baseline.Y, baseline.Z), values.Gravity);
         // Destroyed rigidbodies compare equal to null in Unity, so their leases are dropped.
         foreach (var rigidbody in massLeases.Keys.Where(b => b == null).ToArray()) massLeases.Remove(rigidbody);
@@ -265,7 +265,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         peerSceneRefreshFrame = -1;
         // A previous ammo factor above 1 means extra ammo was granted, so ammo is trimmed when
         // returning to normal.
-        sharedGravity.ClearModifiers(); var previousAmmo = effects[Parameter.InfiniteAmmo] > 1; effects = EffectValues.Normal; if (previousAmmo) TrimAmmo();
+        sharedGravity.ClearModifiers(); var previousAmmo = effects[Parameter.Ammo] > 1; effects = EffectValues.Normal; if (previousAmmo) TrimAmmo();
         foreach (var lease in massLeases)
             if (lease.Key != null)
             {

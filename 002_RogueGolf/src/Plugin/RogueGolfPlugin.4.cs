@@ -55,17 +55,17 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
         // keeps Previous from going negative: with 3 values, index 0 goes to (0+3-1)%3=2. If the
         // current value is not in the list, IndexOf gives -1, so Next goes to index 0 and Previous
         // to index 1.
-        return new(){Kind=SettingControlKind.Choice,Name=name,Value=SplitWords(entry.Value.ToString()),Previous=()=>{entry.Value=choices[(Array.IndexOf(choices,entry.Value)+choices.Length-1)%choices.Length];SaveUiConfig();},Next=()=>{entry.Value=choices[(Array.IndexOf(choices,entry.Value)+1)%choices.Length];SaveUiConfig();}};
+        return new(){Kind=SettingControlKind.Enum,Name=name,Value=SplitWords(entry.Value.ToString()),Previous=()=>{entry.Value=choices[(Array.IndexOf(choices,entry.Value)+choices.Length-1)%choices.Length];SaveUiConfig();},Next=()=>{entry.Value=choices[(Array.IndexOf(choices,entry.Value)+1)%choices.Length];SaveUiConfig();}};
     }
     SettingRow DensityModeRow()
     {
-        var choices=new[]{SelectionDensityMode.Full,SelectionDensityMode.Balanced,SelectionDensityMode.Custom};
+        var choices=new[]{SelectionDensityMode.Standard,SelectionDensityMode.SinglePick,SelectionDensityMode.Custom};
         // High is not one of the choices, so it can be shown but never selected here. From High,
         // IndexOf gives -1, so Next goes to Full and Previous to Balanced.
-        return new(){Kind=SettingControlKind.Choice,Name="Modifier density",Value=densityMode.Value==SelectionDensityMode.High ? "High unavailable" : SplitWords(densityMode.Value.ToString()),Previous=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+choices.Length-1)%choices.Length];SaveUiConfig();},Next=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+1)%choices.Length];SaveUiConfig();}};
+        return new(){Kind=SettingControlKind.Enum,Name="Modifier density",Value=densityMode.Value==SelectionDensityMode.High ? "High unavailable" : SplitWords(densityMode.Value.ToString()),Previous=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+choices.Length-1)%choices.Length];SaveUiConfig();},Next=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+1)%choices.Length];SaveUiConfig();}};
     }
     SettingRow IntRow(string name,ConfigEntry<int> entry,int min,int max,int step=1)=>new(){Name=name,Value=entry.Value.ToString(),Previous=()=>{entry.Value=Mathf.Clamp(entry.Value-step,min,max);SaveUiConfig();},Next=()=>{entry.Value=Mathf.Clamp(entry.Value+step,min,max);SaveUiConfig();}};
-    SettingRow BoolRow(string name,ConfigEntry<bool> entry)=>new(){Kind=SettingControlKind.Toggle,Name=name,Value=entry.Value?"On":"Off",Previous=()=>{entry.Value=!entry.Value;SaveUiConfig();},Next=()=>{entry.Value=!entry.Value;SaveUiConfig();}};
+    SettingRow BoolRow(string name,ConfigEntry<bool> entry)=>new(){Kind=SettingControlKind.Boolean,Name=name,Value=entry.Value?"On":"Off",Previous=()=>{entry.Value=!entry.Value;SaveUiConfig();},Next=()=>{entry.Value=!entry.Value;SaveUiConfig();}};
     /// <summary>
     /// Seconds change in steps of 1, with no value below 0 or above max.
     /// </summary>
@@ -182,7 +182,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                         : group==2 ? "Timing and one normal vote per player."
                         : group==3 ? "Optional automatic skips and reproducible seeds."
                         : "Course phases and Custom density tuning.";
-                    DrawSettingGroup(panel,ref y,title,caption,group==0 ? SetupGlyph.Play : group==2 ? SetupGlyph.Clock : SetupGlyph.Gear,groupRows,host);
+                    DrawSettingGroup(panel,ref y,title,caption,group==0 ? SetupGlyph.Right : group==2 ? SetupGlyph.Clock : SetupGlyph.Gear,groupRows,host);
                 }
             }
             // The help box describes the first row of the visible groups. With no rows, as on a
@@ -236,7 +236,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
         Label(panel,44,y+2,184,22,SettingTitle(row.Name),14,null,true);
         Label(panel,237,y+3,220,21,SetupPresentation.ShortDescription(row.Name),11,Muted);
         var firstAction=uiActions.Count;
-        if(row.Kind==SettingControlKind.Toggle)
+        if(row.Kind==SettingControlKind.Boolean)
         {
             var on=row.Value=="On";
             // Each button checks for the server again at click time, so an action created while
@@ -251,9 +251,9 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
         {
             // Choice rows use the choice arrow glyphs. Numeric rows get stepping arrows and a
             // framed value box.
-            var staggered=row.Kind!=SettingControlKind.Choice;
+            var staggered=row.Kind!=SettingControlKind.Enum;
             SetupAction(panel,473,y+1,24,24,()=>{if(NetworkServer.active)row.Previous?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Previous : SetupGlyph.ChoicePrevious);
+                Gold,host,staggered ? SetupGlyph.Left : SetupGlyph.Left);
             if(staggered)
             {
                 SetupSurface(panel,502,y+1,117,24,SetupBorder,8);
@@ -264,7 +264,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                 ? "Every "+row.Value+" rounds" : row.Value.Replace(" For "," for ");
             Label(panel,501,y+1,120,24,displayed,14,null,true).alignment=TMPro.TextAlignmentOptions.Center;
             SetupAction(panel,623,y+1,24,24,()=>{if(NetworkServer.active)row.Next?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Next : SetupGlyph.ChoiceNext);
+                Gold,host,staggered ? SetupGlyph.Right : SetupGlyph.Right);
         }
         // Only the actions added for this row receive its help text, because firstAction was
         // recorded before they were created.

@@ -28,7 +28,7 @@ namespace RogueGolf.Plugin
                 || runStage == PrototypeStage.Lifecycle || Run.HoleIndex < 0) return true;
             // A hole already held swallows duplicate next-match calls until the hold is released.
             if (gate.WasIntercepted(Run.RunId, Run.HoleIndex)) return false;
-            if (Run.State != RunState.TerminalPreview) return true;
+            if (Run.State != RunState.HoleEnding) return true;
             if (!bridge.CanStart(out notice))
             {
                 ShowNotice(notice);
@@ -64,7 +64,7 @@ namespace RogueGolf.Plugin
                 int density = ordinal <= densityPlan.Length ? densityPlan[ordinal - 1] : 1;
                 roundSelections.Begin(density, progression.IsBoss(roundSelections.RoundOrdinal + 1));
             }
-            Run.Transition(RunState.TerminalPreview, RunState.Intermission, "IntermissionHeld");
+            Run.Transition(RunState.HoleEnding, RunState.PreparingVote, "IntermissionHeld");
             if (runStage == PrototypeStage.Voting || runStage == PrototypeStage.Modifiers) OpenVote();
             return false;
         }
@@ -74,7 +74,7 @@ namespace RogueGolf.Plugin
             if (!gate.Held || !NetworkServer.active) return;
             // The state moves to Holing before the gate releases; if the release fails, the run is
             // stopped rather than left mid-transition.
-            Run.Transition(Run.State, RunState.Holing, "IntermissionReleased");
+            Run.Transition(Run.State, RunState.StartingHole, "IntermissionReleased");
             if (!gate.Release()) { ClearRunResources(); Run.Stop("InvalidTransitionTarget"); }
         }
 

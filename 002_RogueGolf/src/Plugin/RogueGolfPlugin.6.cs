@@ -39,7 +39,7 @@ namespace RogueGolf.Plugin
                 // needs a playing hole, except dummy_ and custom_ commands, which may also run in
                 // the driving range. This guard runs before the length check, so an over-long
                 // request is rejected here first when the state is wrong.
-                if (!NetworkServer.active || NetworkServer.connections.Count != 1 || bridge == null || !bridge.CanStart(out reason) || (lab != "density_probe" && Run.State != RunState.Playing && (!InDrivingRange || !(lab.StartsWith("dummy_") || lab.StartsWith("custom_"))))) throw new InvalidOperationException("Lab requires a playing hole in a solo private host run");
+                if (!NetworkServer.active || NetworkServer.connections.Count != 1 || bridge == null || !bridge.CanStart(out reason) || (lab != "density_probe" && Run.State != RunState.PlayingHole && (!InDrivingRange || !(lab.StartsWith("dummy_") || lab.StartsWith("custom_"))))) throw new InvalidOperationException("Lab requires a playing hole in a solo private host run");
                 if (lab.Length > 256) throw new ArgumentException("Lab request too long");
                 // The request is split on single spaces, so two spaces in a row produce an empty
                 // id argument.
@@ -71,7 +71,7 @@ namespace RogueGolf.Plugin
                     modifiers = new ModifierManager(registry, registry.Definitions.Select(x => x.Id), Capabilities);
                     modifiers.ContextAllows = AllowsContext;
                     // The modifier is activated for the current hole with run persistence.
-                    if (!modifiers.Activate(d.Id, Run.HoleIndex, PersistenceMode.Run)) throw new InvalidOperationException("Lab activation rejected");
+                    if (!modifiers.Activate(d.Id, Run.HoleIndex, PersistenceMode.StackForRun)) throw new InvalidOperationException("Lab activation rejected");
                     ApplyEffects(Run.RunId, gravityBaseline, modifiers.Values); StartHoleEffects(Run.HoleIndex); Publish();
                     Logger.LogInfo("[LAB] Applied " + d.Id);
                 }
@@ -86,7 +86,7 @@ namespace RogueGolf.Plugin
                     // Ids activate in the order given, and the first one the stacked manager
                     // rejects aborts the whole command. Because of the 13-part limit, a stack
                     // holds at most 12 ids.
-                    foreach (string id in parts.Skip(1)) if (!next.Activate(id, Run.HoleIndex, PersistenceMode.Run)) throw new ArgumentException("Incompatible lab stack: " + id);
+                    foreach (string id in parts.Skip(1)) if (!next.Activate(id, Run.HoleIndex, PersistenceMode.StackForRun)) throw new ArgumentException("Incompatible lab stack: " + id);
                     RestoreEffects(); modifiers = next;
                     ApplyEffects(Run.RunId, gravityBaseline, modifiers.Values); StartHoleEffects(Run.HoleIndex); Publish();
                     Logger.LogInfo("[LAB] Applied stack " + string.Join(",", parts.Skip(1)));

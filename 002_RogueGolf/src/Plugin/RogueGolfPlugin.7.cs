@@ -28,7 +28,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             if (trigger != null)
                 Logger.LogInfo("[LAB] Cup bounds centre=" + trigger.bounds.center + " extents=" + trigger.bounds.extents + " surface=" + cupSurfaceHeights[trigger]);
         var summary = string.Join(" ", Enum.GetValues(typeof(Parameter)).Cast<Parameter>()
-            .Where(p => p != Parameter.CupAccommodation)
+            .Where(p => p != Parameter.Count)
             .Select(p => p + "=" + effects[p]));
         Logger.LogInfo("[LAB] Values " + summary + " rules=" + mechanics);
         foreach (var spawner in UnityEngine.Object.FindObjectsByType<ItemSpawner>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Take(1))
@@ -98,7 +98,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
 
     private void ConfigurePhysicsChannels()
     {
-        Channel(EffectChannel.Radius, () =>
+        Channel(EffectChannel.Scale, () =>
         {
             // Both members are checked before hooking, so the radius channel never installs
             // half-way.
@@ -109,12 +109,12 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             NativeHook(typeof(GolfBall), "OnFixedBUpdate", nameof(PrepareBallShape));
             NativeHook(typeof(GolfBall), "OnModelOverride", null, nameof(RefreshBallSkin));
         });
-        Channel(EffectChannel.PhysicsContact, () =>
+        Channel(EffectChannel.Bounce | EffectChannel.Friction, () =>
         {
             NativeHook(typeof(PhysicsManager), "ModifyContactsInternal", null, nameof(ModifyBallContacts));
             NativeHook(typeof(GolfBall), "ApplyLinearDamping", nameof(BeforeDamping), nameof(AfterDamping));
         });
-        Channel(EffectChannel.Damage, () =>
+        Channel(EffectChannel.Knockback, () =>
         {
             NativeHook(typeof(Hittable), "HitWithGolfSwingInternal", nameof(BeginSwingHit), null, nameof(EndHit));
             NativeHook(typeof(Hittable), "HitWithItemInternal", nameof(BeginItemHit), null, nameof(EndHit));
@@ -122,7 +122,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             NativeHook(typeof(Hittable), "ApplyDefaultKnockbackReduction", null, nameof(ScaleKnockback));
             NativeHook(typeof(Hittable), "ApplyVehicleHitKnockbackReduction", null, nameof(ScaleKnockback));
         });
-        Channel(EffectChannel.Knockback, () =>
+        Channel(EffectChannel.Protection, () =>
         {
             NativeHook(typeof(MatchSetupRules), nameof(MatchSetupRules.GetValue), null, nameof(ScaleProtection));
         });
@@ -135,7 +135,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         foreach (var key in shapes.Keys.Where(b => b == null).ToArray()) shapes.Remove(key);
         if (ball == null || ball.Collider == null) return;
         if (!shapes.TryGetValue(ball, out var lease)) shapes[ball] = lease = new BallShapeLease(ball);
-        lease.Apply(effects[Parameter.Radius]);
+        lease.Apply(effects[Parameter.BallScale]);
         var ballIds = shapes.Keys.Where(b => b != null).Select(b => b.Collider.GetInstanceID());
         // The contact state is rebuilt on every bind so that the set of tracked collider IDs and
         // the bounce and friction factors always match the current balls and effects.
@@ -146,8 +146,8 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     {
         var plugin = Instance;
         if (plugin == null || !plugin.shapes.TryGetValue(__instance, out var lease) ||
-            plugin.effects[Parameter.Radius] == 1f || plugin.HasRule(Mechanic.CupAccommodation)) return;
-        var scale = plugin.effects[Parameter.Radius];
+            plugin.effects[Parameter.BallScale] == 1f || plugin.HasRule(Mechanic.CupAccommodation)) return;
+        var scale = plugin.effects[Parameter.BallScale];
         var inAccommodatedCup = false;
         var position = __instance.Rigidbody.position;
         foreach (var trigger in plugin.scoringTriggers)
@@ -183,7 +183,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         lease.RefreshVisuals();
         // The scale is reapplied after the visuals are refreshed, because the recreated renderers
         // start at native size.
-        lease.Apply(plugin.effects[Parameter.Radius]);
+        lease.Apply(plugin.effects[Parameter.BallScale]);
     }
 
     private void BindScoringTriggers()
@@ -286,7 +286,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         hitContext = new HitContext { Attacker = itemUser?.PlayerInfo };
         // Returning false skips the native item hit; offensive items are blocked only while the
         // BanPhoneDrop rule is active.
-        return Instance == null || !Instance.HasRule(Mechanic.BanPhoneDrop) || !Offensive(itemType);
+        return Instance == null || !Instance.HasRule(Mechanic.Pacifist) || !Offensive(itemType);
     }
     private static void EndHit(HitContext __state) { hitContext = __state; }
 
@@ -299,7 +299,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         if (hitContext.GolfSwing && __instance.AsEntity.IsGolfBall) return;
         // Only hits with a known attacker take the incoming-knockback factor; environmental or
         // attacker-less knockback uses 1.
-        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.IncomingKnockback] : 1f;
+        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Incoming] : 1f;
         // With friendly_fire_sale active, hits on non-player targets recompose the incoming factor
         // from every other active effect, so that modifier's own contribution is left out for
         // those targets.
@@ -307,17 +307,17 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         {
             var registry = plugin.modifiers?.Registry ?? ModifierRegistry.Create(plugin.modifierSettings!);
             factor = registry.Compose(plugin.CurrentEffects
-                .Where(e => e.Id != "friendly_fire_sale"))[Parameter.IncomingKnockback];
+                .Where(e => e.Id != "friendly_fire_sale"))[Parameter.Incoming];
         }
         // The combined multiplier is clamped to 0.1–6, so stacked modifiers can never cancel
         // knockback entirely or scale it beyond six times the native vector.
-        __result *= Mathf.Clamp(factor * plugin.effects[Parameter.Knockback], 0.1f, 6f);
+        __result *= Mathf.Clamp(factor * plugin.effects[Parameter.Outgoing], 0.1f, 6f);
     }
 
     private static void ScaleProtection(MatchSetupRules.Rule rule, ref float __result)
     {
         if (Instance != null && rule == MatchSetupRules.Rule.KnockbackImmunity)
-            __result *= Instance.effects[Parameter.KnockbackProtection];
+            __result *= Instance.effects[Parameter.Protection];
     }
 
     private void ConfigureProgression()

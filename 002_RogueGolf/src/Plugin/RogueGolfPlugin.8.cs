@@ -78,12 +78,42 @@ namespace RogueGolf.Plugin
             Pager(p, effectPage, pages, () => effectPage--, () => effectPage++);
         }
 
+        /// <summary>
+        /// Minimised, only a tab beside the native pause menu stays. The settings tabs reuse the
+        /// setup book, which shows clients the host's values read-only.
+        /// </summary>
+        private void DrawPause()
+        {
+            if (pauseMinimized) { Button(uiContent, 1010, 20, 250, 38, "RogueGolf effects", () => SetPauseMinimized(false), Gold, true); return; }
+            if (pauseTab != 0) { DrawRunSetup(); return; }
+            var p = Panel(uiContent, 760, 40, 500, 570, Paper, true);
+            Label(p, 25, 22, 300, 38, "RogueGolf", 30, null, true);
+            Button(p, 330, 24, 150, 32, "Minimise", () => SetPauseMinimized(true), Paper, true);
+            Label(p, 25, 66, 455, 22, (uiFocus ? "Arrows / Enter: select  ·  Esc: release" : "F7: use these controls") + "  ·  Q / E: pages", 13, Muted);
+            Button(p, 25, 100, 200, 34, "Run settings", () => { pauseTab = 1; settingsPage = 0; selected = 0; }, Gold, true);
+            DrawEffectLedger(p);
+        }
+
+        /// <summary>
+        /// The effects in play sit in one row on the left, above the conditions panel: five icons,
+        /// then a count of the rest, which the pause menu lists in full.
+        /// </summary>
+        private void DrawModifierHud()
+        {
+            var active = View.ActiveModifiers.Where(e => e.FirstHole <= View.Hole).ToArray();
+            if (active.Length == 0) return;
+            var hud = Shape(uiContent, 20, 20, 282, 118, new Color32(24, 39, 30, 185), 10, false).transform;
+            Label(hud, 12, 9, 258, 24, "ACTIVE EFFECTS  ·  " + active.Length, 13, new Color32(215, 225, 199, 255), true);
+            for (var n = 0; n < Math.Min(5, active.Length); n++) Icon(hud, 12 + n * 52, 44, 44, UiRegistry.Get(active[n].Id), active[n].Suspended);
+            if (active.Length > 5) Label(hud, 200, 92, 70, 20, "+" + (active.Length - 5) + " more", 12, Color.white);
+        }
+
         private void DrawVote()
         {
             // The vote screen is reused for the reveal: in RunSummary state it shows the winner
             // instead.
-            if (View.State == RunState.RunSummary) { DrawVoteResult(); return; }
-            var s = View; bool tie = s.State == RunState.TieBreak;
+            if (View.State == RunState.ApplyingModifier) { DrawVoteResult(); return; }
+            var s = View; bool tie = s.State == RunState.ResolvingVote;
             var card = Panel(uiContent, 70, 92, 1140, 540, Paper, true);
             Shape(card, 2, 2, 1136, 9, s.BossSelection ? TierColor(ModifierRarity.Boss) : Gold, 4);
             // Hole is shown as Hole + 2, which is the upcoming hole in the shown count. Pick text
@@ -98,7 +128,7 @@ namespace RogueGolf.Plugin
             var timer = Panel(card, 930, 25, 180, 125, seconds <= 5 ? (Color)new Color32(255, 210, 175, 255) : Gold, false);
             Label(timer, 8, 7, 164, 24, tie ? "TIE ENDS IN" : "VOTE ENDS IN", 15, Ink, true).alignment = TextAlignmentOptions.Center;
             Label(timer, 8, 32, 164, 80, seconds + "s", 56, Ink, true).alignment = TextAlignmentOptions.Center;
-            Label(card, 30, 124, 870, 30, SkipLabel(s) + "  ·  " + (s.Progression.Selection == SelectionMode.PlayerChoice ? s.Ballots.Count + " / " + s.Eligible.Length + " voted" : s.Progression.Selection + " selection"), 18, Muted);
+            Label(card, 30, 124, 870, 30, SkipLabel(s) + "  ·  " + (s.Progression.Selection == SelectionMode.Vote ? s.Ballots.Count + " / " + s.Eligible.Length + " voted" : s.Progression.Selection + " selection"), 18, Muted);
             var count = s.Options.Length; var width = 1080f / Math.Max(1, count);
             for (var n = 0; n < count; ++n)
             {
@@ -116,17 +146,17 @@ namespace RogueGolf.Plugin
                 Label(card2, 12, 157, width - 36, 56, d == null ? option.Description : d.Id == "law_of_zeus" ? "The gods are displeased." : EffectPresentation.Details(d, s.ModifierSettings, null), count > 4 ? 14 : 16, Muted).alignment = TextAlignmentOptions.Center;
                 // Run-wide persistence can still be cut to one hole, either by the progression
                 // mode or by the modifier's own duration.
-                var duration = d == null ? "" : s.Progression.Persistence == PersistenceMode.HoleOnly || d.Duration == EffectDuration.Hole ? "ONE HOLE" : "THIS RUN";
+                var duration = d == null ? "" : s.Progression.Persistence == PersistenceMode.PerHole || d.Duration == EffectDuration.OneHole ? "ONE HOLE" : "THIS RUN";
                 Label(card2, 12, 218, width - 36, 20, duration, 12, Muted, true).alignment = TextAlignmentOptions.Center;
                 var target = mine ? "Your vote" : (n + 1) + " · " + s.Ballots.Values.Count(b => b == option.Id) + " votes";
                 // The button label uses a 1-based index to match the 1–6 number keys. It is
                 // clickable only when input is free and the option is choosable.
                 Button(card2, 10, 239, width - 32, 30, target, () => Choose(option.Id), mine ? Green : Gold, InputAvailable && CanChoose(s, option.Id));
             }
-            Label(card, 30, 473, 1070, 40, tie ? "Host chooses a tied card. The timer provides a random fallback." : (s.Progression.Selection != SelectionMode.PlayerChoice ? "Chosen automatically from the host's weighted pool." : "1–6: vote    D-pad + A: vote    Your effects are listed in the pause menu."), 17, Muted);
+            Label(card, 30, 473, 1070, 40, tie ? "Host chooses a tied card. The timer provides a random fallback." : (s.Progression.Selection != SelectionMode.Vote ? "Chosen automatically from the host's weighted pool." : "1–6: vote    D-pad + A: vote    Your effects are listed in the pause menu."), 17, Muted);
             // Only the host sees this during PostHole, because releasing the intermission is a
             // server action.
-            if (s.State == RunState.PostHole && NetworkServer.active) Button(card, 810, 475, 290, 36, "Resume next hole", ReleaseIntermission, null, true);
+            if (s.State == RunState.PreparingVote && NetworkServer.active) Button(card, 810, 475, 290, 36, "Resume next hole", ReleaseIntermission, null, true);
         }
 
         private void DrawVoteResult()

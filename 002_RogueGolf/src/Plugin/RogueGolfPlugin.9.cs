@@ -204,13 +204,76 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     {
         // Vote packets use the host's NetworkTime clock, not Unity realtime.
         if (runStage == PrototypeStage.Modifiers) PrepareProgressionVote(); else voting.Open(bridge.Eligible, NetworkTime.time);
-        Run.Transition(RunState.Readiness, RunState.Voting, "VoteOpened"); Logger.LogInfo("[VOTE] Opened id=" + voting.Vote.Id + " candidates=" + string.Join(",", voting.Vote.Options.Select(o => o.Id)) + " eligible=" + voting.Vote.Eligible.Length + " skips=" + (runStage == PrototypeStage.Modifiers ? skipLedger.Shared : voting.Skips));
+        Run.Transition(RunState.PreparingVote, RunState.Voting, "VoteOpened"); Logger.LogInfo("[VOTE] Opened id=" + voting.Vote.Id + " candidates=" + string.Join(",", voting.Vote.Options.Select(o => o.Id)) + " eligible=" + voting.Vote.Eligible.Length + " skips=" + (runStage == PrototypeStage.Modifiers ? skipLedger.Shared : voting.Skips));
+    }
+    /// <summary>
+    /// Candidates are drawn for the upcoming hole: the whole count for a vote or a Hybrid pick, one
+    /// weighted draw for Random. Skip is offered while any eligible player can still pay for it;
+    /// Random and Hybrid, or an empty pool ("none"), resolve at once.
+    /// </summary>
+    void PrepareProgressionVote()
+    {
+        var eligible = bridge.Eligible.ToArray(); votePlayers.Clear();
+        foreach (var id in eligible) if (bridge.TryPlayerGuid(id, out var guid)) votePlayers[id] = guid;
+        bossSelection = roundSelections.Boss;
+        var candidates = ProgressionCandidates.Generate(modifiers, progression, Run.HoleIndex + 2, GameManager.CurrentCourse?.Holes?.Length ?? 9, bossSelection, progression.Selection == SelectionMode.Random ? 1 : voting.Settings.CandidateCount, selectionRandom);
+        var skip = candidates.Length > 0 && eligible.Any(id => skipLedger.Remaining(SkipPayer(id)) > 0);
+        var options = candidates.Length == 0 ? new[] { new VoteOption("none", "No eligible modifier", "Nothing left to add.") }
+            : skip ? candidates.Append(new VoteOption("skip", "Skip", progression.SkipEffect == SkipBehavior.VanillaHole ? "Play the next hole without modifiers." : "Add no new modifier.")).ToArray() : candidates;
+        voting.Open(eligible, NetworkTime.time, options);
+        voting.Vote.MaySkip = id => skipLedger.Remaining(SkipPayer(id)) > 0;
+        if (candidates.Length == 0 || progression.Selection != SelectionMode.Vote) voting.Vote.ResolveAutomatic(ProgressionCandidates.Automatic(candidates, progression, skip, selectionRandom));
+    }
+    /// <summary>
+    /// A skip is paid by the players who voted for it, or by every eligible player who still has
+    /// one when it was drawn automatically; Vanilla Hole also suspends the stack for the next hole.
+    /// The latest 64 choices are kept for the scorecard.
+    /// </summary>
+    void ApplyProgressionWinner()
+    {
+        var vote = voting.Vote; var acquired = false;
+        if (vote.Winner == "skip")
+        {
+            var payers = vote.Ballots.Where(b => b.Value == "skip").Select(b => SkipPayer(b.Key)).ToArray();
+            if (payers.Length == 0) payers = vote.Eligible.Select(SkipPayer).Where(g => skipLedger.Remaining(g) > 0).ToArray();
+            if (!skipLedger.Charge(payers)) Logger.LogWarning("[PROGRESSION] Skip could not be charged");
+            else if (progression.SkipEffect == SkipBehavior.VanillaHole) modifiers.SuspendForHole(Run.HoleIndex + 1);
+        }
+        else if (vote.Winner != "none") { ActivateModifier(vote.Winner); acquired = true; }
+        roundSelections.Resolve(acquired); selectionNumber++;
+        runHistory.Add(new RunChoice(Run.HoleIndex + 2, vote.Winner, roundSelections.Boss, roundSelections.PickIndex, roundSelections.PickCount, roundSelections.AcquisitionOrdinal));
+        if (runHistory.Count > 64) runHistory.RemoveAt(0);
+    }
+    ulong SkipPayer(int connection) => votePlayers.TryGetValue(connection, out var guid) || bridge.TryPlayerGuid(connection, out guid) ? guid : 0;
+    Dictionary<int, int> PersonalSkipView() => skipLedger == null || bridge == null ? new Dictionary<int, int>() : bridge.Eligible.ToDictionary(id => id, id => skipLedger.Remaining(SkipPayer(id)));
+    /// <summary>
+    /// Twice a second: while the policy allows it, the rate limiters of verified players are swapped
+    /// for relaxed copies; once it no longer does, the native ones are put back.
+    /// </summary>
+    void TickRateCompatibility()
+    {
+        if (Time.realtimeSinceStartup < nextRateReview) return; nextRateReview = Time.realtimeSinceStartup + .5;
+        if (!CompatibilityPolicy.MayRelax(enabledMode.Value, NetworkServer.active, bridge != null && bridge.IsPrivateSession, bridge != null && NetworkServer.connections.Keys.Any(id => id != bridge.HostId && bridge.Verified(id)), Run.State == RunState.PlayingHole)) { RestoreRateCompatibility(true); return; }
+        foreach (var pair in CompatibilityPolicy.Fields)
+            foreach (var owner in FindObjectsByType(AccessTools.TypeByName(pair.Key), FindObjectsSortMode.None).OfType<NetworkBehaviour>())
+            {
+                if (rateOwners.ContainsKey(owner) || owner.connectionToClient == null || !bridge.Verified(owner.connectionToClient.connectionId)) continue;
+                var leases = pair.Value.Select(name => AccessTools.Field(owner.GetType(), name)).Where(f => f?.GetValue(owner) is RateLimiter).Select(f => { var n = (RateLimiter)f.GetValue(owner); return new RateLease { Field = f, Native = n, Relaxed = new RateLimiter(CompatibilityPolicy.Interval(n.minInterval), CompatibilityPolicy.Suspicion(n.suspicionLimit), CompatibilityPolicy.Confirmation(n.confirmationLimit), CompatibilityPolicy.ResetGap(n.resetGap)) }; }).ToList();
+                foreach (var lease in leases) { lease.Field.SetValue(owner, lease.Relaxed); lease.Applied = true; }
+                rateOwners[owner] = leases; Logger.LogInfo("[RATE] Relaxed " + leases.Count + " limiters on " + owner.GetType().Name + " connection=" + owner.connectionToClient.connectionId);
+            }
+    }
+    void RestoreRateCompatibility(bool logged)
+    {
+        foreach (var pair in rateOwners) if (pair.Key != null) foreach (var lease in pair.Value.Where(l => l.Applied)) { lease.Field.SetValue(pair.Key, lease.Native); lease.Applied = false; }
+        if (logged && rateOwners.Count > 0) Logger.LogInfo("[RATE] Restored native limiters on " + rateOwners.Count + " components");
+        rateOwners.Clear();
     }
     /// <summary>
     /// An intent is dropped unless its run id and vote id match the current ones, so late packets
     /// from an earlier vote are ignored. Only the host connection may break a tie with HostChoose.
     /// </summary>
-    internal void AcceptIntent(int player, Packet packet) { if (!NetworkServer.active || !Run.Active || voting?.Vote == null || packet.RunId != Run.RunId || packet.VoteId != voting.Vote.Id) return; var changed = false; if (packet.Kind == PacketKind.Vote && Run.State == RunState.Voting) { if (runStage != PrototypeStage.Modifiers || progression.Selection == SelectionMode.Host) changed = voting.Vote.Cast(player, packet.Option, NetworkTime.time); } if (packet.Kind == PacketKind.HostChoose && player == bridge.HostId) changed = voting.Vote.HostChoose(packet.Option, NetworkTime.time); if (changed) { Logger.LogInfo("[VOTE] Accepted connection=" + player + " option=" + packet.Option + " vote=" + packet.VoteId); TickVote(); Publish(); } }
+    internal void AcceptIntent(int player, Packet packet) { if (!NetworkServer.active || !Run.Active || voting?.Vote == null || packet.RunId != Run.RunId || packet.VoteId != voting.Vote.Id) return; var changed = false; if (packet.Kind == PacketKind.Vote && Run.State == RunState.Voting) { if (runStage != PrototypeStage.Modifiers || progression.Selection == SelectionMode.Vote) changed = voting.Vote.Cast(player, packet.Option, NetworkTime.time); } if (packet.Kind == PacketKind.BreakTie && player == bridge.HostId) changed = voting.Vote.HostChoose(packet.Option, NetworkTime.time); if (changed) { Logger.LogInfo("[VOTE] Accepted connection=" + player + " option=" + packet.Option + " vote=" + packet.VoteId); TickVote(); Publish(); } }
     /// <summary>
     /// A host disconnect ends the whole run. A guest who leaves is removed from the vote, which may
     /// then resolve early.
@@ -221,13 +284,13 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // Votes advance only while the intermission gate is held.
         if (!gate.Held || !((runStage == PrototypeStage.Voting || runStage == PrototypeStage.Modifiers) && voting?.Vote != null)) return;
         var changed = voting.Tick(NetworkTime.time);
-        if (voting.Vote.Closed && Run.State == RunState.Voting) Run.Transition(RunState.Voting, RunState.Decided, "VoteClosed");
+        if (voting.Vote.Closed && Run.State == RunState.Voting) Run.Transition(RunState.Voting, RunState.ResolvingVote, "VoteClosed");
         // lastWinnerVote ensures the winner is applied and revealed only once per vote, even
         // though Tick keeps running while the winner stays set.
         if (voting.Vote.Winner != "" && lastWinnerVote != voting.Vote.Id) {
             lastWinnerVote = voting.Vote.Id;
             if (runStage == PrototypeStage.Modifiers) ApplyProgressionWinner();
-            Run.Transition(RunState.Decided, RunState.Reveal, runStage == PrototypeStage.Modifiers ? "ModifierWinnerReveal" : "DummyWinnerReveal");
+            Run.Transition(RunState.ResolvingVote, RunState.ApplyingModifier, runStage == PrototypeStage.Modifiers ? "ModifierWinnerReveal" : "DummyWinnerReveal");
             Logger.LogInfo("[VOTE] Winner=" + voting.Vote.Winner + " vote=" + lastWinnerVote + " skips=" + (runStage == PrototypeStage.Modifiers ? skipLedger.Shared : voting.Skips) + " effect=" + (modifiers == null ? "none" : string.Join(",", modifiers.Active.Select(e => e.Id))));
         }
         if (changed) Publish();
@@ -237,7 +300,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             // The intermission is released only after the last pick.
             if (runStage == PrototypeStage.Modifiers && roundSelections.Advance())
             {
-                voting.ClearVote(); Run.Transition(RunState.Reveal, RunState.Readiness, "NextRoundPick"); OpenVote(); Publish();
+                voting.ClearVote(); Run.Transition(RunState.ApplyingModifier, RunState.PreparingVote, "NextRoundPick"); OpenVote(); Publish();
             }
             else ReleaseIntermission();
         }
@@ -249,7 +312,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         var vote = voting?.Vote;
         // Every snapshot gets a higher revision number so clients can order the snapshots they
         // receive. During range testing the state is reported as Playing.
-        bridge.SendSnapshot(new RunSnapshot { Session = bridge.Session, Revision = ++snapshotRevision, RunId = EffectRunId, State = RangeTesting ? RunState.Playing : Run.State, Hole = TestHole, Density = density,
+        bridge.SendSnapshot(new RunSnapshot { Session = bridge.Session, Revision = ++snapshotRevision, RunId = EffectRunId, State = RangeTesting ? RunState.PlayingHole : Run.State, Hole = TestHole, Density = density,
             RoundOrdinal = roundSelections.RoundOrdinal, AcquisitionOrdinal = roundSelections.AcquisitionOrdinal, CurrentRoundPickIndex = roundSelections.PickIndex, CurrentRoundPickCount = roundSelections.PickCount,
             Progression = progression, SelectionNumber = selectionNumber, BossSelection = bossSelection, SummaryComplete = summaryComplete,
             History = runHistory.ToArray(), PersonalSkips = PersonalSkipView(), ModifierMode = runStage == PrototypeStage.Modifiers, GravityBaseline = gravityBaseline,
@@ -266,12 +329,12 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         RestoreRateCompatibility(false); resetLiveSettings = null; customItems?.UseNextCourseSettings(); customItems?.Cleanup("run resources cleared"); RemoveDummy(); testingRangeId = ""; CloseTestingMenu();
         // Only a round that was still pending or advancing is logged as cancelled before the
         // reset.
-        if (roundSelections.Status == RoundSelectionStatus.Normal || roundSelections.Status == RoundSelectionStatus.Advancing) Logger.LogInfo("[DENSITY] Cancel pending round=" + roundSelections.RoundOrdinal + " pick=" + roundSelections.PickIndex + "/" + roundSelections.PickCount + " status=" + roundSelections.Status);
+        if (roundSelections.Status == RoundSelectionStatus.Voting || roundSelections.Status == RoundSelectionStatus.Revealing) Logger.LogInfo("[DENSITY] Cancel pending round=" + roundSelections.RoundOrdinal + " pick=" + roundSelections.PickIndex + "/" + roundSelections.PickCount + " status=" + roundSelections.Status);
         roundSelections.Cancel(); gate.Cancel(); RestoreEffects(); modifiers = null; voting = null; lastWinnerVote = 0;
     }
     bool MatchSetupVisible => (InputManager.CurrentModeMask & InputMode.COURSE_SETUP_GUI) != 0 && (InputManager.CurrentMode == InputMode.COURSE_SETUP_GUI || setupOpen && uiFocus);
     RunSnapshot View => bridge?.Replica.Current;
-    bool OverlayVisible => View is { State: RunState.Voting or RunState.Decided or RunState.Reveal or RunState.Readiness };
+    bool OverlayVisible => View is { State: RunState.Voting or RunState.ResolvingVote or RunState.ApplyingModifier or RunState.PreparingVote };
     bool Paused => !MatchSetupVisible && (InputManager.CurrentModeMask & InputMode.MENU_GUI) != 0 && (InputManager.CurrentMode == InputMode.MENU_GUI || uiFocus);
     bool NativeMenuFocused => InputManager.CurrentMode == InputMode.MENU_GUI || InputManager.CurrentMode == InputMode.COURSE_SETUP_GUI || InputManager.CurrentMode == InputMode.CONSOLE || InputManager.CurrentMode == InputMode.GUI;
     bool InputAvailable => Application.isFocused && !NativeMenuFocused && InputManager.CurrentMode != InputMode.HIDDEN_GAME && InputManager.CurrentMode != InputMode.HOLE_MAKER && InputManager.CurrentMode != InputMode.BAG;
@@ -282,8 +345,8 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     /// </summary>
     ModifierRegistry UiRegistry { get { if (!ReferenceEquals(hudSettings, View?.ModifierSettings) || hudRegistry == null) { hudSettings = View?.ModifierSettings ?? new ModifierSettings(1.2f, 2f, .5f, .6f, 1.5f, null); hudRegistry = ModifierRegistry.Create(hudSettings); } return hudRegistry; } }
     /// <summary>Skip is legal only while the player's own counter remains positive.</summary>
-    bool CanChoose(RunSnapshot s, string option) { if (s.ModifierMode && s.Progression.Selection != SelectionMode.Host) return false; if (s.State == RunState.Decided) return s.Recipient == s.Host && s.Tied.Contains(option) && s.Winner == ""; if (s.ModifierMode && option == "skip" && (!s.PersonalSkips.TryGetValue(s.Recipient, out var personal) || personal <= 0)) return false; return s.State == RunState.Voting && s.Eligible.Contains(s.Recipient) && (s.Settings.AllowChanges || !s.Ballots.ContainsKey(s.Recipient)); }
-    void Choose(string option) { if (InputAvailable && View is { } s && CanChoose(s, option)) bridge.Vote(option, s.State == RunState.Decided); }
+    bool CanChoose(RunSnapshot s, string option) { if (s.ModifierMode && s.Progression.Selection != SelectionMode.Vote) return false; if (s.State == RunState.ResolvingVote) return s.Recipient == s.Host && s.Tied.Contains(option) && s.Winner == ""; if (s.ModifierMode && option == "skip" && (!s.PersonalSkips.TryGetValue(s.Recipient, out var personal) || personal <= 0)) return false; return s.State == RunState.Voting && s.Eligible.Contains(s.Recipient) && (s.Settings.AllowChanges || !s.Ballots.ContainsKey(s.Recipient)); }
+    void Choose(string option) { if (InputAvailable && View is { } s && CanChoose(s, option)) bridge.Vote(option, s.State == RunState.ResolvingVote); }
     void SetUiFocus(bool value)
     {
         // Focus is not taken if PLUGIN_GUI is already enabled by another holder.

@@ -86,7 +86,7 @@ namespace RogueGolf.Plugin
             eventWeights = names.Select((n, i) => Config.Bind("LawOfZeus", n, defaults[i],
                 new ConfigDescription("Relative area targeting weight. Zero excludes this category. Unavailable landmarks are omitted.",
                     new AcceptableValueRange<int>(0, 1000)))).ToArray();
-            Channel(EffectChannel.ActiveOnly, () =>
+            Channel(EffectChannel.WorldEvents, () =>
             {
                 // Checks that the vanilla storm factory with this exact signature exists. If it is
                 // missing, the Active-only channel reports the failure at setup and not at the
@@ -175,7 +175,7 @@ namespace RogueGolf.Plugin
             var customHarmony = new Harmony(Id + ".customitems");
             try { customItems = new CustomItems.CustomItemRuntime(Config, customHarmony, sharedGravity,
                 () => bridge != null && bridge.CanStart(out _), id => bridge != null && bridge.Verified(id),
-                () => bridge?.ClientVerified ?? false, () => effects[Parameter.BriarPuff],
+                () => bridge?.ClientVerified ?? false, () => effects[Parameter.ItemQuality],
                 s => Logger.LogInfo("[CUSTOM] " + s), ShowNotice); }
             catch (Exception ex)
             {
