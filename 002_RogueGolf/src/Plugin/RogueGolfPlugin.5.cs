@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using BepInEx;
@@ -77,6 +78,41 @@ namespace RogueGolf.Plugin
             Run.Transition(Run.State, RunState.StartingHole, "IntermissionReleased");
             if (!gate.Release()) { ClearRunResources(); Run.Stop("InvalidTransitionTarget"); }
         }
+
+        /// <summary>
+        /// The run follows the game's course flow: the course start begins it, each loaded and
+        /// started hole moves it on and applies the stack, a finished hole expires one-hole effects
+        /// (the last one completes the run with its summary), and stopped networking stops the bridge.
+        /// </summary>
+        private void PatchCourseFlow()
+        {
+            void Hook(Type type, string method, string prefix, string postfix) => harmony.Patch(AccessTools.DeclaredMethod(type, method) ?? throw new MissingMethodException(method),
+                prefix == null ? null : new HarmonyMethod(typeof(RogueGolfPlugin), prefix), postfix == null ? null : new HarmonyMethod(typeof(RogueGolfPlugin), postfix));
+            Hook(typeof(CourseManager), "ServerStartCourse", nameof(CourseStarting), null);
+            Hook(typeof(CourseManager), "ServerOnHoleLoaded", nameof(CourseHoleLoaded), null);
+            Hook(typeof(CourseManager), "ServerStartMatch", null, nameof(CourseHoleStarted));
+            Hook(typeof(CourseManager), "ServerEndMatch", null, nameof(CourseHoleOver));
+            Hook(typeof(BNetworkManager), "OnStopServer", null, nameof(ServerStopped));
+            Hook(typeof(BNetworkManager), "OnStopClient", null, nameof(ClientStopped));
+        }
+        private static void CourseStarting() => Instance?.BeginAuthoritativeRun();
+        private static void CourseHoleLoaded() { if (Instance != null && Instance.Run.HoleLoaded(CourseManager.CurrentHoleCourseIndex)) Instance.Publish(); }
+        private static void CourseHoleStarted()
+        {
+            var p = Instance; if (p == null || !p.Run.HoleStarted(CourseManager.CurrentHoleCourseIndex)) return;
+            if (p.modifiers != null) { p.ApplyEffects(p.Run.RunId, p.gravityBaseline, p.modifiers.Values); p.StartHoleEffects(p.Run.HoleIndex); }
+            p.Publish();
+        }
+        private static void CourseHoleOver()
+        {
+            var p = Instance; int hole = CourseManager.CurrentHoleCourseIndex;
+            if (p == null || !p.Run.Active || hole != p.Run.HoleIndex) return;
+            if (hole + 1 >= (GameManager.CurrentCourse?.Holes?.Length ?? 0)) { p.summaryComplete = true; p.ClearRunResources(); p.Run.Complete(); p.Logger.LogInfo("[RUN] Complete holes=" + (hole + 1) + " choices=" + p.runHistory.Count); }
+            else if (p.Run.HoleEnded(hole)) p.ExpireModifiers(hole);
+            p.Publish();
+        }
+        private static void ServerStopped() { Instance?.bridge?.StopServer(); Instance?.customItems?.StopNetworking(); }
+        private static void ClientStopped() { Instance?.bridge?.StopClient(); Instance?.customItems?.StopNetworking(); }
 
         private void Update()
         {

@@ -170,6 +170,30 @@ namespace RogueGolf.Plugin
             old.Stop();
             Logger.LogInfo($"[EVENT] Stopped; schedules=0 owned=0 spawned={old.Spawned} budgetRejected={old.Rejected}");
         }
+        private void Awake()
+        {
+            Instance = this; harmony = new Harmony(Id);
+            enabledMode = Config.Bind("General", "Enabled", RogueGolfDefaults.Enabled, "Master switch. Turning RogueGolf off stops the current run.");
+            tutorialSeen = Config.Bind("General", "TutorialSeen", false, "The How it works page was opened.");
+            ConfigureIntermission(); ConfigureModifiers(); ConfigureVoting(); ConfigureAdmission(); ConfigureCustomItems();
+            // The held next match and the course flow are joined once every part is configured.
+            harmony.Patch(nextMethod, prefix: new HarmonyMethod(typeof(RogueGolfPlugin), nameof(HoldNextMatch)));
+            PatchCourseFlow();
+            BuildFingerprint = BuildIdentity.Compute(Version, System.IO.File.ReadAllBytes(typeof(RunController).Assembly.Location), System.IO.File.ReadAllBytes(typeof(RogueGolfPlugin).Assembly.Location), customItems != null ? 1 : 0);
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += PeerSceneLoaded; subscribed = true;
+            Logger.LogInfo("[START] RogueGolf " + Version + " build=" + BuildFingerprint + " capabilities=" + Capabilities);
+        }
+        private void OnApplicationQuit() => quitting = true;
+        private void OnDestroy()
+        {
+            if (subscribed) UnityEngine.SceneManagement.SceneManager.sceneLoaded -= PeerSceneLoaded; subscribed = false;
+            ClearRunResources(); RemoveDummy(); RemoveFormula1Hooks();
+            customItems?.Dispose(); customItems = null; bridge?.Dispose();
+            DisposeUi(); DisposeSetupTextures(); RestoreCursor();
+            harmony?.UnpatchSelf();
+            if (Instance == this) Instance = null;
+        }
+        private static bool HoldNextMatch(CourseManager __instance, bool skipInventories) => Instance == null || Instance.InterceptNext(__instance, skipInventories);
         private void ConfigureCustomItems()
         {
             var customHarmony = new Harmony(Id + ".customitems");

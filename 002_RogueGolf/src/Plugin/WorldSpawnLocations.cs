@@ -34,7 +34,7 @@ internal sealed class WorldSpawnLocations
     {
         position = default;
         category = "";
-        PlayerInfo[] valid = players.Where(p => p != null && !p.Movement.IsRespawning && p.Movement.IsVisible && p.AsGolfer.MatchResolution == PlayerMatchResolution.Unknown).ToArray();
+        PlayerInfo[] valid = players.Where(p => p != null && !p.Movement.IsRespawning && p.Movement.IsVisible && p.AsGolfer.MatchResolution == PlayerMatchResolution.None).ToArray();
         Vector3[] playerPositions = valid.Select(p => p.transform.position).ToArray();
         Vector3[] ballPositions = valid.Select(p => p.AsGolfer.OwnBall).Where(b => b != null).Select(b => b.transform.position).ToArray();
         // Without active tees, live players' positions serve as route starts.

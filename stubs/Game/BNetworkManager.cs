@@ -1,0 +1,140 @@
+// Stand-in for the game's network manager (a Mirror NetworkManager): Steam identity and lobby of the session, player spawning, course state and scene changes to clients; not the game's code.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Core.Session;
+using Course.Event;
+using Manager;
+using Mirror;
+using SharedAssembly;
+using Steamworks;
+using Steamworks.Data;
+using UnityEngine;
+
+public class BNetworkManager : NetworkManager
+{
+    public const string LobbyModeKey = "sbg_lobbyMode";
+    public static event Action WillChangeScene;
+    public LobbyMode lobbyMode = LobbyMode.Private;
+    static Lobby lobby;
+    static bool hasLobby;
+    readonly Dictionary<int, ulong> steamGuidPerConnectionId = new Dictionary<int, ulong>();
+
+    // The lobby this process hosts or has joined.
+    public static bool TryGetSteamLobby(out Lobby steamLobby) { steamLobby = lobby; return hasLobby && lobby.Exists; }
+
+    public bool TryGetSteamPlayerGuid(NetworkConnectionToClient connection, out ulong guid)
+    {
+        guid = 0;
+        if (connection == null) return false;
+        if (connection == NetworkServer.localConnection) { guid = SteamClient.IsValid ? SteamClient.SteamId.Value : 0; return guid != 0; }
+        return steamGuidPerConnectionId.TryGetValue(connection.connectionId, out guid);
+    }
+
+    public void SetLobbyMode(LobbyMode mode) { lobbyMode = mode; if (hasLobby && NetworkServer.active) ApplyLobbyMode(); }
+    void ApplyLobbyMode()
+    {
+        if (lobbyMode == LobbyMode.Private) lobby.SetPrivate(); else if (lobbyMode == LobbyMode.FriendsOnly) lobby.SetFriendsOnly(); else lobby.SetPublic();
+        lobby.SetData(LobbyModeKey, LobbyModes.ToLobbyData(lobbyMode));
+    }
+    static void LeaveLobby() { if (hasLobby && SteamClient.IsValid) lobby.Leave(); hasLobby = false; }
+
+    // ---- server ----
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+        RegisterSerializers();
+        NetworkServer.RegisterHandler<SteamIdentityMessage>(OnSteamIdentity, false);
+        if (SteamClient.IsValid) { lobby = Lobby.Create(); hasLobby = true; ApplyLobbyMode(); lobby.SetData("sbg_version", GameVersion.Current); }
+    }
+
+    public override void OnStopServer() { LeaveLobby(); steamGuidPerConnectionId.Clear(); base.OnStopServer(); }
+
+    void OnSteamIdentity(NetworkConnectionToClient connection, SteamIdentityMessage message)
+    {
+        if (message.steamId == 0 || !GameVersion.IsCompatible(message.gameVersion)) { Debug.LogWarning($"[Net] Refused connection {connection.connectionId}: version '{message.gameVersion}'"); connection.Disconnect(); return; }
+        steamGuidPerConnectionId[connection.connectionId] = message.steamId;
+        PlayerId.RememberName(message.steamId, message.playerName);
+        if (hasLobby) connection.Send(new SteamLobbyMessage { lobbyId = lobby.Id.Value });
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnServerConnect(NetworkConnectionToClient conn) => base.OnServerConnect(conn);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnServerReady(NetworkConnectionToClient conn)
+    {
+        base.OnServerReady(conn);
+        if (CourseManager.HasInstance) conn.Send(CourseManager.Instance.CurrentStateMessage());
+    }
+
+    // Each connection's player starts on the tee (the course places it again when a hole starts).
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnServerAddPlayer(NetworkConnectionToClient conn)
+    {
+        if (conn.identity != null) return;
+        var tee = GolfTeeingPlatform.Main;
+        int slot = NetworkServer.connections.Count - 1;
+        var position = tee != null ? tee.GetSpawnPosition(slot) : Vector3.up;
+        var rotation = tee != null ? tee.transform.rotation : Quaternion.identity;
+        ulong guid = TryGetSteamPlayerGuid(conn, out var g) ? g : 1000UL + (ulong)conn.connectionId;
+        var player = PlayerInfo.Create(guid, new Friend(guid).Name, position, rotation);
+        NetworkServer.AddPlayerForConnection(conn, player.gameObject);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnServerDisconnect(NetworkConnectionToClient conn)
+    {
+        if (CourseManager.HasInstance) CourseManager.Instance.ServerOnDisconnected(conn.connectionId);
+        GameManager.ServerForgetConnection(conn.connectionId);
+        steamGuidPerConnectionId.Remove(conn.connectionId);
+        base.OnServerDisconnect(conn);
+    }
+
+    public override void ServerChangeScene(string newSceneName)
+    {
+        WillChangeScene?.Invoke();
+        base.ServerChangeScene(newSceneName);
+    }
+
+    // ---- client ----
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnStartClient()
+    {
+        base.OnStartClient();
+        RegisterSerializers();
+        NetworkClient.RegisterHandler<SteamLobbyMessage>(OnSteamLobby, false);
+        NetworkClient.RegisterHandler<CourseStateMessage>(OnCourseState, false);
+        var connected = NetworkClient.OnConnectedEvent;
+        NetworkClient.OnConnectedEvent = () => { SendIdentity(); connected?.Invoke(); };
+    }
+
+    public override void OnStopClient() { if (!NetworkServer.active) LeaveLobby(); base.OnStopClient(); }
+
+    // Sent as soon as the transport connects (before the game's own connect handling, which may be held).
+    void SendIdentity()
+    {
+        if (NetworkServer.active || !SteamClient.IsValid) return;
+        NetworkClient.Send(new SteamIdentityMessage { steamId = SteamClient.SteamId.Value, playerName = SteamClient.Name, gameVersion = GameVersion.Current });
+    }
+
+    void OnSteamLobby(SteamLobbyMessage message)
+    {
+        if (NetworkServer.active || !SteamClient.IsValid) return;
+        if (Lobby.TryJoin(message.lobbyId, out var joined)) { lobby = joined; hasLobby = true; }
+        else Debug.LogWarning("[Net] Could not join the host's lobby " + message.lobbyId);
+    }
+
+    void OnCourseState(CourseStateMessage message) { if (CourseManager.HasInstance) CourseManager.Instance.ClientApply(message); }
+
+    public override void OnClientChangeScene(string newSceneName) { WillChangeScene?.Invoke(); base.OnClientChangeScene(newSceneName); }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnClientConnect() => base.OnClientConnect();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void OnClientSceneChanged() => base.OnClientSceneChanged();
+
+    static void RegisterSerializers() { SessionMessages.RegisterSerializers(); CourseStateMessage.RegisterSerializers(); }
+}

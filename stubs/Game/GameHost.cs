@@ -1,0 +1,109 @@
+// Stand-in only (no counterpart in the game): what a host program calls to run the stand-in game: creates the managers, hosts or joins on a loopback port, starts a course, and lets a driver swing for the players.
+using System.Collections.Generic;
+using System.Linq;
+using Core.Session;
+using Course.Background;
+using Mirror;
+using Steamworks;
+using UnityEngine;
+
+public class GameHost
+{
+    public GameManager Game { get; private set; }
+    public BNetworkManager Network { get; private set; }
+    public CourseManager Course { get; private set; }
+    public MatchSetupRules Rules { get; private set; }
+
+    // Signs in as the given player and builds every manager (kept across scenes).
+    public static GameHost Create(ulong steamId, string playerName)
+    {
+        SteamClient.Init(steamId, playerName);
+        HoleBuilder.Hook();
+        var host = new GameHost();
+        var root = new GameObject("Game");
+        Object.DontDestroyOnLoad(root);
+        var gm = host.Game = root.AddComponent<GameManager>();
+        gm.layerSettings = ScriptableObject.CreateInstance<LayerSettings>();
+        gm.golfSettings = ScriptableObject.CreateInstance<GolfSettings>();
+        gm.playerMovementSettings = ScriptableObject.CreateInstance<PlayerMovementSettings>();
+        gm.itemSettings = ScriptableObject.CreateInstance<ItemSettings>();
+        gm.allItems = ItemCollection.CreateDefault();
+        var camera = new GameObject("Main Camera");
+        camera.transform.SetParent(root.transform, false);
+        gm.mainCamera = camera.AddComponent<Camera>();
+        host.Course = root.AddComponent<CourseManager>();
+        var net = new GameObject("Network Manager");
+        Object.DontDestroyOnLoad(net);
+        host.Network = net.AddComponent<BNetworkManager>();
+        host.Network.playerPrefab = PlayerInfo.Prefab;
+        var setup = UI.GameMenu<MatchSetupMenu>.Create("Match Setup");
+        host.Rules = MatchSetupRules.Create(setup.gameObject);
+        UI.GameMenu<PauseMenu>.Create("Pause Menu");
+        NextMatchCountdown.Create();
+        DevConsoleGui.Create();
+        return host;
+    }
+
+    // Hosts on 127.0.0.1:port with a lobby of the given mode, in the driving range.
+    public void Host(ushort port, LobbyMode mode = LobbyMode.Private)
+    {
+        Network.lobbyMode = mode;
+        Network.networkAddress = "127.0.0.1";
+        SetPort(port);
+        Network.StartHost();
+        Network.ServerChangeScene(HoleBuilder.DrivingRangeScene);
+    }
+
+    // Joins the host on 127.0.0.1:port (the client joins the host's lobby once connected).
+    public void Join(ushort port)
+    {
+        Network.networkAddress = "127.0.0.1";
+        SetPort(port);
+        Network.StartClient();
+    }
+
+    static void SetPort(ushort port) => NetworkManager.Port = port;
+
+    public void SetLobbyMode(LobbyMode mode) => Network.SetLobbyMode(mode);
+
+    // Server: plays a course of `holes` holes from the first.
+    public CourseData StartCourse(int holes, string name = "Meadow")
+    {
+        var course = CourseData.Create(name, holes);
+        Course.ServerStartCourse(course);
+        return course;
+    }
+
+    public static IReadOnlyList<PlayerInfo> Players => GameManager.Players.ToList();
+    public static PlayerInfo LocalPlayer => GameManager.LocalPlayerInfo;
+    public static MatchState MatchState => CourseManager.MatchState;
+    public static int HoleIndex => CourseManager.CurrentHoleCourseIndex;
+
+    // Server: one automatic shot for the player towards the cup (a putt near it). False when the player can't swing now.
+    public static bool AutoSwing(PlayerInfo player)
+    {
+        if (!NetworkServer.active || player == null || MatchState != MatchState.Ongoing) return false;
+        var golfer = player.AsGolfer;
+        var ball = golfer.OwnBall;
+        var hole = GolfHoleManager.MainHole;
+        if (ball == null || hole == null || golfer.IsMatchResolved || ball.Rigidbody.linearVelocity.magnitude > .1f) return false;
+        var to = hole.transform.position - ball.transform.position; to.y = 0;
+        float distance = to.magnitude;
+        var direction = distance > 1e-3f ? to / distance : player.transform.forward;
+        float power = distance < 12f ? Mathf.Clamp(distance / 40f, .04f, .3f) : Mathf.Clamp(distance / 110f, .3f, 1f);
+        golfer.ServerMoveToBall(direction);
+        return golfer.ServerSwing(distance < 12f ? direction : (direction + Vector3.up * .35f).normalized, power);
+    }
+
+    // Stand-in only: opens/closes the game's screens as a player would.
+    public static void OpenMatchSetup() { if (MatchSetupMenu.HasInstance) MatchSetupMenu.Instance.Open(); }
+    public static void CloseMatchSetup() { if (MatchSetupMenu.HasInstance) MatchSetupMenu.Instance.Close(); }
+    public static void SetConsole(bool open) { if (open) DevConsoleGui.Show(); else DevConsoleGui.Hide(); }
+
+    public void Stop()
+    {
+        if (NetworkServer.active && NetworkClient.isConnected) Network.StopHost();
+        else if (NetworkServer.active) Network.StopServer();
+        else if (NetworkClient.active) Network.StopClient();
+    }
+}

@@ -1,0 +1,113 @@
+// Stand-in for the game's GolfBall: plain ball physics so RogueGolf's effects show; not the game's code.
+// NEEDS-ENGINE: Rigidbody (linearVelocity, angularVelocity, position, rotation, isKinematic, useGravity, mass, constraints, WakeUp, AddForce), RigidbodyConstraints, SphereCollider/CapsuleCollider/BoxCollider, MeshRenderer, Collision (collider, relativeVelocity, contactCount, GetContact(i).normal/point), Physics.gravity/Raycast(origin, dir, out hit, dist, int mask, QueryTriggerInteraction)/RaycastAll/SphereCastAll, Physics.ContactModifyEvent, PhysicsScene, ModifiableContactPair, Unity.Collections.NativeArray<T>.
+using System.Runtime.CompilerServices;
+using Mirror;
+using UnityEngine;
+
+// The ball's Rigidbody has useGravity off: the ball adds gravity itself each fixed step (ApplyGravity), then damping
+// (stronger while rolling on the ground), then decides whether it has come to rest.
+public class GolfBall : NetworkBehaviour
+{
+    static GameObject prefab;
+    Rigidbody rigidbody; SphereCollider collider; Entity entity;
+    PlayerGolfer owner;
+    bool isGrounded, isStationary; float stillTime;
+    public string CosmeticKey { get; private set; }
+
+    public Rigidbody Rigidbody => rigidbody;
+    public SphereCollider Collider => collider;
+    public Entity AsEntity => entity;
+    public PlayerGolfer Owner => owner;
+    public PlayerGolfer NetworkOwner { get => owner; set => owner = value; }
+    public bool IsGrounded => isGrounded;
+    public bool IsStationary => isStationary;
+
+    // A ball object built in code (the stand-in has no prefab assets): inactive template for Instantiate.
+    public static GameObject Prefab
+    {
+        get
+        {
+            if (prefab != null) return prefab;
+            var go = new GameObject("GolfBall"); go.SetActive(false);
+            Object.DontDestroyOnLoad(go);
+            var settings = GameManager.GolfSettings;
+            go.layer = GameManager.LayerSettings.BallLayer;
+            go.AddComponent<NetworkIdentity>();
+            var body = go.AddComponent<Rigidbody>(); body.useGravity = false; body.mass = settings.BallMass;
+            go.AddComponent<SphereCollider>().radius = settings.BallRadius;
+            go.AddComponent<Entity>(); go.AddComponent<Hittable>(); go.AddComponent<GolfBall>();
+            var model = new GameObject("Model"); model.transform.SetParent(go.transform, false);
+            model.AddComponent<MeshRenderer>();
+            return prefab = go;
+        }
+    }
+
+    void Awake()
+    {
+        rigidbody = GetComponent<Rigidbody>(); collider = GetComponent<SphereCollider>(); entity = GetComponent<Entity>();
+        rigidbody.useGravity = false;
+    }
+
+    public void ServerInitialize(PlayerGolfer owner) { this.owner = owner; OnModelOverride(); }
+
+    void FixedUpdate() => OnFixedBUpdate();
+    void OnFixedBUpdate()
+    {
+        if (rigidbody == null || rigidbody.isKinematic) return;
+        UpdateIsGrounded();
+        ApplyGravity();
+        ApplyLinearDamping();
+        UpdateIsStationary();
+    }
+
+    void UpdateIsGrounded()
+    {
+        float r = collider != null ? collider.radius * Mathf.Abs(transform.lossyScale.y) : .1f;
+        isGrounded = Physics.Raycast(rigidbody.position, Vector3.down, out var hit, r + .05f, GameManager.LayerSettings.BallGroundableMask, QueryTriggerInteraction.Ignore)
+            && hit.collider != collider;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void ApplyGravity() => rigidbody.linearVelocity += Physics.gravity * Time.fixedDeltaTime;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void ApplyLinearDamping()
+    {
+        var s = GameManager.GolfSettings;
+        float damping = isGrounded ? s.BallGroundDamping : s.BallAirDamping;
+        var v = rigidbody.linearVelocity;
+        if (isGrounded) { var flat = new Vector3(v.x, 0, v.z); flat *= Mathf.Max(0f, 1f - damping * Time.fixedDeltaTime); rigidbody.linearVelocity = new Vector3(flat.x, v.y, flat.z); }
+        else rigidbody.linearVelocity = v * Mathf.Max(0f, 1f - damping * Time.fixedDeltaTime);
+    }
+
+    // At rest once slow and grounded for BallStationaryTime; a resting ball is stopped.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void UpdateIsStationary()
+    {
+        var s = GameManager.GolfSettings;
+        if (isGrounded && rigidbody.linearVelocity.magnitude < s.BallStationarySpeed) stillTime += Time.fixedDeltaTime; else stillTime = 0;
+        bool now = stillTime >= s.BallStationaryTime;
+        if (now && !isStationary) { rigidbody.linearVelocity = Vector3.zero; rigidbody.angularVelocity = Vector3.zero; }
+        isStationary = now;
+    }
+
+    // Re-reads the owner's ball cosmetic and rebuilds the model under the ball.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void OnModelOverride()
+    {
+        var old = transform.Find("Model");
+        if (old != null) { old.SetParent(null, false); Destroy(old.gameObject); }
+        var model = new GameObject("Model"); model.transform.SetParent(transform, false);
+        model.AddComponent<MeshRenderer>();
+        CosmeticKey = owner != null && owner.PlayerInfo != null ? owner.PlayerInfo.Cosmetics.NetworkballCosmeticKey : null;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void OnTeleported() { stillTime = 0; isStationary = false; }
+    internal void InformTeleportedFromEntity() => OnTeleported();
+
+    void OnCollisionEnter(Collision collision)
+    {
+        if (collision.relativeVelocity.magnitude > 1f) { stillTime = 0; isStationary = false; }
+    }
+}

@@ -1,0 +1,225 @@
+// Stand-in for the Unity Input System (devices and controls): plain replacement so RogueGolf runs without the engine; nothing is rendered.
+// A driver presses keys/buttons for one frame (Press, Click) or holds them (Hold/Release); EngineLoop.Step clears one-frame presses after the frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public abstract class InputControl
+    {
+        public string name { get; internal set; }
+        public string path => "/" + device?.name + "/" + name;
+        public InputDevice device { get; internal set; }
+        public string displayName => name;
+        public abstract object ReadValueAsObject();
+        internal virtual void EndFrame() { }
+    }
+    public abstract class InputControl<T> : InputControl where T : struct
+    {
+        public abstract T ReadValue();
+        public override object ReadValueAsObject() => ReadValue();
+    }
+
+    public abstract class InputDevice : InputControl
+    {
+        internal readonly List<InputControl> controls = new List<InputControl>();
+        public bool added { get; internal set; }
+        public int deviceId { get; internal set; }
+        public bool enabled { get; set; } = true;
+        public DateTime lastUpdateTime { get; internal set; }
+        public IReadOnlyList<InputControl> allControls => controls;
+        public override object ReadValueAsObject() => null;
+        protected T Add<T>(T c, string controlName) where T : InputControl { c.name = controlName; c.device = this; controls.Add(c); return c; }
+        internal override void EndFrame() { foreach (var c in controls) c.EndFrame(); }
+        public InputControl this[string controlName] => controls.FirstOrDefault(c => string.Equals(c.name, controlName, StringComparison.OrdinalIgnoreCase));
+        public virtual void MakeCurrent() { }
+        /// <summary>Stand-in only: presses a button of this device for the next frame (released the frame after).</summary>
+        public void Press(Controls.ButtonControl button) => button.Press(true);
+        /// <summary>Stand-in only: holds a button down until Release.</summary>
+        public void Hold(Controls.ButtonControl button) => button.Press(false);
+        /// <summary>Stand-in only: releases a held button.</summary>
+        public void Release(Controls.ButtonControl button) => button.Release();
+    }
+
+    public partial class Keyboard : InputDevice
+    {
+        readonly KeyControl[] keys;
+        public static Keyboard current => InputSystem.Current<Keyboard>();
+        public Keyboard()
+        {
+            name = "Keyboard";
+            var all = (Key[])Enum.GetValues(typeof(Key));
+            keys = new KeyControl[all.Max(k => (int)k) + 1];
+            foreach (var k in all) if (k != Key.None && keys[(int)k] == null) keys[(int)k] = Add(new KeyControl { keyCode = k }, KeyName(k));
+            anyKey = Add(new AnyKeyControl(this), "anyKey");
+        }
+        static string KeyName(Key k) { var n = k.ToString(); if (n.StartsWith("Digit")) return n.Substring(5); return char.ToLowerInvariant(n[0]) + n.Substring(1); }
+        public KeyControl this[Key key] => key == Key.None ? throw new ArgumentOutOfRangeException(nameof(key)) : keys[(int)key];
+        public ButtonControl anyKey { get; }
+        public ButtonControl shiftKey => Either(leftShiftKey, rightShiftKey);
+        public ButtonControl ctrlKey => Either(leftCtrlKey, rightCtrlKey);
+        public ButtonControl altKey => Either(leftAltKey, rightAltKey);
+        static ButtonControl Either(ButtonControl a, ButtonControl b) => a.isPressed || a.wasPressedThisFrame || a.wasReleasedThisFrame ? a : b;
+        internal IEnumerable<KeyControl> AllKeys => keys.Where(k => k != null);
+        /// <summary>Stand-in only: the key is pressed this frame and released the next.</summary>
+        public void Press(Key key) => this[key].Press(true);
+        /// <summary>Stand-in only: holds a key down until Release(key).</summary>
+        public void Hold(Key key) => this[key].Press(false);
+        /// <summary>Stand-in only: releases a held key.</summary>
+        public void Release(Key key) => this[key].Release();
+        sealed class AnyKeyControl : ButtonControl
+        {
+            readonly Keyboard kb; public AnyKeyControl(Keyboard kb) { this.kb = kb; }
+            public override bool isPressed => kb.AllKeys.Any(k => k.isPressed);
+            public override bool wasPressedThisFrame => kb.AllKeys.Any(k => k.wasPressedThisFrame);
+            public override bool wasReleasedThisFrame => kb.AllKeys.Any(k => k.wasReleasedThisFrame);
+        }
+    }
+
+    public abstract class Pointer : InputDevice
+    {
+        public Vector2Control position { get; }
+        public Vector2Control delta { get; }
+        public ButtonControl press { get; }
+        protected Pointer() { position = Add(new Vector2Control(), "position"); delta = Add(new Vector2Control(), "delta"); press = Add(new ButtonControl(), "press"); }
+    }
+
+    public class Mouse : Pointer
+    {
+        public static Mouse current => InputSystem.Current<Mouse>();
+        public ButtonControl leftButton { get; }
+        public ButtonControl rightButton { get; }
+        public ButtonControl middleButton { get; }
+        public ButtonControl forwardButton { get; }
+        public ButtonControl backButton { get; }
+        public Vector2Control scroll { get; }
+        public Mouse()
+        {
+            name = "Mouse";
+            leftButton = Add(new ButtonControl(), "leftButton"); rightButton = Add(new ButtonControl(), "rightButton"); middleButton = Add(new ButtonControl(), "middleButton");
+            forwardButton = Add(new ButtonControl(), "forwardButton"); backButton = Add(new ButtonControl(), "backButton"); scroll = Add(new Vector2Control(), "scroll");
+        }
+        /// <summary>Stand-in only: moves the pointer (screen pixels, origin bottom-left) and clicks the left button for one frame.</summary>
+        public void Click(Vector2 screenPosition) { MoveTo(screenPosition); leftButton.Press(true); press.Press(true); }
+        /// <summary>Stand-in only: moves the pointer; delta holds the move for this frame.</summary>
+        public void MoveTo(Vector2 screenPosition) { delta.Set(screenPosition - position.ReadValue(), true); position.Set(screenPosition, false); }
+        /// <summary>Stand-in only: scrolls for one frame.</summary>
+        public void Scroll(Vector2 amount) => scroll.Set(amount, true);
+        public void WarpCursorPosition(Vector2 p) => position.Set(p, false);
+    }
+
+    public class Gamepad : InputDevice
+    {
+        public static Gamepad current => InputSystem.Current<Gamepad>();
+        public static IReadOnlyList<Gamepad> all => InputSystem.devices.OfType<Gamepad>().ToList();
+        public ButtonControl buttonSouth { get; } public ButtonControl buttonEast { get; } public ButtonControl buttonWest { get; } public ButtonControl buttonNorth { get; }
+        public ButtonControl aButton => buttonSouth; public ButtonControl bButton => buttonEast; public ButtonControl xButton => buttonWest; public ButtonControl yButton => buttonNorth;
+        public ButtonControl crossButton => buttonSouth; public ButtonControl circleButton => buttonEast; public ButtonControl squareButton => buttonWest; public ButtonControl triangleButton => buttonNorth;
+        public ButtonControl startButton { get; } public ButtonControl selectButton { get; }
+        public ButtonControl leftShoulder { get; } public ButtonControl rightShoulder { get; }
+        public ButtonControl leftTrigger { get; } public ButtonControl rightTrigger { get; }
+        public ButtonControl leftStickButton { get; } public ButtonControl rightStickButton { get; }
+        public DpadControl dpad { get; }
+        public StickControl leftStick { get; } public StickControl rightStick { get; }
+        public Gamepad()
+        {
+            name = "Gamepad";
+            buttonSouth = Add(new ButtonControl(), "buttonSouth"); buttonEast = Add(new ButtonControl(), "buttonEast"); buttonWest = Add(new ButtonControl(), "buttonWest"); buttonNorth = Add(new ButtonControl(), "buttonNorth");
+            startButton = Add(new ButtonControl(), "start"); selectButton = Add(new ButtonControl(), "select");
+            leftShoulder = Add(new ButtonControl(), "leftShoulder"); rightShoulder = Add(new ButtonControl(), "rightShoulder");
+            leftTrigger = Add(new ButtonControl(), "leftTrigger"); rightTrigger = Add(new ButtonControl(), "rightTrigger");
+            leftStickButton = Add(new ButtonControl(), "leftStickPress"); rightStickButton = Add(new ButtonControl(), "rightStickPress");
+            dpad = Add(new DpadControl(), "dpad"); leftStick = Add(new StickControl(), "leftStick"); rightStick = Add(new StickControl(), "rightStick");
+            foreach (var c in new[] { dpad.up, dpad.down, dpad.left, dpad.right }) { c.device = this; controls.Add(c); }
+        }
+    }
+
+    public enum InputDeviceChange { Added, Removed, Disconnected, Reconnected, Enabled, Disabled, UsageChanged, ConfigurationChanged }
+
+    public static class InputSystem
+    {
+        static readonly List<InputDevice> list = new List<InputDevice>();
+        static int nextId = 1;
+        static bool defaults;
+        public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
+        public static string version => "1.8.0";
+        static InputSystem() { EngineLoop.Resetting += () => { foreach (var d in list) d.added = false; list.Clear(); defaults = false; InputAction.ResetAll(); }; }
+        static void EnsureDefaults()
+        {
+            if (defaults) return; defaults = true;
+            AddDevice(new Keyboard()); AddDevice(new Mouse());
+        }
+        public static IReadOnlyList<InputDevice> devices { get { EnsureDefaults(); return list; } }
+        internal static T Current<T>() where T : InputDevice { EnsureDefaults(); return list.OfType<T>().LastOrDefault(); }
+        public static T AddDevice<T>(string name = null) where T : InputDevice, new() { var d = new T(); if (name != null) d.name = name; AddDevice(d); return d; }
+        public static void AddDevice(InputDevice device)
+        {
+            EnsureDefaults(); if (list.Contains(device)) return;
+            device.added = true; device.deviceId = nextId++; list.Add(device); onDeviceChange?.Invoke(device, InputDeviceChange.Added);
+        }
+        public static void RemoveDevice(InputDevice device) { if (list.Remove(device)) { device.added = false; onDeviceChange?.Invoke(device, InputDeviceChange.Removed); } }
+        public static InputDevice GetDevice(string nameOrLayout) => devices.FirstOrDefault(d => d.name == nameOrLayout);
+        public static void Update() { }
+        // Called by EngineLoop at the start and the end of every frame.
+        internal static void BeginFrame() { if (defaults) InputAction.Poll(); }
+        internal static void EndFrame() { foreach (var d in list) d.EndFrame(); }
+        internal static InputControl Resolve(string binding)
+        {
+            if (string.IsNullOrEmpty(binding) || !binding.StartsWith("<")) return null;
+            int close = binding.IndexOf('>'); if (close < 0) return null;
+            var layout = binding.Substring(1, close - 1); var controlPath = binding.Substring(close + 1).TrimStart('/');
+            var device = devices.LastOrDefault(d => d.name == layout || layout == "Pointer" && d is Pointer);
+            return device?[controlPath];
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public class ButtonControl : InputControl<float>
+    {
+        bool down, pressedNow, releasedNow, auto;
+        public float pressPoint { get; set; } = 0.5f;
+        public virtual bool isPressed => down;
+        public virtual bool wasPressedThisFrame => pressedNow;
+        public virtual bool wasReleasedThisFrame => releasedNow;
+        public override float ReadValue() => isPressed ? 1f : 0f;
+        internal void Press(bool oneFrame) { if (!down) pressedNow = true; down = true; auto = oneFrame; }
+        internal void Release() { if (down) releasedNow = true; down = false; auto = false; }
+        internal override void EndFrame()
+        {
+            pressedNow = releasedNow = false;
+            if (auto) { auto = false; down = false; releasedNow = true; }
+        }
+    }
+    public class KeyControl : ButtonControl { public Key keyCode { get; internal set; } public int scanCode => (int)keyCode; }
+    public class Vector2Control : InputControl<Vector2>
+    {
+        Vector2 value; bool oneFrame;
+        public AxisControl x => new AxisControl(() => value.x);
+        public AxisControl y => new AxisControl(() => value.y);
+        public override Vector2 ReadValue() => value;
+        internal void Set(Vector2 v, bool forOneFrame) { value = v; oneFrame = forOneFrame; }
+        internal override void EndFrame() { if (oneFrame) { value = Vector2.zero; oneFrame = false; } }
+    }
+    public class StickControl : Vector2Control
+    {
+        /// <summary>Stand-in only: sets the stick until changed.</summary>
+        public void SetValue(Vector2 v) => Set(v, false);
+    }
+    public class AxisControl : InputControl<float>
+    {
+        readonly Func<float> read; public AxisControl() { read = () => 0; } internal AxisControl(Func<float> read) { this.read = read; }
+        public override float ReadValue() => read();
+    }
+    public class DpadControl : Vector2Control
+    {
+        public ButtonControl up { get; } = new ButtonControl { name = "up" };
+        public ButtonControl down { get; } = new ButtonControl { name = "down" };
+        public ButtonControl left { get; } = new ButtonControl { name = "left" };
+        public ButtonControl right { get; } = new ButtonControl { name = "right" };
+        public override Vector2 ReadValue() => new Vector2((right.isPressed ? 1 : 0) - (left.isPressed ? 1 : 0), (up.isPressed ? 1 : 0) - (down.isPressed ? 1 : 0));
+    }
+}
