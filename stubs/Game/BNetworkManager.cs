@@ -19,6 +19,8 @@ public class BNetworkManager : NetworkManager
     static Lobby lobby;
     static bool hasLobby;
     readonly Dictionary<int, ulong> steamGuidPerConnectionId = new Dictionary<int, ulong>();
+    // Templates the server spawns from (besides playerPrefab); each gets an asset id from its name so both processes agree.
+    public readonly List<GameObject> spawnPrefabs = new List<GameObject>();
 
     // The lobby this process hosts or has joined.
     public static bool TryGetSteamLobby(out Lobby steamLobby) { steamLobby = lobby; return hasLobby && lobby.Exists; }
@@ -45,6 +47,7 @@ public class BNetworkManager : NetworkManager
     {
         base.OnStartServer();
         RegisterSerializers();
+        RegisterSpawnPrefabs();
         NetworkServer.RegisterHandler<SteamIdentityMessage>(OnSteamIdentity, false);
         if (SteamClient.IsValid) { lobby = Lobby.Create(); hasLobby = true; ApplyLobbyMode(); lobby.SetData("sbg_version", GameVersion.Current); }
     }
@@ -104,6 +107,7 @@ public class BNetworkManager : NetworkManager
     {
         base.OnStartClient();
         RegisterSerializers();
+        RegisterSpawnPrefabs();
         NetworkClient.RegisterHandler<SteamLobbyMessage>(OnSteamLobby, false);
         NetworkClient.RegisterHandler<CourseStateMessage>(OnCourseState, false);
         var connected = NetworkClient.OnConnectedEvent;
@@ -137,4 +141,23 @@ public class BNetworkManager : NetworkManager
     public override void OnClientSceneChanged() => base.OnClientSceneChanged();
 
     static void RegisterSerializers() { SessionMessages.RegisterSerializers(); CourseStateMessage.RegisterSerializers(); }
+
+    void RegisterSpawnPrefabs()
+    {
+        foreach (var prefab in new List<GameObject>(spawnPrefabs) { playerPrefab })
+        {
+            var identity = prefab != null ? prefab.GetComponent<NetworkIdentity>() : null;
+            if (identity == null) continue;
+            if (identity.assetId == 0) identity.assetId = AssetIdFor(prefab.name);
+            NetworkClient.RegisterPrefab(prefab);
+        }
+    }
+
+    // FNV-1a of the template's name (never 0).
+    public static uint AssetIdFor(string name)
+    {
+        uint hash = 2166136261;
+        foreach (char c in name) { hash ^= c; hash *= 16777619; }
+        return hash == 0 ? 1u : hash;
+    }
 }

@@ -36,6 +36,10 @@ public class GameHost
         Object.DontDestroyOnLoad(net);
         host.Network = net.AddComponent<BNetworkManager>();
         host.Network.playerPrefab = PlayerInfo.Prefab;
+        host.Network.spawnPrefabs.Add(GolfBall.Prefab);
+        host.Network.spawnPrefabs.Add(gm.itemSettings.RocketPrefab.gameObject);
+        // NEEDS-G1: traffic cars (GolfCartMovement.Create) and thunderstorms/lightning strikes are built in code and spawned with assetId 0, so
+        // clients cannot create them: give them templates (add them here) or NetworkClient.RegisterSpawnHandler with an asset id.
         var setup = UI.GameMenu<MatchSetupMenu>.Create("Match Setup");
         host.Rules = MatchSetupRules.Create(setup.gameObject);
         UI.GameMenu<PauseMenu>.Create("Pause Menu");

@@ -33,6 +33,13 @@ namespace Mirror
 
         public virtual void OnDestroy() { if (singleton == this) singleton = null; }
 
+        /// <summary>Quitting stops the client and the server, so their stop callbacks run.</summary>
+        public virtual void OnApplicationQuit()
+        {
+            if (NetworkClient.active) StopClient();
+            if (NetworkServer.active) StopServer();
+        }
+
         // ---- starting ----
 
         public void StartServer()

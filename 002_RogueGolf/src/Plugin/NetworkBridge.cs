@@ -192,7 +192,7 @@ internal sealed class NetworkBridge : IDisposable
             if (!guard.Accept(c.connectionId, p.Sequence, NetworkTime.time)) return;
             plugin.AcceptIntent(c.connectionId, p);
         }
-        catch (Exception e) when (e is System.IO.IOException or ArgumentException)
+        catch (Exception e) when (e is System.IO.IOException or System.IO.InvalidDataException or ArgumentException)
         {
             plugin.NetLog("Rejected malformed client packet: " + e.GetType().Name);
             // A malformed packet disconnects only an unverified peer; admitted peers just have the
@@ -213,7 +213,7 @@ internal sealed class NetworkBridge : IDisposable
             if (p.Kind != PacketKind.Snapshot || p.Session != expectedHost) return;
             if (Replica.Accept(p.Snapshot)) plugin.SnapshotReceived(p.Snapshot);
         }
-        catch (Exception e) when (e is System.IO.IOException or ArgumentException)
+        catch (Exception e) when (e is System.IO.IOException or System.IO.InvalidDataException or ArgumentException)
         {
             plugin.NetLog("Rejected malformed server snapshot: " + e.GetType().Name);
             if (!clientAdmitted) RejectHost("Incompatible RogueGolf protocol.");

@@ -25,8 +25,12 @@ namespace Course.Background
 
         public static void Build(string sceneName)
         {
-            if (sceneName == DrivingRangeScene) { BuildRange(); return; }
-            if (!TryGetHoleNumber(sceneName, out int number)) return;
+            bool range = sceneName == DrivingRangeScene;
+            if (!range && !TryGetHoleNumber(sceneName, out _)) return;
+            ThunderstormManager.EnsureInstance();
+            PhysicsManager.EnsureInstance();
+            if (range) { BuildRange(); return; }
+            TryGetHoleNumber(sceneName, out int number);
             BuildHole(number - 1);
             if (NetworkServer.active && CourseManager.HasInstance) CourseManager.Instance.ServerOnHoleLoaded();
         }
@@ -70,7 +74,8 @@ namespace Course.Background
 
         static void BuildGround(Transform root, Vector3 origin, Vector3 size)
         {
-            var data = new TerrainData { heightmapResolution = 33, size = size }; // NEEDS-ENGINE: TerrainData(size, heightmapResolution, holesResolution, GetHoles/SetHoles), Terrain.CreateTerrainGameObject, TerrainCollider
+            // NEEDS-ENGINE: a ball resting on a flat TerrainCollider barely rolls (3 m/s gives 0.01 m; on a BoxCollider 0.5 m): the sweep seems to block moves along the surface.
+            var data = new TerrainData { heightmapResolution = 33, size = size };
             var go = Terrain.CreateTerrainGameObject(data);
             go.name = "Terrain";
             go.transform.SetParent(root, false);

@@ -167,7 +167,7 @@ namespace UnityEngine
             GameObjects.Clear(); Assets.Clear(); Behaviours.Clear(); Invokes.Clear(); destroyQueue.Clear();
             fixedAccumulator = 0; FixedStepsLastFrame = 0; QuitRequested = false;
             Time.Reset();
-            UI.Graphic.ResetAll(); Collider.All.Clear(); Rigidbody.All.Clear();
+            UI.Graphic.ResetAll(); Collider.All.Clear(); Rigidbody.All.Clear(); PhysicsWorld.Clear();
             Physics.gravity = new Vector3(0, -9.81f, 0); Cursor.visible = true; Cursor.lockState = CursorLockMode.None; Application.isFocused = true;
             Resetting?.Invoke();
         }

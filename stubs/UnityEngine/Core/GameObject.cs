@@ -18,7 +18,7 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public Transform transform => components.Count > 0 ? components[0] as Transform : null;
         public GameObject gameObject => this;
-        public Scene scene => dontDestroyOnLoad ? SceneManager.DontDestroyScene : sceneField;
+        public Scene scene => transform.root.gameObject.dontDestroyOnLoad ? SceneManager.DontDestroyScene : transform.root.gameObject.sceneField;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }

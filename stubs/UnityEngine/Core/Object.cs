@@ -109,11 +109,14 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             var clone = GameObject.CloneTree(go, map);
             clone.name = go.name + "(Clone)";
+            // Kept inactive while placed and rewired, so Awake/OnEnable see the finished copy.
+            bool active = clone.activeSelfField; clone.activeSelfField = false;
             var t = clone.transform;
             if (parent != null) t.SetParent(parent, worldStays);
             if (position.HasValue) t.position = position.Value;
             if (rotation.HasValue) t.rotation = rotation.Value;
             GameObject.RemapReferences(map);
+            clone.activeSelfField = active;
             clone.Activate();
             return original is GameObject ? clone : map[original];
         }

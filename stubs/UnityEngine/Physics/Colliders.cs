@@ -20,8 +20,10 @@ namespace UnityEngine
         internal bool Active => Alive(this) && enabledField && go.activeInHierarchy;
         internal PhysicsMaterial Mat => sharedMaterial ?? PhysicsMaterial.Default;
 
-        internal override void RefreshActive() { if (!All.Contains(this)) All.Add(this); }
-        internal override void OnDestroying(bool wasActive) { All.Remove(this); PhysicsWorld.Forget(this); }
+        internal bool registered;
+        internal override void OnCloned() { registered = false; }
+        internal override void RefreshActive() { if (!registered && !destroyed) { registered = true; All.Add(this); } }
+        internal override void OnDestroying(bool wasActive) { registered = false; All.Remove(this); PhysicsWorld.Forget(this); }
 
         internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
         // Sphere (world centre p, radius r) against this collider: contact point on the surface, normal pointing to the sphere, depth.
@@ -144,7 +146,7 @@ namespace UnityEngine
         Mesh mesh; Vector3[] world; int[] tris; Matrix4x4 cachedMatrix; int cachedVersion = -1; Bounds cachedBounds;
         public Mesh sharedMesh { get => mesh; set { mesh = value; cachedVersion = -1; } }
         public bool convex { get; set; }
-        internal override void OnCloned() { cachedVersion = -1; world = null; }
+        internal override void OnCloned() { base.OnCloned(); cachedVersion = -1; world = null; }
         void Refresh()
         {
             var m = transform.localToWorldMatrix;

@@ -18,12 +18,7 @@ namespace UnityEngine
 
         struct Hit { public Collider self, other; public Vector3 point, normal, relVel; public float depth; }
 
-        static PhysicsWorld() { EngineLoop.Resetting += Reset; }
-        static void Reset()
-        {
-            contacts.Clear(); triggers.Clear(); ignoredPairs.Clear(); Array.Clear(layerIgnore, 0, layerIgnore.Length);
-            Collider.All.Clear(); Rigidbody.All.Clear(); Physics.gravity = new Vector3(0, -9.81f, 0);
-        }
+        internal static void Clear() { contacts.Clear(); triggers.Clear(); ignoredPairs.Clear(); Array.Clear(layerIgnore, 0, layerIgnore.Length); }
         internal static void Forget(Collider c)
         {
             foreach (var k in contacts.Keys.Where(k => k.Item1 == c || k.Item2 == c).ToList()) contacts.Remove(k);

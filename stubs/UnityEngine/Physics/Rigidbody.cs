@@ -35,8 +35,10 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        internal override void RefreshActive() { if (!All.Contains(this)) All.Add(this); }
-        internal override void OnDestroying(bool wasActive) => All.Remove(this);
+        internal bool registered;
+        internal override void OnCloned() { registered = false; }
+        internal override void RefreshActive() { if (!registered && !destroyed) { registered = true; All.Add(this); } }
+        internal override void OnDestroying(bool wasActive) { registered = false; All.Remove(this); }
         internal bool Simulated => Alive(this) && go.activeInHierarchy;
 
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);

@@ -86,11 +86,18 @@ namespace UnityEngine.UI
         public Mesh StandInMesh => builtMesh;
         /// <summary>Stand-in only: how many times OnPopulateMesh ran.</summary>
         public int StandInRebuildCount { get; private set; }
-        internal override void OnCloned() { base.OnCloned(); builtMesh = null; vertsDirty = materialDirty = layoutDirty = true; StandInRebuildCount = 0; }
+        internal override void OnCloned() { base.OnCloned(); listed = false; builtMesh = null; vertsDirty = materialDirty = layoutDirty = true; StandInRebuildCount = 0; }
 
-        protected override void OnEnable() { if (!live.Contains(this)) live.Add(this); SetAllDirty(); }
-        protected override void OnDisable() { live.Remove(this); }
-        protected override void OnDestroy() { live.Remove(this); }
+        // Registration follows the enabled state directly, so subclasses that override OnEnable without calling base still rebuild.
+        bool listed;
+        internal override void RefreshActive()
+        {
+            bool was = enabledState; base.RefreshActive();
+            if (enabledState && !listed) { listed = true; live.Add(this); }
+            else if (!enabledState && listed) { listed = false; live.Remove(this); }
+            if (enabledState && !was) SetAllDirty();
+        }
+        internal override void OnDestroying(bool wasActive) { base.OnDestroying(wasActive); listed = false; live.Remove(this); }
         protected override void OnRectTransformDimensionsChange() => SetVerticesDirty();
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
