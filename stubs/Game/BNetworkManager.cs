@@ -101,6 +101,13 @@ public class BNetworkManager : NetworkManager
         base.ServerChangeScene(newSceneName);
     }
 
+    double dbgAt;
+    void Update()
+    {
+        if (Time.unscaledTimeAsDouble < dbgAt) return; dbgAt = Time.unscaledTimeAsDouble + 1;
+        System.Console.Error.WriteLine($"DBG t={Time.unscaledTimeAsDouble:F1} srv={NetworkServer.active} conns=[{string.Join(",", NetworkServer.connections.Keys)}] cli={NetworkClient.connectState} lobby={TryGetSteamLobby(out var l)} mode={(hasLobby ? l.GetData(LobbyModeKey) : "-")} spawnedS={NetworkServer.spawned.Count} spawnedC={NetworkClient.spawned.Count}");
+    }
+
     // ---- client ----
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void OnStartClient()

@@ -184,6 +184,7 @@ namespace Mirror
                         if (connectState == ConnectState.Disconnected || connectState == ConnectState.None) break;
                         connectState = ConnectState.Disconnected; ready = false;
                         connection.isReady = false;
+                        if (connection.peer?.Error is string why) Debug.LogWarning($"NetworkClient: dropped the connection to the server: {why}");
                         OnDisconnectedEvent?.Invoke();
                         break;
                 }
@@ -194,7 +195,7 @@ namespace Mirror
         {
             var reader = new NetworkReader(frame);
             ushort id;
-            try { id = reader.ReadUShort(); } catch (Exception) { connection.Disconnect(); return; }
+            try { id = reader.ReadUShort(); } catch (Exception) { Debug.LogWarning("Disconnecting: frame without a message id."); connection.Disconnect(); return; }
             connection.lastMessageTime = NetworkTime.time;
             if (handlers.TryGetValue(id, out var handler)) handler(reader);
             else { Debug.LogWarning($"Unknown message id: {id}. Disconnecting."); connection.Disconnect(); }

@@ -118,6 +118,7 @@ namespace Mirror
         {
             if (!connections.TryGetValue(conn.connectionId, out var known) || known != conn) return;
             connections.Remove(conn.connectionId);
+            if (conn.peer?.Error is string why) Debug.LogWarning($"NetworkServer: dropped {conn}: {why}");
             if (conn == localConnection) localConnection = null;
             conn.isReady = false;
             if (OnDisconnectedEvent != null) OnDisconnectedEvent(conn); else DestroyPlayerForConnection(conn);
@@ -163,7 +164,7 @@ namespace Mirror
         {
             var reader = new NetworkReader(frame);
             ushort id;
-            try { id = reader.ReadUShort(); } catch (Exception) { conn.Disconnect(); return; }
+            try { id = reader.ReadUShort(); } catch (Exception) { Debug.LogWarning($"Disconnecting {conn}: frame without a message id."); conn.Disconnect(); return; }
             conn.lastMessageTime = Now;
             if (handlers.TryGetValue(id, out var handler)) handler(conn, reader);
             else { Debug.LogWarning($"Unknown message id: {id} from {conn}. Disconnecting."); conn.Disconnect(); }

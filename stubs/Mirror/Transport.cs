@@ -18,10 +18,13 @@ namespace Mirror
         readonly NetworkStream stream;
         readonly object sendLock = new object();
         volatile bool closed;
+        volatile string error;
 
         internal TcpPeer(TcpClient client) { this.client = client; client.NoDelay = true; stream = client.GetStream(); }
         internal string Address { get { try { return ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString(); } catch (Exception) { return "?"; } } }
         internal bool Closed => closed;
+        /// <summary>Why this side dropped the socket (a read/send error, a bad frame), or null for a plain close.</summary>
+        internal string Error => error;
 
         internal void StartReading(Action<byte[]> onFrame, Action onClosed)
         {
@@ -33,13 +36,13 @@ namespace Mirror
                     while (!closed && Fill(head))
                     {
                         int length = BitConverter.ToInt32(head, 0);
-                        if (length < 2 || length > MaxFrame) break;
+                        if (length < 2 || length > MaxFrame) { Close($"bad frame length {length}"); break; }
                         var frame = new byte[length];
-                        if (!Fill(frame)) break;
+                        if (!Fill(frame)) { Close("the peer closed the socket inside a frame"); break; }
                         onFrame(frame);
                     }
                 }
-                catch (Exception) { }
+                catch (Exception e) { if (!closed) Close("read error: " + e.Message); }
                 Close();
                 onClosed();
             }) { IsBackground = true, Name = "Mirror stand-in reader" }.Start();
@@ -60,11 +63,12 @@ namespace Mirror
         {
             if (closed) return;
             try { lock (sendLock) { stream.Write(BitConverter.GetBytes(frame.Length), 0, 4); stream.Write(frame, 0, frame.Length); } }
-            catch (Exception) { Close(); }
+            catch (Exception e) { Close("send error: " + e.Message); }
         }
 
-        internal void Close()
+        internal void Close(string reason = null)
         {
+            if (reason != null && !closed && error == null) error = reason;
             closed = true;
             try { client.Client.Shutdown(SocketShutdown.Both); } catch (Exception) { }
             try { client.Close(); } catch (Exception) { }

@@ -37,7 +37,7 @@ sealed class PluginHost : IDisposable
     public void Run(float seconds) => EngineLoop.RunFor(seconds, 1 / 30f);
     public bool RunUntil(Func<bool> done, float seconds = 120) { var end = Time.timeAsDouble + seconds; while (!done() && Time.timeAsDouble < end) EngineLoop.Step(1 / 30f); return done(); }
     public T Field<T>(string name) => Traverse.Create(Plugin).Field<T>(name).Value;
-    public void Press(UnityEngine.InputSystem.Key key) { UnityEngine.InputSystem.Keyboard.current.Press(key); EngineLoop.Step(1 / 30f); }
+    public void Press(UnityEngine.InputSystem.Key key) { UnityEngine.InputSystem.Keyboard.current.Press(key); EngineLoop.RunFor(.2f, 1 / 30f); }
     public void Dispose()
     {
         Game.Stop(); EngineLoop.Step(1 / 30f); Chainloader.UnloadPlugin(RogueGolfPlugin.Id);

@@ -96,7 +96,7 @@ namespace RogueGolf.Plugin
             Hook(typeof(BNetworkManager), "OnStopClient", null, nameof(ClientStopped));
         }
         private static void CourseStarting() => Instance?.BeginAuthoritativeRun();
-        private static void CourseHoleLoaded() { if (Instance != null && Instance.Run.HoleLoaded(CourseManager.CurrentHoleCourseIndex)) Instance.Publish(); }
+        private static void CourseHoleLoaded() => Instance?.Run.HoleLoaded(CourseManager.CurrentHoleCourseIndex);
         private static void CourseHoleStarted()
         {
             var p = Instance; if (p == null || !p.Run.HoleStarted(CourseManager.CurrentHoleCourseIndex)) return;

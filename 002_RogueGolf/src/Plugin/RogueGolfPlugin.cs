@@ -180,6 +180,9 @@ namespace RogueGolf.Plugin
             harmony.Patch(nextMethod, prefix: new HarmonyMethod(typeof(RogueGolfPlugin), nameof(HoldNextMatch)));
             PatchCourseFlow();
             BuildFingerprint = BuildIdentity.Compute(Version, System.IO.File.ReadAllBytes(typeof(RunController).Assembly.Location), System.IO.File.ReadAllBytes(typeof(RogueGolfPlugin).Assembly.Location), customItems != null ? 1 : 0);
+            // Every run transition is logged and published, so peers see each stage as it starts.
+            Run.Changed += reason => { Logger.LogInfo("[RUN] " + reason + " -> " + Run.State + " hole=" + Run.HoleIndex); Publish(); };
+            Run.Warning += warning => Logger.LogWarning("[RUN] " + warning);
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += PeerSceneLoaded; subscribed = true;
             Logger.LogInfo("[START] RogueGolf " + Version + " build=" + BuildFingerprint + " capabilities=" + Capabilities);
         }

@@ -56,8 +56,7 @@ namespace Steamworks.Data
                 s.Members.Remove(me);
                 foreach (var k in s.MemberData.Keys.Where(k => k.Id == me).ToArray()) s.MemberData.Remove(k);
                 if (s.Owner == me && s.Members.Count > 0) s.Owner = s.Members.Keys.First();
-            });
-            if (Read().Members.Count == 0) try { File.Delete(FileOf(Id)); } catch (IOException) { }
+            }, deleteWhenEmpty: true);
         }
 
         public bool Exists => File.Exists(FileOf(Id));
@@ -100,6 +99,8 @@ namespace Steamworks.Data
             public readonly Dictionary<(ulong Id, string Key), string> MemberData = new Dictionary<(ulong, string), string>();
         }
 
+        // Readers never lock: a change is written to a temporary file and renamed over the lobby file, so a reader sees the
+        // old or the new whole file. Changes are serialized by an exclusive lock on a side file.
         State Read()
         {
             var path = FileOf(Id);
@@ -107,33 +108,43 @@ namespace Steamworks.Data
             {
                 try
                 {
-                    using var f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    using var f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
                     return Parse(new StreamReader(f, Encoding.UTF8).ReadToEnd());
                 }
                 catch (FileNotFoundException) { return new State(); }
                 catch (DirectoryNotFoundException) { return new State(); }
-                catch (IOException) when (attempt < 200) { Thread.Sleep(5); }
+                catch (IOException) when (attempt < 400) { Thread.Sleep(5); }
+                catch (UnauthorizedAccessException) when (attempt < 400) { Thread.Sleep(5); }
             }
         }
 
-        void Update(Action<State> change, bool create = false)
+        void Update(Action<State> change, bool create = false, bool deleteWhenEmpty = false)
         {
             var path = FileOf(Id);
+            using var guard = Lock(path);
+            if (!create && !File.Exists(path)) return; // a lobby that is gone takes no changes, as with Steam
+            var state = create ? new State() : Read();
+            change(state);
+            RememberNames(state);
+            if (deleteWhenEmpty && state.Members.Count == 0) { try { File.Delete(path); File.Delete(path + ".lock"); } catch (IOException) { } return; }
+            var temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            File.WriteAllText(temp, Format(state), Encoding.UTF8);
             for (int attempt = 0; ; attempt++)
             {
-                try
-                {
-                    using var f = new FileStream(path, create ? FileMode.CreateNew : FileMode.Open, FileAccess.ReadWrite, FileShare.None);
-                    var state = Parse(new StreamReader(f, Encoding.UTF8, false, 4096, true).ReadToEnd());
-                    change(state);
-                    var bytes = Encoding.UTF8.GetBytes(Format(state));
-                    f.SetLength(0); f.Position = 0; f.Write(bytes, 0, bytes.Length);
-                    RememberNames(state);
-                    return;
-                }
-                catch (FileNotFoundException) { return; } // a lobby that is gone takes no changes, as with Steam
-                catch (DirectoryNotFoundException) { return; }
-                catch (IOException) when (!create && attempt < 200) { Thread.Sleep(5); }
+                try { if (create) File.Move(temp, path); else File.Replace(temp, path, null); return; }
+                catch (IOException) when (!create && attempt < 400) { Thread.Sleep(5); }
+                catch (UnauthorizedAccessException) when (attempt < 400) { Thread.Sleep(5); }
+                catch { try { File.Delete(temp); } catch (IOException) { } throw; }
+            }
+        }
+
+        static FileStream Lock(string path)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try { return new FileStream(path + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (attempt < 1000) { Thread.Sleep(2); }
+                catch (UnauthorizedAccessException) when (attempt < 1000) { Thread.Sleep(2); }
             }
         }
 

@@ -174,11 +174,12 @@ namespace UnityEngine
             var solid = own.Where(c => !c.isTrigger && body.detectCollisions).ToList();
             var others = colliders.Where(c => !c.isTrigger && owner[c] != body && solid.Any(s => !Ignored(s, c))).ToList();
             var hits = new List<Hit>();
-            // Sweep the move so fast small bodies do not pass through thin colliders.
-            var move = v * dt; float dist = move.magnitude;
-            if (dist > 1e-7f && solid.Count > 0)
+            // Sweep the move so fast small bodies do not pass through thin colliders; on a hit the body stops a skin off
+            // the surface and the rest of the move slides along it (up to three surfaces per step).
+            var move = v * dt;
+            for (int pass = 0; pass < 3 && move.sqrMagnitude > 1e-14f; pass++)
             {
-                var dir = move / dist; float allowed = dist; Hit first = default; bool blocked = false;
+                float dist = move.magnitude; var dir = move / dist; float allowed = dist; Hit first = default; bool blocked = false;
                 foreach (var s in solid)
                     foreach (var (c, r) in Spheres(s))
                         foreach (var o in others)
@@ -187,10 +188,12 @@ namespace UnityEngine
                             if (o.Cast(c, dir, r, allowed, out var h) && h.distance < allowed)
                             { allowed = h.distance; first = new Hit { self = s, other = o, point = h.point, normal = h.normal }; blocked = true; }
                         }
-                move = dir * Math.Max(0, allowed - Skin);
-                if (blocked) hits.Add(first);
+                if (!blocked) { body.position += move; break; }
+                body.position += dir * allowed + first.normal * Skin;
+                if (!hits.Any(x => x.self == first.self && x.other == first.other)) hits.Add(first);
+                var rest = dir * (dist - allowed);
+                move = rest - first.normal * Math.Min(0, Vector3.Dot(rest, first.normal));
             }
-            body.position += move;
             if (w.sqrMagnitude > 1e-12f) body.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * body.rotation;
             foreach (var s in solid)
                 foreach (var o in others)
@@ -219,27 +222,24 @@ namespace UnityEngine
                 float m2 = dynamicOther ? Math.Max(otherBody.mass, 1e-6f) : float.PositiveInfinity;
                 float share = dynamicOther ? m2 / (mass + m2) : 1f;
                 if (h.depth > 0) { body.position += n * (h.depth * share); if (dynamicOther) otherBody.position -= n * (h.depth * (1 - share)); }
-                v = body.linearVelocity;
+                v = body.linearVelocity; w = body.angularVelocity;
                 var rel = v - vOther; float vn = Vector3.Dot(rel, n);
                 h.relVel = vOther - v;
-                if (vn < 0)
-                {
-                    float e = -vn > Physics.bounceThreshold ? data.bounce[0] : 0f;
-                    float invM = 1f / mass + (dynamicOther ? 1f / m2 : 0f);
-                    float j = -(1 + e) * vn / invM;
-                    var vt = rel - n * vn; float vtm = vt.magnitude;
-                    var friction = vtm > 1e-6f ? -vt / vtm * Math.Min(vtm / invM, data.dynamicFriction[0] * j) : Vector3.zero;
-                    body.linearVelocity = v + (n * j + friction) / mass;
-                    if (dynamicOther) otherBody.linearVelocity = vOther - (n * j + friction) / m2;
-                }
-                else
-                {
-                    // Resting or sliding contact: friction against the normal load; a sphere rolls, so it only feels a tenth of it.
-                    float load = Math.Max(0, -Vector3.Dot(Physics.gravity, n)) * dt;
-                    var vt = rel - n * vn; float vtm = vt.magnitude;
-                    float mu = (h.self is SphereCollider ? 0.1f : 1f) * (vtm < 0.01f ? data.staticFriction[0] : data.dynamicFriction[0]);
-                    if (vtm > 1e-6f) body.linearVelocity = v - vt / vtm * Math.Min(vtm, mu * load);
-                }
+                float invM = 1f / mass + (dynamicOther ? 1f / m2 : 0f);
+                // Normal impulse: an impact bounces by the material; a resting contact carries the weight for this step.
+                float e = -vn > Physics.bounceThreshold ? data.bounce[0] : 0f;
+                float jn = vn < 0 ? -(1 + e) * vn / invM : Math.Max(0, -Vector3.Dot(Physics.gravity, n)) * dt / invM;
+                var vt = rel - n * vn;
+                // A free sphere rolls: friction acts on the slip of its contact point and turns it into spin (solid sphere, I = 2/5 m r^2).
+                float rad = h.self is SphereCollider sc ? sc.WorldRadius : 0;
+                bool rolls = rad > 0 && (k & RigidbodyConstraints.FreezeRotation) == 0;
+                var slip = rolls ? vt + Vector3.Cross(w, -n * rad) : vt; float sm = slip.magnitude;
+                float mu = sm < 0.01f ? data.staticFriction[0] : data.dynamicFriction[0];
+                float jt = sm < 1e-6f ? 0 : Math.Min(sm / (invM + (rolls ? 2.5f / mass : 0)), mu * jn);
+                var impulse = n * (vn < 0 ? jn : 0) - (sm < 1e-6f ? Vector3.zero : slip / sm * jt);
+                body.linearVelocity = v + impulse / mass;
+                if (rolls) body.angularVelocity = w + Vector3.Cross(-n * rad, impulse) * (2.5f / (mass * rad * rad));
+                if (dynamicOther) otherBody.linearVelocity = vOther - impulse / m2;
                 h.normal = n; h.point = data.points[0];
                 frameContacts[Order(h.self, h.other)] = h;
             }
