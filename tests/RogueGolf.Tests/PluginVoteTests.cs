@@ -27,10 +27,9 @@ public class PluginVoteTests
         host.Press(Key.Digit2);
         Assert.Equal(options[1].Id, Vote(host).Winner);
         Assert.True(host.RunUntil(() => host.Plugin.Run.State == RunState.PlayingHole));
-        var active = Assert.Single(Modifiers(host).Active);
-        Assert.Equal((options[1].Id, 1), (active.Id, active.FirstHole));
-        var choice = Assert.Single(host.Field<System.Collections.Generic.List<RunChoice>>("runHistory"));
-        Assert.Equal((2, options[1].Id, 1), (choice.Hole, choice.Id, choice.AcquisitionOrdinal));
+        Assert.Equal(1, Modifiers(host).Active.Single(a => a.Id == options[1].Id).FirstHole);
+        var choice = host.Field<System.Collections.Generic.List<RunChoice>>("runHistory")[0];
+        Assert.Equal((2, options[1].Id, 1, 1, 2), (choice.Hole, choice.Id, choice.AcquisitionOrdinal, choice.PickIndex, choice.PickCount));
     }
 
     [Fact]
@@ -44,8 +43,8 @@ public class PluginVoteTests
         Assert.Equal("skip", Vote(host).Winner);
         Assert.Equal(1, host.Field<SkipLedger>("skipLedger").Shared);
         Assert.True(host.RunUntil(() => host.Plugin.Run.State == RunState.PlayingHole));
+        Assert.NotEmpty(Modifiers(host).Active);
         Assert.All(Modifiers(host).Active, a => Assert.True(a.Suspended));
-        Assert.Single(Modifiers(host).Active);
     }
 
     [Fact]
@@ -80,6 +79,62 @@ public class PluginVoteTests
         Assert.True(host.RunUntil(() => host.Field<System.Collections.Generic.List<RunChoice>>("runHistory").Count == 1));
         Assert.Equal("none", host.Field<System.Collections.Generic.List<RunChoice>>("runHistory")[0].Id);
         Assert.Empty(Modifiers(host).Active);
+    }
+
+    [Fact]
+    public void BossRoundsOfferOnlyLegendaryAndBossCards()
+    {
+        using var host = AtFirstVote("BossInterval = 1\n");
+        Assert.True(host.Field<bool>("bossSelection"));
+        var registry = Modifiers(host).Registry;
+        Assert.All(Vote(host).Options.Where(o => !o.IsSkip), o => Assert.True(registry.Get(o.Id).Rarity >= ModifierRarity.Legendary));
+    }
+
+    [Fact]
+    public void ShortCoursesGetExtraPicksPerRound()
+    {
+        using var host = AtFirstVote();
+        var round = host.Field<RoundSelectionState>("roundSelections");
+        Assert.Equal((1, 2), (round.PickIndex, round.PickCount));
+        host.Press(Key.Digit1);
+        Assert.True(host.RunUntil(() => round.PickIndex == 2 && Vote(host)?.Winner == ""));
+        Assert.Equal(RunState.Voting, host.Plugin.Run.State);
+    }
+
+    [Fact]
+    public void HybridWithAutomaticSkipsPicksFromTheCandidates()
+    {
+        using var host = AtFirstVote("SelectionMode = Hybrid\nRandomSkipsEnabled = true\n");
+        var vote = Vote(host);
+        Assert.True(vote.Closed);
+        Assert.Contains(vote.Winner, vote.Options.Select(o => o.Id));
+        Assert.True(vote.Options.Count(o => !o.IsSkip) > 1);
+    }
+
+    [Theory]
+    [InlineData("Lifecycle")]
+    [InlineData("Intermission")]
+    [InlineData("Voting")]
+    public void OtherStagesHoldAsTheirCodeSays(string stage)
+    {
+        using var host = new PluginHost(config: "[General]\nStage = " + stage + "\n");
+        host.Game.StartCourse(3);
+        Assert.True(host.RunUntil(() => GameHost.MatchState == MatchState.MatchOver));
+        host.Run(7);
+        var gate = host.Field<IntermissionGate>("gate");
+        if (stage == "Lifecycle") { Assert.False(gate.Held); Assert.Equal(1, GameHost.HoleIndex); return; }
+        Assert.True(gate.Held);
+        if (stage == "Voting") Assert.Equal(new[] { "Amber", "Amethyst", "Emerald", "Ruby", "Sapphire" }.Intersect(Vote(host).Options.Select(o => o.Name)).Count(), Vote(host).Options.Count(o => !o.IsSkip));
+        else Assert.True(host.RunUntil(() => GameHost.HoleIndex == 1, 10));
+    }
+
+    [Fact]
+    public void TurningTheModOffMidRunFreesTheHeldHole()
+    {
+        using var host = AtFirstVote();
+        host.Press(Key.F8);
+        Assert.False(host.Plugin.Run.Active);
+        Assert.True(host.RunUntil(() => GameHost.HoleIndex == 1, 10));
     }
 
     static HarmonyLib.Traverse Traverse(PluginHost host) => HarmonyLib.Traverse.Create(host.Plugin);
