@@ -50,6 +50,10 @@ public class BNetworkManager : NetworkManager
         RegisterSpawnPrefabs();
         NetworkServer.RegisterHandler<SteamIdentityMessage>(OnSteamIdentity, false);
         if (SteamClient.IsValid) { lobby = Lobby.Create(); hasLobby = true; ApplyLobbyMode(); lobby.SetData("sbg_version", GameVersion.Current); }
+        // A player is in the host's lobby before its connection does anything else (Steam joins the lobby first), so the
+        // lobby goes out ahead of the game's own connect handling.
+        var connected = NetworkServer.OnConnectedEvent;
+        NetworkServer.OnConnectedEvent = conn => { if (hasLobby && conn != NetworkServer.localConnection) conn.Send(new SteamLobbyMessage { lobbyId = lobby.Id.Value }); connected?.Invoke(conn); };
     }
 
     public override void OnStopServer() { LeaveLobby(); steamGuidPerConnectionId.Clear(); base.OnStopServer(); }
@@ -59,7 +63,6 @@ public class BNetworkManager : NetworkManager
         if (message.steamId == 0 || !GameVersion.IsCompatible(message.gameVersion)) { Debug.LogWarning($"[Net] Refused connection {connection.connectionId}: version '{message.gameVersion}'"); connection.Disconnect(); return; }
         steamGuidPerConnectionId[connection.connectionId] = message.steamId;
         PlayerId.RememberName(message.steamId, message.playerName);
-        if (hasLobby) connection.Send(new SteamLobbyMessage { lobbyId = lobby.Id.Value });
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -84,6 +87,8 @@ public class BNetworkManager : NetworkManager
         ulong guid = TryGetSteamPlayerGuid(conn, out var g) ? g : 1000UL + (ulong)conn.connectionId;
         var player = PlayerInfo.Create(guid, new Friend(guid).Name, position, rotation);
         NetworkServer.AddPlayerForConnection(conn, player.gameObject);
+        // In the driving range each player gets a ball to hit right away.
+        if (DrivingRangeManager.HasInstance) player.AsGolfer.ServerSpawnBall(position + rotation * Vector3.forward * .8f + Vector3.down * .8f, rotation);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -99,13 +104,6 @@ public class BNetworkManager : NetworkManager
     {
         WillChangeScene?.Invoke();
         base.ServerChangeScene(newSceneName);
-    }
-
-    double dbgAt;
-    void Update()
-    {
-        if (Time.unscaledTimeAsDouble < dbgAt) return; dbgAt = Time.unscaledTimeAsDouble + 1;
-        System.Console.Error.WriteLine($"DBG t={Time.unscaledTimeAsDouble:F1} srv={NetworkServer.active} conns=[{string.Join(",", NetworkServer.connections.Keys)}] cli={NetworkClient.connectState} lobby={TryGetSteamLobby(out var l)} mode={(hasLobby ? l.GetData(LobbyModeKey) : "-")} spawnedS={NetworkServer.spawned.Count} spawnedC={NetworkClient.spawned.Count}");
     }
 
     // ---- client ----
@@ -158,6 +156,20 @@ public class BNetworkManager : NetworkManager
             if (identity.assetId == 0) identity.assetId = AssetIdFor(prefab.name);
             NetworkClient.RegisterPrefab(prefab);
         }
+        // Objects the game builds in code (no template): a client builds its copy the same way; the server's state follows.
+        NetworkClient.RegisterSpawnHandler(AssetIdFor("TrafficCart"), m => GolfCartMovement.Create(m.position, m.rotation, true).gameObject, null);
+        NetworkClient.RegisterSpawnHandler(AssetIdFor("GolfCart"), m => GolfCartMovement.Create(m.position, m.rotation, false).gameObject, null);
+        NetworkClient.RegisterSpawnHandler(AssetIdFor("Thunderstorm"), m => Built<Thunderstorm>("Thunderstorm", ThunderstormManager.EnsureInstance().transform), null);
+        NetworkClient.RegisterSpawnHandler(AssetIdFor("LightningStrike"), m => Built<ThunderstormLightningStrike>("LightningStrike", null), null);
+    }
+
+    static GameObject Built<T>(string name, Transform parent) where T : NetworkBehaviour
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<NetworkIdentity>().assetId = AssetIdFor(name);
+        go.AddComponent<T>();
+        return go;
     }
 
     // FNV-1a of the template's name (never 0).

@@ -142,9 +142,10 @@ public class CourseManager : SingletonNetworkBehaviour<CourseManager>
 
     // ---- players (server) ----
     // Called by GameManager.RegisterPlayer on the server for every player that spawns.
+    // A golfer gets a scoreboard entry when it joins a hole; registering again marks an entry reconnected.
     internal void ServerOnPlayerRegistered(PlayerInfo player)
     {
-        var state = StateOf(player);
+        var state = player.PlayerId != null && playerStates.ContainsKey(player.PlayerId.Guid) ? StateOf(player) : null;
         if (state != null) { state.isConnected = true; state.connectionId = player.connectionToClient?.connectionId ?? -1; }
         if (matchState == MatchState.Countdown || matchState == MatchState.Ongoing) ServerAddToMatch(player);
     }

@@ -38,8 +38,6 @@ public class GameHost
         host.Network.playerPrefab = PlayerInfo.Prefab;
         host.Network.spawnPrefabs.Add(GolfBall.Prefab);
         host.Network.spawnPrefabs.Add(gm.itemSettings.RocketPrefab.gameObject);
-        // NEEDS-G1: traffic cars (GolfCartMovement.Create) and thunderstorms/lightning strikes are built in code and spawned with assetId 0, so
-        // clients cannot create them: give them templates (add them here) or NetworkClient.RegisterSpawnHandler with an asset id.
         var setup = UI.GameMenu<MatchSetupMenu>.Create("Match Setup");
         host.Rules = MatchSetupRules.Create(setup.gameObject);
         UI.GameMenu<PauseMenu>.Create("Pause Menu");
@@ -73,7 +71,9 @@ public class GameHost
     // Server: plays a course of `holes` holes from the first.
     public CourseData StartCourse(int holes, string name = "Meadow")
     {
+        // The course is chosen (as in the match setup) before it starts.
         var course = CourseData.Create(name, holes);
+        GameManager.SetCurrentCourse(course);
         Course.ServerStartCourse(course);
         return course;
     }
@@ -83,7 +83,10 @@ public class GameHost
     public static MatchState MatchState => CourseManager.MatchState;
     public static int HoleIndex => CourseManager.CurrentHoleCourseIndex;
 
-    // Server: one automatic shot for the player towards the cup (a putt near it). False when the player can't swing now.
+    // Server: one automatic shot for the player towards the cup: a putt rolled a little past it when a putt can reach,
+    // else a lofted shot meant to carry and roll to the cup. Like a player, it misses a little in aim and strength
+    // (up to 8 degrees and 30%). False when the player can't swing now.
+    static readonly System.Random miss = new System.Random(7);
     public static bool AutoSwing(PlayerInfo player)
     {
         if (!NetworkServer.active || player == null || MatchState != MatchState.Ongoing) return false;
@@ -93,10 +96,35 @@ public class GameHost
         if (ball == null || hole == null || golfer.IsMatchResolved || ball.Rigidbody.linearVelocity.magnitude > .1f) return false;
         var to = hole.transform.position - ball.transform.position; to.y = 0;
         float distance = to.magnitude;
-        var direction = distance > 1e-3f ? to / distance : player.transform.forward;
-        float power = distance < 12f ? Mathf.Clamp(distance / 40f, .04f, .3f) : Mathf.Clamp(distance / 110f, .3f, 1f);
-        golfer.ServerMoveToBall(direction);
-        return golfer.ServerSwing(distance < 12f ? direction : (direction + Vector3.up * .35f).normalized, power);
+        var flat = distance > 1e-3f ? to / distance : player.transform.forward;
+        flat = Quaternion.AngleAxis(Spread(8f), Vector3.up) * flat; float strength = 1f + Spread(.3f);
+        var hittable = ball.AsEntity.AsHittable;
+        float maxPower = 1f + GameManager.GolfSettings.MaxSwingOvercharge, damping = Mathf.Max(.02f, ball.RollingDamping), g = Mathf.Max(1f, -ball.AppliedGravity.y);
+        // On the ground the ball travels about its speed / damping (the spin it picks up while skidding keeps it rolling).
+        float puttSpeed = (distance + .5f) * damping * strength;
+        float power = PowerFor(hittable, true, SwingType.Putt, puttSpeed);
+        Vector3 direction;
+        if (ball.IsGrounded && power <= maxPower) direction = flat;
+        else
+        {
+            // Lofted ~22 degrees: carry v^2 sin(2a)/g plus the roll of the landing speed, aimed a little short.
+            const float loft = .4f; float cos = 1f / Mathf.Sqrt(1f + loft * loft), sin = loft * cos;
+            float a = 2f * sin * cos / g, b = cos / damping, c = -.9f * distance * strength;
+            float speed = (-b + Mathf.Sqrt(b * b - 4f * a * c)) / (2f * a);
+            direction = (flat + Vector3.up * loft).normalized;
+            power = PowerFor(hittable, false, SwingType.Normal, speed);
+        }
+        golfer.ServerMoveToBall(flat);
+        return golfer.ServerSwing(direction, Mathf.Clamp(power, 0f, maxPower));
+    }
+
+    static float Spread(float range) => ((float)miss.NextDouble() * 2f - 1f) * range;
+
+    // The swing power that launches at the speed (the launch speed grows linearly with the power).
+    static float PowerFor(Hittable ball, bool putt, SwingType type, float speed)
+    {
+        float low = ball.GetSwingHitSpeed(putt, type, 0f), high = ball.GetSwingHitSpeed(putt, type, 1f);
+        return high > low ? (speed - low) / (high - low) : 1f;
     }
 
     // Stand-in only: opens/closes the game's screens as a player would.

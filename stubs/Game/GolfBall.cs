@@ -11,7 +11,7 @@ public class GolfBall : NetworkBehaviour
     static GameObject prefab;
     Rigidbody rigidbody; SphereCollider collider; Entity entity;
     PlayerGolfer owner;
-    bool isGrounded, isStationary; float stillTime;
+    bool isGrounded, isStationary; float stillTime; Vector3 lastRest, appliedGravity; float rollingDamping = -1f;
     public string CosmeticKey { get; private set; }
 
     public Rigidbody Rigidbody => rigidbody;
@@ -21,6 +21,9 @@ public class GolfBall : NetworkBehaviour
     public PlayerGolfer NetworkOwner { get => owner; set => owner = value; }
     public bool IsGrounded => isGrounded;
     public bool IsStationary => isStationary;
+    // Stand-in only, for the automatic golfer: the gravity the ball last fell with and the rate its roll last slowed at (patches included).
+    public Vector3 AppliedGravity => appliedGravity;
+    public float RollingDamping => rollingDamping >= 0f ? rollingDamping : GameManager.GolfSettings.BallGroundDamping;
 
     // A ball object built in code (the stand-in has no prefab assets): inactive template for Instantiate.
     public static GameObject Prefab
@@ -33,8 +36,9 @@ public class GolfBall : NetworkBehaviour
             var settings = GameManager.GolfSettings;
             go.layer = GameManager.LayerSettings.BallLayer;
             go.AddComponent<NetworkIdentity>();
-            var body = go.AddComponent<Rigidbody>(); body.useGravity = false; body.mass = settings.BallMass;
-            go.AddComponent<SphereCollider>().radius = settings.BallRadius;
+            var body = go.AddComponent<Rigidbody>(); body.useGravity = false; body.mass = settings.BallMass; body.maxAngularVelocity = 1000f;
+            var sphere = go.AddComponent<SphereCollider>(); sphere.radius = settings.BallRadius; sphere.hasModifiableContacts = true;
+            sphere.sharedMaterial = new PhysicsMaterial("Golf Ball") { bounciness = .6f, dynamicFriction = .4f, staticFriction = .4f };
             go.AddComponent<Entity>(); go.AddComponent<Hittable>(); go.AddComponent<GolfBall>();
             var model = new GameObject("Model"); model.transform.SetParent(go.transform, false);
             model.AddComponent<MeshRenderer>();
@@ -48,17 +52,35 @@ public class GolfBall : NetworkBehaviour
         rigidbody.useGravity = false;
     }
 
-    public void ServerInitialize(PlayerGolfer owner) { this.owner = owner; OnModelOverride(); }
+    public void ServerInitialize(PlayerGolfer owner) { this.owner = owner; lastRest = transform.position; OnModelOverride(); }
 
     void FixedUpdate() => OnFixedBUpdate();
     void OnFixedBUpdate()
     {
         if (rigidbody == null || rigidbody.isKinematic) return;
         UpdateIsGrounded();
+        var before = rigidbody.linearVelocity;
         ApplyGravity();
+        appliedGravity = (rigidbody.linearVelocity - before) / Time.fixedDeltaTime;
+        before = Flat(rigidbody.linearVelocity);
         ApplyLinearDamping();
+        if (isGrounded && before.magnitude > .5f) rollingDamping = Mathf.Max(0f, 1f - Flat(rigidbody.linearVelocity).magnitude / before.magnitude) / Time.fixedDeltaTime;
+        if (NetworkServer.active) ReturnIfOutOfBounds();
         UpdateIsStationary();
     }
+
+    // A ball that lands outside the level or falls under the water goes back to where it last came to rest.
+    void ReturnIfOutOfBounds()
+    {
+        var p = rigidbody.position;
+        if (owner != null && owner.IsMatchResolved || BoundsManager.IsPointInLevelBoundsImmediate(p) || !isGrounded && p.y > MainOutOfBoundsHazard.Height) return;
+        entity.InformWillTeleport();
+        rigidbody.linearVelocity = rigidbody.angularVelocity = Vector3.zero;
+        rigidbody.position = transform.position = lastRest;
+        entity.InformTeleported();
+    }
+
+    static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
 
     void UpdateIsGrounded()
     {
@@ -85,7 +107,7 @@ public class GolfBall : NetworkBehaviour
     void UpdateIsStationary()
     {
         var s = GameManager.GolfSettings;
-        if (isGrounded && rigidbody.linearVelocity.magnitude < s.BallStationarySpeed) stillTime += Time.fixedDeltaTime; else stillTime = 0;
+        if (isGrounded && rigidbody.linearVelocity.magnitude < s.BallStationarySpeed) { stillTime += Time.fixedDeltaTime; lastRest = rigidbody.position; } else stillTime = 0;
         bool now = stillTime >= s.BallStationaryTime;
         if (now && !isStationary) { rigidbody.linearVelocity = Vector3.zero; rigidbody.angularVelocity = Vector3.zero; }
         isStationary = now;

@@ -20,7 +20,7 @@ public class GolfCartMovement : NetworkBehaviour
         var go = new GameObject(isTraffic ? "TrafficCart" : "GolfCart");
         go.transform.SetPositionAndRotation(position, rotation);
         go.layer = GameManager.LayerSettings.VehicleLayer;
-        go.AddComponent<NetworkIdentity>();
+        go.AddComponent<NetworkIdentity>().assetId = BNetworkManager.AssetIdFor(go.name); // clients build it with the handler BNetworkManager registers
         var rb = go.AddComponent<Rigidbody>(); rb.useGravity = false; rb.mass = 400f;
         rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
         var box = go.AddComponent<BoxCollider>(); box.size = new Vector3(1.4f, 1.2f, 2.4f); box.center = new Vector3(0, .6f, 0);

@@ -40,7 +40,7 @@ public class GolfHoleManager : SingletonBehaviour<GolfHoleManager>
 public class GolfHoleTrigger : MonoBehaviour
 {
     [SerializeField] Collider ballTrigger;
-    [SerializeField] float maxEntrySpeed = 7f;
+    [SerializeField] float maxEntrySpeed = 2f;
     internal void Setup(Collider trigger) => ballTrigger = trigger;
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -130,7 +130,7 @@ public class Hittable : NetworkBehaviour
     {
         if (itemUser == null && !canHitWithNoUser) return false;
         HitWithItemInternal(itemType, itemUseId, hitPoint, direction, hitPoint - transform.position, Vector3.Distance(hitPoint, transform.position),
-            itemUser, false, itemType == ItemType.RocketLauncher || itemType == ItemType.FireRocketLauncher, canHitWithNoUser, NetworkTime.time);
+            itemUser, false, itemType == ItemType.Rocket || itemType == ItemType.RocketLauncher || itemType == ItemType.FireRocketLauncher, canHitWithNoUser, NetworkTime.time);
         return true;
     }
     void HitWithItemInternal(ItemType itemType, ItemUseId itemUseId, Vector3 worldHitPoint, Vector3 direction, Vector3 localHitPoint, float distance,

@@ -14,7 +14,7 @@ public enum InputMode
 // Groups of modes tested together against InputManager.CurrentModeMask.
 public static class InputModeMask
 {
-    public const InputMode TextInput = InputMode.InputField | InputMode.CONSOLE;
+    public const InputMode TextInput = InputMode.InputField;
     public const InputMode Rebinding = InputMode.Rebinding;
     public const InputMode Menus = InputMode.MENU_GUI | InputMode.COURSE_SETUP_GUI | InputMode.GUI | InputMode.Settings | InputMode.Pause;
 }

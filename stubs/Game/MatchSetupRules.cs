@@ -100,7 +100,7 @@ public class MatchSetupRules : SingletonBehaviour<MatchSetupRules>
             var go = Instantiate(itemPrefab, itemsParent, false);
             go.name = "Item " + itemOrder[i];
             var option = go.GetComponentInChildren<SliderOption>(true);
-            option.label.text = itemOrder[i].ToString();
+            option.title.text = itemOrder[i].ToString();
             int index = i;
             option.Initialize(() => SliderChanged(index), 0f);
             spawnChanceSliders.Add(option);

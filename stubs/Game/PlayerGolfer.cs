@@ -11,7 +11,7 @@ public class PlayerGolfer : NetworkBehaviour
     RateLimiter serverRocketDriverMissVfxCommandRateLimiter = new RateLimiter(.05f);
     RateLimiter serverHitOwnBallCommandRateLimiter = new RateLimiter(.2f);
 
-    bool isInitialized; GolfBall ownBall; PlayerMatchResolution matchResolution; int strokes;
+    bool isInitialized; GolfBall ownBall; uint ownBallNetId; PlayerMatchResolution matchResolution; int strokes;
     bool isChargingSwing; double chargeStartTime;
     PlayerGolfer potentialEliminator; ItemUseId potentialEliminationItemUse; EliminationReason potentialEliminationReason;
     PlayerInfo playerInfo;
@@ -19,8 +19,8 @@ public class PlayerGolfer : NetworkBehaviour
     public PlayerInfo PlayerInfo => playerInfo != null ? playerInfo : playerInfo = GetComponent<PlayerInfo>();
     public bool NetworkisInitialized { get => isInitialized; set => isInitialized = value; }
     public bool IsInitialized => isInitialized;
-    public GolfBall OwnBall => ownBall;
-    public GolfBall NetworkownBall { get => ownBall; set => ownBall = value; }
+    public GolfBall OwnBall => isServer || ownBallNetId == 0 ? ownBall : ClientBall();
+    public GolfBall NetworkownBall { get => OwnBall; set { ownBall = value; SetDirty(); } }
     public PlayerMatchResolution MatchResolution => matchResolution;
     public bool IsMatchResolved => matchResolution != PlayerMatchResolution.None;
     public int Strokes => strokes;
@@ -32,6 +32,18 @@ public class PlayerGolfer : NetworkBehaviour
 
     void Start() { if (NetworkServer.active) isInitialized = true; }
 
+    // Clients learn which spawned ball is this golfer's; the ball may arrive after the player, so it is looked up each frame and on use.
+    public override void OnSerialize(NetworkWriter writer, bool initialState) => writer.WriteUInt(ownBall != null ? ownBall.netId : 0);
+    public override void OnDeserialize(NetworkReader reader, bool initialState) { ownBallNetId = reader.ReadUInt(); if (ownBallNetId == 0) ownBall = null; }
+    void Update() { if (!isServer && ownBallNetId != 0) ClientBall(); }
+    GolfBall ClientBall()
+    {
+        if (ownBall != null && ownBall.netId == ownBallNetId) return ownBall;
+        ownBall = NetworkClient.spawned.TryGetValue(ownBallNetId, out var identity) && identity ? identity.GetComponent<GolfBall>() : null;
+        if (ownBall != null) ownBall.NetworkOwner = this;
+        return ownBall;
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool CanMove()
     {
@@ -40,8 +52,8 @@ public class PlayerGolfer : NetworkBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    bool CanAimSwing() => CanMove() && ownBall != null && !PlayerInfo.ActiveGolfCartSeat.IsValid() && PlayerInfo.Movement.IsVisible
-        && (ownBall.transform.position - transform.position).magnitude <= GameManager.GolfSettings.SwingReach;
+    bool CanAimSwing() => CanMove() && OwnBall != null && !PlayerInfo.ActiveGolfCartSeat.IsValid() && PlayerInfo.Movement.IsVisible
+        && (OwnBall.transform.position - transform.position).magnitude <= GameManager.GolfSettings.SwingReach;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool TryStartChargingSwing()
@@ -77,7 +89,8 @@ public class PlayerGolfer : NetworkBehaviour
         float power = Mathf.Clamp(power01, 0f, 1f + GameManager.GolfSettings.MaxSwingOvercharge);
         var flat = new Vector3(direction.x, 0, direction.z);
         if (flat.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(flat.normalized, Vector3.up);
-        bool putt = ownBall.IsGrounded && power < .3f;
+        // A level swing at a ball on the ground is a putt.
+        bool putt = ownBall.IsGrounded && direction.y < .05f;
         ownBall.AsEntity.AsHittable.HitWithGolfSwing(this, direction, power, putt ? SwingType.Putt : SwingType.Normal);
         strokes++;
         if (NetworkServer.active) serverSwingVfxCommandRateLimiter.TryAct();
@@ -109,7 +122,7 @@ public class PlayerGolfer : NetworkBehaviour
         ball.gameObject.SetActive(true);
         ball.ServerInitialize(this);
         if (NetworkServer.active) NetworkServer.Spawn(ball.gameObject);
-        ownBall = ball;
+        ownBall = ball; SetDirty();
         return ball;
     }
 
@@ -117,7 +130,7 @@ public class PlayerGolfer : NetworkBehaviour
     {
         matchResolution = PlayerMatchResolution.None; strokes = 0; isChargingSwing = false;
         potentialEliminator = null; potentialEliminationReason = EliminationReason.None; potentialEliminationItemUse = ItemUseId.Invalid;
-        if (ownBall != null) { if (NetworkServer.active) NetworkServer.Destroy(ownBall.gameObject); else Destroy(ownBall.gameObject); ownBall = null; }
+        if (ownBall != null) { if (NetworkServer.active) NetworkServer.Destroy(ownBall.gameObject); else Destroy(ownBall.gameObject); ownBall = null; SetDirty(); }
     }
 
     public void ServerSetMatchResolution(PlayerMatchResolution resolution) => matchResolution = resolution;

@@ -10,12 +10,21 @@ public class PlayerId : NetworkBehaviour
     string playerNameLocal = "", playerNameNoRichText = "";
 
     public ulong Guid => guid;
-    public ulong Networkguid { get => guid; set { if (guid == value) return; var old = guid; guid = value; OnGuidChanged(old, value); } }
+    public ulong Networkguid { get => guid; set { if (guid == value) return; var old = guid; guid = value; SetDirty(); OnGuidChanged(old, value); } }
     public string PlayerName => playerNameLocal;
     public string PlayerNameNoRichText => playerNameNoRichText;
 
     public static void RememberName(ulong guid, string name) { lock (names) names[guid] = name ?? ""; }
     public void ServerSetGuid(ulong guid) => Networkguid = guid;
+
+    // Clients get the guid with the name the server knows for it.
+    public override void OnSerialize(NetworkWriter writer, bool initialState) { writer.WriteULong(guid); writer.WriteString(playerNameLocal); }
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        var id = reader.ReadULong(); var name = reader.ReadString();
+        if (!string.IsNullOrEmpty(name)) RememberName(id, name);
+        Networkguid = id;
+    }
 
     // Looks the name up for the new guid; rich-text tags are stripped for the plain copy.
     [MethodImpl(MethodImplOptions.NoInlining)]

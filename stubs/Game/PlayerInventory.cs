@@ -49,7 +49,31 @@ public class PlayerInventory : NetworkBehaviour
     public PlayerInfo PlayerInfo => playerInfo != null ? playerInfo : playerInfo = GetComponent<PlayerInfo>();
     public int EquippedItemIndex => equippedItemIndex;
 
+    int sentState;
     void Awake() { while (slots.Count < SlotCount) slots.Add(default); }
+
+    // The local player's use button (or the swing button while an item is held) uses the equipped item.
+    void Update()
+    {
+        if (!isLocalPlayer || !InputManager.GameplayInputAllowed || GetEffectivelyEquippedItem() == ItemType.None) return;
+        var input = PlayerInput.Controls.Gameplay;
+        if (input.UseItem.WasPressedThisFrame() || input.Swing.WasPressedThisFrame()) TryUseItem(false, out _);
+    }
+
+    // The server's slots and selection reach every client (as a synced list would): any change is sent on the next update.
+    int State() { int h = equippedItemIndex; foreach (var s in slots) h = h * 31 + s.GetUsageValidationHash(); return h; }
+    void LateUpdate() { if (isServer && State() != sentState) { sentState = State(); SetDirty(); } }
+    public override void OnSerialize(NetworkWriter writer, bool initialState)
+    {
+        writer.WriteInt(equippedItemIndex); writer.WriteInt(slots.Count);
+        foreach (var s in slots) { writer.WriteInt((int)s.itemType); writer.WriteInt(s.remainingUses); }
+    }
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        int equipped = reader.ReadInt(); slots.Clear();
+        for (int n = reader.ReadInt(); n > 0; n--) slots.Add(new InventorySlot((ItemType)reader.ReadInt(), reader.ReadInt()));
+        SetEquipped(equipped);
+    }
 
     public ItemType GetEffectivelyEquippedItem(bool ignoreEmpty = true)
     {

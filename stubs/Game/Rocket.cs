@@ -77,7 +77,7 @@ public class Rocket : NetworkBehaviour
             var center = target.transform.position + (target.AsEntity != null && target.AsEntity.IsPlayer ? Vector3.up * .9f : Vector3.zero);
             var to = center - position;
             if (to.magnitude > range) continue;
-            target.HitWithItem(ItemType.RocketLauncher, itemUseId, center, to.sqrMagnitude > 1e-6f ? to : Vector3.up, launcherInventory, true);
+            target.HitWithItem(ItemType.Rocket, itemUseId, center, to.sqrMagnitude > 1e-6f ? to : Vector3.up, launcherInventory, true);
         }
         if (NetworkServer.active && netIdentity != null && netId != 0) NetworkServer.Destroy(gameObject); else Destroy(gameObject);
     }

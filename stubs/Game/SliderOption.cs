@@ -8,8 +8,8 @@ using UnityEngine.UI;
 public class SliderOption : MonoBehaviour
 {
     public Slider Slider;
-    public TMP_Text label;
-    public TMP_Text valueText;
+    public TMP_Text label; // the value shown beside the slider
+    public TMP_Text title; // the row's name
     Action onValueChanged;
 
     public float value { get => Slider.value; set => Slider.value = value; }
@@ -24,19 +24,19 @@ public class SliderOption : MonoBehaviour
     }
     void Changed(float _) => onValueChanged?.Invoke();
     public void SetLimits(float min, float max) { Slider.minValue = min; Slider.maxValue = max; }
-    public void SetValueText(string text) { if (valueText != null) valueText.text = text; }
+    public void SetValueText(string text) { if (label != null) label.text = text; }
 
-    // A row: label, slider, value text.
+    // A row: name, slider, value label.
     public static SliderOption Create(Transform parent, string labelText)
     {
         var root = new GameObject(labelText, typeof(RectTransform));
         root.transform.SetParent(parent, false);
         var option = root.AddComponent<SliderOption>();
-        option.label = Child(root.transform, "Label").AddComponent<TextMeshProUGUI>();
-        option.label.text = labelText;
+        option.title = Child(root.transform, "Name").AddComponent<TextMeshProUGUI>();
+        option.title.text = labelText;
         option.Slider = Child(root.transform, "Slider").AddComponent<Slider>();
         option.Slider.minValue = 0; option.Slider.maxValue = 1;
-        option.valueText = Child(root.transform, "Value").AddComponent<TextMeshProUGUI>();
+        option.label = Child(root.transform, "Value").AddComponent<TextMeshProUGUI>();
         return option;
     }
     static GameObject Child(Transform parent, string name) { var go = new GameObject(name, typeof(RectTransform)); go.transform.SetParent(parent, false); return go; }

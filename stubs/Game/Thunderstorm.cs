@@ -14,7 +14,7 @@ public class ThunderstormManager : SingletonBehaviour<ThunderstormManager>
         var manager = EnsureInstance();
         var go = new GameObject("Thunderstorm");
         go.transform.SetParent(manager.transform, false);
-        go.AddComponent<NetworkIdentity>();
+        go.AddComponent<NetworkIdentity>().assetId = BNetworkManager.AssetIdFor(go.name);
         var storm = go.AddComponent<Thunderstorm>();
         storm.ServerInitialize(position, inventory, itemUseId);
         if (NetworkServer.active) NetworkServer.Spawn(go);
@@ -80,7 +80,7 @@ public class ThunderstormLightningStrike : NetworkBehaviour
     public static ThunderstormLightningStrike ServerCreate(Thunderstorm storm, Vector3 point)
     {
         var go = new GameObject("LightningStrike"); go.transform.position = point;
-        go.AddComponent<NetworkIdentity>();
+        go.AddComponent<NetworkIdentity>().assetId = BNetworkManager.AssetIdFor(go.name);
         var strike = go.AddComponent<ThunderstormLightningStrike>();
         strike.owningThunderstorm = storm; strike.strikeTime = NetworkTime.time + GameManager.ItemSettings.ThunderstormLightningStrikeAnticipationDuration;
         if (NetworkServer.active) NetworkServer.Spawn(go);

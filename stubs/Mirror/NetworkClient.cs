@@ -80,6 +80,7 @@ namespace Mirror
             ReplaceHandler<ObjectDestroyMessage>(m => { if (spawned.TryGetValue(m.netId, out var identity)) Unspawn(identity, true); }, true);
             ReplaceHandler<EntityStateMessage>(m => { if (spawned.TryGetValue(m.netId, out var identity) && identity) identity.Deserialize(m.payload, false); }, true);
             ReplaceHandler<TimeSnapshotMessage>(m => NetworkTime.OnServerTime(m.serverTime), false);
+            ReplaceHandler<TransformStateMessage>(m => { if (spawned.TryGetValue(m.netId, out var identity) && identity && !identity.isServer) identity.ApplyTransform(m); }, true);
         }
 
         public static void RegisterHandler<T>(Action<T> handler, bool requireAuthentication = true) where T : struct, NetworkMessage
@@ -185,6 +186,7 @@ namespace Mirror
                         connectState = ConnectState.Disconnected; ready = false;
                         connection.isReady = false;
                         if (connection.peer?.Error is string why) Debug.LogWarning($"NetworkClient: dropped the connection to the server: {why}");
+                        else if (connection.peer != null && connection.peer.RemoteClosed) Debug.Log("NetworkClient: the server closed the connection");
                         OnDisconnectedEvent?.Invoke();
                         break;
                 }
@@ -226,7 +228,7 @@ namespace Mirror
             var identity = obj.GetComponent<NetworkIdentity>();
             if (!identity) { Debug.LogError($"Spawn: object for assetId={m.assetId} has no NetworkIdentity."); UnityEngine.Object.Destroy(obj); return; }
             identity.netId = m.netId; identity.assetId = m.assetId; identity.isServer = false;
-            obj.transform.localPosition = m.position; obj.transform.localRotation = m.rotation; obj.transform.localScale = m.scale;
+            obj.transform.SetPositionAndRotation(m.position, m.rotation); obj.transform.localScale = m.scale;
             identity.Deserialize(m.payload, true);
             if (!obj.activeSelf) obj.SetActive(true);
             Started(identity, m.isOwner, m.isLocalPlayer);

@@ -51,6 +51,30 @@ namespace Mirror
             }
         }
 
+        // The server sends an object's pose when it moved since the last send; a client puts it (and its body's velocity) there.
+        TransformStateMessage lastSent; bool sentOnce;
+        internal bool TransformChanged(out TransformStateMessage state)
+        {
+            var body = GetComponent<Rigidbody>();
+            bool moving = body != null && !body.isKinematic;
+            state = new TransformStateMessage
+            {
+                netId = netId, position = transform.position, rotation = transform.rotation,
+                velocity = moving ? body.linearVelocity : Vector3.zero, angularVelocity = moving ? body.angularVelocity : Vector3.zero
+            };
+            if (sentOnce && (state.position - lastSent.position).sqrMagnitude < 1e-6f && Quaternion.Angle(state.rotation, lastSent.rotation) < .05f
+                && (state.velocity - lastSent.velocity).sqrMagnitude < 1e-4f && (state.angularVelocity - lastSent.angularVelocity).sqrMagnitude < 1e-4f) return false;
+            lastSent = state; sentOnce = true;
+            return true;
+        }
+        internal void ApplyTransform(TransformStateMessage state)
+        {
+            var body = GetComponent<Rigidbody>();
+            transform.SetPositionAndRotation(state.position, state.rotation);
+            if (body == null || body.isKinematic) return;
+            body.linearVelocity = state.velocity; body.angularVelocity = state.angularVelocity;
+        }
+
         void Each(Action<NetworkBehaviour> call) { foreach (var b in NetworkBehaviours) { try { call(b); } catch (Exception e) { Debug.LogException(e); } } }
         internal void InvokeStartServer() => Each(b => b.OnStartServer());
         internal void InvokeStopServer() => Each(b => b.OnStopServer());
@@ -67,7 +91,7 @@ namespace Mirror
             if (isClient && NetworkClient.spawned.TryGetValue(netId, out var c) && c == this) NetworkClient.Forget(this);
         }
 
-        internal void ResetServerState() { isServer = false; connectionToClient = null; if (!isClient) netId = 0; }
+        internal void ResetServerState() { isServer = false; connectionToClient = null; sentOnce = false; if (!isClient) netId = 0; }
         internal void ResetClientState() { isClient = false; isOwned = false; if (!isServer) netId = 0; }
     }
 

@@ -64,4 +64,6 @@ namespace Mirror
     public struct ObjectDestroyMessage : NetworkMessage { public uint netId; }
     public struct EntityStateMessage : NetworkMessage { public uint netId; public byte[] payload; }
     public struct TimeSnapshotMessage : NetworkMessage { public double serverTime; }
+    /// <summary>Stand-in only (stands in for NetworkTransform components): a spawned object's world pose and body velocity as the server has it.</summary>
+    public struct TransformStateMessage : NetworkMessage { public uint netId; public Vector3 position; public Quaternion rotation; public Vector3 velocity; public Vector3 angularVelocity; }
 }

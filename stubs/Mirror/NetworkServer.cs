@@ -14,7 +14,8 @@ namespace Mirror
         static TcpServer listener;
         static int nextConnectionId = 1;
         static uint nextNetId = 1;
-        static double nextTimeSnapshot;
+        static double nextTimeSnapshot, nextTransformSync;
+        const double TransformSyncInterval = .05;
 
         public static bool active { get; private set; }
         public static int maxConnections;
@@ -35,7 +36,7 @@ namespace Mirror
             if (active) return;
             maxConnections = maxConns;
             listener = new TcpServer(NetworkManager.Port, inbox);
-            nextTimeSnapshot = 0;
+            nextTimeSnapshot = nextTransformSync = 0;
             RegisterSystemHandlers();
             active = true;
         }
@@ -119,6 +120,7 @@ namespace Mirror
             if (!connections.TryGetValue(conn.connectionId, out var known) || known != conn) return;
             connections.Remove(conn.connectionId);
             if (conn.peer?.Error is string why) Debug.LogWarning($"NetworkServer: dropped {conn}: {why}");
+            else if (conn.peer != null && conn.peer.RemoteClosed) Debug.Log($"NetworkServer: {conn} closed by the client");
             if (conn == localConnection) localConnection = null;
             conn.isReady = false;
             if (OnDisconnectedEvent != null) OnDisconnectedEvent(conn); else DestroyPlayerForConnection(conn);
@@ -153,6 +155,7 @@ namespace Mirror
                 if (!active) return;
             }
             SendDirtyStates();
+            if (Now >= nextTransformSync) { nextTransformSync = Now + TransformSyncInterval; SendTransforms(); }
             if (Now >= nextTimeSnapshot)
             {
                 nextTimeSnapshot = Now + 0.25;
@@ -205,6 +208,7 @@ namespace Mirror
             var identity = obj.GetComponent<NetworkIdentity>();
             if (!identity) { Debug.LogError($"SpawnObject {obj} has no NetworkIdentity. Please add a NetworkIdentity to {obj}"); return; }
             if (identity.netId != 0 && spawned.TryGetValue(identity.netId, out var known) && known == identity) return;
+            if (identity.assetId == 0) Debug.LogWarning($"SpawnObject {obj.name} has no assetId: remote clients cannot create it (register it as a spawnable template or with a spawn handler).");
             if (!obj.activeSelf) obj.SetActive(true);
             identity.netId = nextNetId++;
             identity.isServer = true;
@@ -253,9 +257,21 @@ namespace Mirror
             {
                 netId = identity.netId, assetId = identity.assetId,
                 isOwner = identity.connectionToClient == conn, isLocalPlayer = conn.identity == identity,
-                position = t.localPosition, rotation = t.localRotation, scale = t.localScale,
+                position = t.position, rotation = t.rotation, scale = t.localScale,
                 payload = identity.Serialize(true)
             };
+        }
+
+        // Remote clients follow the server's poses (the host's own client shares the objects).
+        static void SendTransforms()
+        {
+            var remote = connections.Values.Where(c => c.isReady && c.peer != null).ToArray();
+            if (remote.Length == 0) return;
+            foreach (var identity in spawned.Values.ToArray())
+            {
+                if (!identity || !identity.TransformChanged(out var state)) continue;
+                foreach (var c in remote) c.Send(state);
+            }
         }
 
         static void SendDirtyStates()

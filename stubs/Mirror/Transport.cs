@@ -19,12 +19,15 @@ namespace Mirror
         readonly object sendLock = new object();
         volatile bool closed;
         volatile string error;
+        volatile bool remoteClosed;
 
         internal TcpPeer(TcpClient client) { this.client = client; client.NoDelay = true; stream = client.GetStream(); }
         internal string Address { get { try { return ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString(); } catch (Exception) { return "?"; } } }
         internal bool Closed => closed;
         /// <summary>Why this side dropped the socket (a read/send error, a bad frame), or null for a plain close.</summary>
         internal string Error => error;
+        /// <summary>The other side closed the socket (between frames).</summary>
+        internal bool RemoteClosed => remoteClosed;
 
         internal void StartReading(Action<byte[]> onFrame, Action onClosed)
         {
@@ -33,8 +36,9 @@ namespace Mirror
                 try
                 {
                     var head = new byte[4];
-                    while (!closed && Fill(head))
+                    while (!closed)
                     {
+                        if (!Fill(head)) { remoteClosed = !closed; break; }
                         int length = BitConverter.ToInt32(head, 0);
                         if (length < 2 || length > MaxFrame) { Close($"bad frame length {length}"); break; }
                         var frame = new byte[length];

@@ -263,7 +263,7 @@ namespace RogueGolf.Plugin
             var p = Instance;
             // Filtering applies only to rockets created by TryExplosion; every other hit falls
             // through to the original logic.
-            if (!p || !p.creatingExplosion || itemType != ItemType.RocketLauncher) return true;
+            if (!p || !p.creatingExplosion || itemType != ItemType.Rocket) return true;
             // In recipient-only mode just the source is hit; otherwise everything except the
             // source is hit.
             var allowed = p.explosionRecipientOnly ? __instance == p.explosionSource : __instance != p.explosionSource;

@@ -345,7 +345,7 @@ namespace RogueGolf.Plugin
         }
         static void PlayerVehicleImpact(PlayerMovement knockedOutPlayer, KnockoutType knockoutType)
         {
-            if (knockoutType == KnockoutType.Minecart || knockoutType == KnockoutType.AirCargoTruck) Instance?.QueuePlayerImpact(knockedOutPlayer.PlayerInfo.AsHittable);
+            if (knockoutType == KnockoutType.Vehicle || knockoutType == KnockoutType.Minecart || knockoutType == KnockoutType.AirCargoTruck) Instance?.QueuePlayerImpact(knockedOutPlayer.PlayerInfo.AsHittable);
         }
         void QueuePlayerImpact(Hittable target)
         {

@@ -123,11 +123,11 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                 for(var p=0;p<phaseThresholds.Count;p++)
                 {
                     var index=p;var entry=phaseThresholds[p];
-                    // Each threshold is kept 0.01 inside its neighbours, so the three stay
-                    // strictly increasing within 0..1. For example, with neighbours at 0.30 and
-                    // 0.60 this entry can range over 0.31..0.59. The names array assumes exactly
-                    // three entries.
-                    rows.Add(new() {Name=new[]{"Early-mid starts at progress","Mid-late starts at progress","Late starts at progress"}[p],Value=entry.Value.ToString("0.##")+"%",Previous=()=>{entry.Value=Mathf.Clamp(entry.Value-.01f,index==0?0:phaseThresholds[index-1].Value+.01f,index==2?1:phaseThresholds[index+1].Value-.01f);SaveUiConfig();},Next=()=>{entry.Value=Mathf.Clamp(entry.Value+.01f,index==0?0:phaseThresholds[index-1].Value+.01f,index==2?1:phaseThresholds[index+1].Value-.01f);SaveUiConfig();}});
+                    // Thresholds are percentages stepped by 1 and kept 1 inside their neighbours
+                    // (the fixed 0 start below the first), so the three stay strictly increasing
+                    // within 1..100. For example, with neighbours at 30 and 60 this entry can range
+                    // over 31..59. The names array assumes exactly three entries.
+                    rows.Add(new() {Name=new[]{"Early-mid starts at progress","Mid-late starts at progress","Late starts at progress"}[p],Value=entry.Value.ToString("0.##")+"%",Previous=()=>{entry.Value=Mathf.Clamp(entry.Value-1,index==0?1:phaseThresholds[index-1].Value+1,index==2?100:phaseThresholds[index+1].Value-1);SaveUiConfig();},Next=()=>{entry.Value=Mathf.Clamp(entry.Value+1,index==0?1:phaseThresholds[index-1].Value+1,index==2?100:phaseThresholds[index+1].Value-1);SaveUiConfig();}});
                 }
             }
             else if (View is not null)

@@ -68,8 +68,9 @@ namespace Course.Background
             root.gameObject.AddComponent<BoundsManager>().Setup(new Bounds(new Vector3(0f, 20f, 95f), new Vector3(110f, 80f, 240f)), green);
             BuildWater(root, -5f);
             var settings = MatchSetupRules.HasInstance ? MatchSetupRules.Instance.mobilityItemSpawnerSettings : ItemSpawnerSettings.CreateMobility();
-            ItemSpawner.Create(new Vector3(-6f, .5f, 6f), settings, root);
-            ItemSpawner.Create(new Vector3(6f, .5f, 6f), settings, root);
+            // The range's dispensers stand on the tee at the first two spawn spots, so players waiting there pick items up.
+            ItemSpawner.Create(new Vector3(0f, .5f, 0f), settings, root);
+            ItemSpawner.Create(new Vector3(2.5f, .5f, 0f), settings, root);
         }
 
         static void BuildGround(Transform root, Vector3 origin, Vector3 size)
@@ -108,7 +109,7 @@ namespace Course.Background
             var trigger = new GameObject("Ball Trigger");
             trigger.transform.SetParent(go.transform, false);
             var sphere = trigger.AddComponent<SphereCollider>();
-            sphere.isTrigger = true; sphere.radius = .3f;
+            sphere.isTrigger = true; sphere.radius = .12f;
             trigger.AddComponent<GolfHoleTrigger>().Setup(sphere);
             var green = new GameObject("Green");
             green.transform.SetParent(go.transform, false);

@@ -205,7 +205,8 @@ namespace UnityEngine
         internal override Bounds WorldBounds()
         {
             if (terrainData == null) return new Bounds(transform.position, Vector3.zero);
-            var s = terrainData.size; return new Bounds(transform.position + s * 0.5f, s);
+            // The ground is solid a little under the surface too (contacts reach 2 m below it).
+            var s = terrainData.size; var b = new Bounds(transform.position + s * 0.5f, s); b.min -= Vector3.up * 2f; return b;
         }
         internal bool Surface(Vector3 p, out float height, out Vector3 normal)
         {
