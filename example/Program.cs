@@ -2,6 +2,7 @@
 // or joins one on a loopback port, plays a course with automatic players and presses the keys read from standard input.
 //   dotnet run --project example -- host --config run/host [--port 7777] [--holes 3] [--public] [--wait 5]
 //   dotnet run --project example -- join --config run/client [--port 7777]
+// --vanilla runs the game without the mod.
 // Input lines: a key (1-6, F6-F9, Escape, Q, E, Enter, Left, Right, Up, Down, Tab), "click X Y", "ui", "setup",
 // "console", "cheats", "start", "quit".
 using System;
@@ -23,12 +24,12 @@ static class Program
     {
         string Arg(string name, string fallback) { int i = Array.IndexOf(args, "--" + name); return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback; }
         var mode = args.FirstOrDefault();
-        if (mode != "host" && mode != "join") { Console.Error.WriteLine("usage: host|join --config DIR [--port 7777] [--holes 3] [--public] [--wait 5]"); return 2; }
+        if (mode != "host" && mode != "join") { Console.Error.WriteLine("usage: host|join --config DIR [--port 7777] [--holes 3] [--public] [--wait 5] [--vanilla]"); return 2; }
         var host = mode == "host";
         ushort port = ushort.Parse(Arg("port", "7777")); int holes = int.Parse(Arg("holes", "3")); double wait = double.Parse(Arg("wait", "5"));
         Paths.SetConfigPath(Path.GetFullPath(Arg("config", Path.Combine("run", mode))));
         var game = GameHost.Create(host ? 76561190000000001UL : 76561190000000000UL + (ulong)Environment.ProcessId, host ? "Host" : "Guest" + Environment.ProcessId);
-        if (Chainloader.LoadPlugin(Path.Combine(AppContext.BaseDirectory, "RogueGolf.dll")) == null) { Console.Error.WriteLine("RogueGolf did not load"); return 1; }
+        if (!args.Contains("--vanilla") && Chainloader.LoadPlugin(Path.Combine(AppContext.BaseDirectory, "RogueGolf.dll")) == null) { Console.Error.WriteLine("RogueGolf did not load"); return 1; }
         if (host) game.Host(port, args.Contains("--public") ? LobbyMode.Public : LobbyMode.Private); else game.Join(port);
         var input = new BlockingCollection<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Add(line.Trim()); }) { IsBackground = true }.Start();
