@@ -83,10 +83,10 @@ public class GameHost
     public static MatchState MatchState => CourseManager.MatchState;
     public static int HoleIndex => CourseManager.CurrentHoleCourseIndex;
 
+    static readonly System.Random miss = new System.Random(7);
     // Server: one automatic shot for the player towards the cup: a putt rolled a little past it when a putt can reach,
     // else a lofted shot meant to carry and roll to the cup. Like a player, it misses a little in aim and strength
-    // (up to 8 degrees and 30%). False when the player can't swing now.
-    static readonly System.Random miss = new System.Random(7);
+    // (up to 10 degrees and 35%). False when the player can't swing now.
     public static bool AutoSwing(PlayerInfo player)
     {
         if (!NetworkServer.active || player == null || MatchState != MatchState.Ongoing) return false;
@@ -97,7 +97,7 @@ public class GameHost
         var to = hole.transform.position - ball.transform.position; to.y = 0;
         float distance = to.magnitude;
         var flat = distance > 1e-3f ? to / distance : player.transform.forward;
-        flat = Quaternion.AngleAxis(Spread(8f), Vector3.up) * flat; float strength = 1f + Spread(.3f);
+        flat = Quaternion.AngleAxis(Spread(10f), Vector3.up) * flat; float strength = 1f + Spread(.35f);
         var hittable = ball.AsEntity.AsHittable;
         float maxPower = 1f + GameManager.GolfSettings.MaxSwingOvercharge, damping = Mathf.Max(.02f, ball.RollingDamping), g = Mathf.Max(1f, -ball.AppliedGravity.y);
         // On the ground the ball travels about its speed / damping (the spin it picks up while skidding keeps it rolling).
@@ -109,7 +109,7 @@ public class GameHost
         {
             // Lofted ~22 degrees: carry v^2 sin(2a)/g plus the roll of the landing speed, aimed a little short.
             const float loft = .4f; float cos = 1f / Mathf.Sqrt(1f + loft * loft), sin = loft * cos;
-            float a = 2f * sin * cos / g, b = cos / damping, c = -.9f * distance * strength;
+            float a = 2f * sin * cos / g, b = cos / damping, c = -.85f * distance * strength;
             float speed = (-b + Mathf.Sqrt(b * b - 4f * a * c)) / (2f * a);
             direction = (flat + Vector3.up * loft).normalized;
             power = PowerFor(hittable, false, SwingType.Normal, speed);

@@ -97,12 +97,12 @@ namespace Mirror
             => reader =>
             {
                 var conn = connection;
-                if (requireAuthentication && (conn == null || !conn.isAuthenticated)) { Debug.LogWarning($"Disconnecting: {typeof(T).Name} before authentication."); conn?.Disconnect(); return; }
+                if (requireAuthentication && (conn == null || !conn.isAuthenticated)) { Debug.LogWarning($"Disconnecting from the server: {typeof(T).Name} before authentication."); conn?.Disconnect(); return; }
                 T message;
                 try { message = reader.Read<T>(); }
-                catch (Exception e) { Debug.LogError($"Disconnecting: cannot read {typeof(T).Name}: {e.Message}"); conn?.Disconnect(); return; }
+                catch (Exception e) { Debug.LogWarning($"Disconnecting from the server: cannot read {typeof(T).Name}: {NetworkMessages.Reason(e)}"); conn?.Disconnect(); return; }
                 try { handler(message); }
-                catch (Exception e) { Debug.LogError($"Disconnecting after an exception in the {typeof(T).Name} handler: {e}"); conn?.Disconnect(); }
+                catch (Exception e) { Debug.LogWarning($"Disconnecting from the server after an exception in the {typeof(T).Name} handler: {NetworkMessages.Reason(e)}"); conn?.Disconnect(); }
             };
 
         public static void Send<T>(T message, int channelId = Channels.Reliable) where T : struct, NetworkMessage
@@ -197,10 +197,10 @@ namespace Mirror
         {
             var reader = new NetworkReader(frame);
             ushort id;
-            try { id = reader.ReadUShort(); } catch (Exception) { Debug.LogWarning("Disconnecting: frame without a message id."); connection.Disconnect(); return; }
+            try { id = reader.ReadUShort(); } catch (Exception) { Debug.LogWarning("Disconnecting from the server: frame without a message id."); connection.Disconnect(); return; }
             connection.lastMessageTime = NetworkTime.time;
             if (handlers.TryGetValue(id, out var handler)) handler(reader);
-            else { Debug.LogWarning($"Unknown message id: {id}. Disconnecting."); connection.Disconnect(); }
+            else { Debug.LogWarning($"Disconnecting from the server: unknown message id {id}."); connection.Disconnect(); }
         }
 
         // ---- spawned objects ----

@@ -40,6 +40,13 @@ namespace Mirror
             return id;
         }
 
+        // One line for a log: the exception, its message and where it was thrown.
+        internal static string Reason(Exception e)
+        {
+            var at = e.StackTrace?.Split('\n')[0].Trim();
+            return $"{e.GetType().Name}: {e.Message}" + (string.IsNullOrEmpty(at) ? "" : " (" + at + ")");
+        }
+
         /// <summary>The frame of a message: ushort id, then the message through Writer&lt;T&gt;.</summary>
         internal static byte[] Pack<T>(T message) where T : struct, NetworkMessage
         {

@@ -63,9 +63,9 @@ namespace Mirror
                 if (requireAuthentication && !conn.isAuthenticated) { Debug.LogWarning($"Disconnecting {conn}: {typeof(T).Name} before authentication."); conn.Disconnect(); return; }
                 T message;
                 try { message = reader.Read<T>(); }
-                catch (Exception e) { Debug.LogError($"Disconnecting {conn}: cannot read {typeof(T).Name}: {e.Message}"); conn.Disconnect(); return; }
+                catch (Exception e) { Debug.LogWarning($"Disconnecting {conn}: cannot read {typeof(T).Name}: {NetworkMessages.Reason(e)}"); conn.Disconnect(); return; }
                 try { handler(conn, message); }
-                catch (Exception e) { Debug.LogError($"Disconnecting {conn} after an exception in the {typeof(T).Name} handler: {e}"); conn.Disconnect(); }
+                catch (Exception e) { Debug.LogWarning($"Disconnecting {conn} after an exception in the {typeof(T).Name} handler: {NetworkMessages.Reason(e)}"); conn.Disconnect(); }
             };
 
         public static void SendToAll<T>(T message, int channelId = Channels.Reliable, bool sendToReadyOnly = false) where T : struct, NetworkMessage
@@ -170,7 +170,7 @@ namespace Mirror
             try { id = reader.ReadUShort(); } catch (Exception) { Debug.LogWarning($"Disconnecting {conn}: frame without a message id."); conn.Disconnect(); return; }
             conn.lastMessageTime = Now;
             if (handlers.TryGetValue(id, out var handler)) handler(conn, reader);
-            else { Debug.LogWarning($"Unknown message id: {id} from {conn}. Disconnecting."); conn.Disconnect(); }
+            else { Debug.LogWarning($"Disconnecting {conn}: unknown message id {id}."); conn.Disconnect(); }
         }
 
         // ---- readiness, players and spawned objects ----

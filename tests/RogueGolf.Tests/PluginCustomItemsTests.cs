@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
@@ -172,37 +170,30 @@ public class PluginCustomItemsTests
         Assert.DoesNotContain(Harmony.GetAllPatchedMethods(), m => Harmony.GetPatchInfo(m).Owners.Any(o => o.EndsWith(".customitems")));
     }
 
-    // A second process joins the host as the example's client does; the host steps in real time.
+    // A second process joins the host as the example's client does.
     [Fact]
     public void AJoinedClientGetsTheStateAndSendsItsUseToTheHost()
     {
         using var host = Range();
-        var items = Items(host); var output = new List<string>();
-        var example = Path.Combine(AppContext.BaseDirectory, "../../../../../example/bin/Debug/net10.0");
-        foreach (var dll in new[] { "RogueGolf.dll", "RogueGolf.Core.dll" })
-            Assert.True(File.ReadAllBytes(Path.Combine(example, dll)).SequenceEqual(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, dll))), "the example's build is older than the tests': build the solution");
-        var client = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(example, "RogueGolf.Example.dll"), "join", "--config", Path.Combine(host.ConfigDir, "client"), "--port", NetworkServer.listenPort.ToString() }, RedirectStandardInput = true, RedirectStandardOutput = true });
-        client.OutputDataReceived += (_, e) => { lock (output) output.Add(e.Data); }; client.BeginOutputReadLine();
-        bool Real(Func<bool> done, double seconds) { var clock = Stopwatch.StartNew(); while (!done() && clock.Elapsed.TotalSeconds < seconds) { EngineLoop.Step(1 / 60f); System.Threading.Thread.Sleep(15); } return done(); }
-        bool Printed(string text) { lock (output) return output.Any(l => l != null && l.Contains(text)); }
-        try
-        {
-            var hellos = Traverse.Create(items).Field<Dictionary<int, double>>("lastHello").Value;
-            Assert.True(Real(() => hellos.Count == 1 && Printed("[CUSTOM] Master gameplay ON (host authority)"), 30));
-            var guest = GameHost.Players.Single(p => !p.isLocalPlayer);
-            guest.Movement.Teleport(new Vector3(-20, 0, 14), Quaternion.identity, true); Real(() => false, .3);
-            for (int i = 0; i < guest.Inventory.slots.Count; i++) guest.Inventory.slots[i] = default;
-            var gravity = items.Registry.Get("gravity_swapper");
-            guest.Inventory.ServerTryAddItem(gravity.Type, gravity.Uses); guest.Inventory.TrySelectItemSlot(0, false);
-            long revision = Traverse.Create(items).Field<long>("revision").Value;
-            Real(() => false, 1);
-            Assert.InRange(Traverse.Create(items).Field<long>("revision").Value - revision, 7, 14);
-            client.StandardInput.WriteLine("click 960 540"); client.StandardInput.Flush();
-            Assert.True(Real(() => host.Log.Any(l => l == "[CUSTOM] Activated gravity_swapper owner=" + guest.netId), 10));
-            Assert.True(Real(() => Printed("[CUSTOM] GRAVITY SHIFT incoming") && Printed("[CUSTOM] GRAVITY: " + items.Gravity.Effective.ToString("F2") + "x"), 10));
-            Assert.True(Use(host, "green_protector"));
-            Assert.True(Real(() => Printed("[CUSTOM] Green Protector collision active"), 10));
-        }
-        finally { client.StandardInput.WriteLine("quit"); if (!client.WaitForExit(5000)) client.Kill(); }
+        var items = Items(host);
+        using var client = host.Join();
+        var hellos = Traverse.Create(items).Field<Dictionary<int, double>>("lastHello").Value;
+        Assert.True(host.RunReal(() => hellos.Count == 1 && client.Printed("[CUSTOM] Master gameplay ON (host authority)"), 30));
+        var guest = GameHost.Players.Single(p => !p.isLocalPlayer);
+        guest.Movement.Teleport(new Vector3(-20, 0, 14), Quaternion.identity, true); host.RunReal(() => false, .3);
+        for (int i = 0; i < guest.Inventory.slots.Count; i++) guest.Inventory.slots[i] = default;
+        var gravity = items.Registry.Get("gravity_swapper");
+        guest.Inventory.ServerTryAddItem(gravity.Type, gravity.Uses); guest.Inventory.TrySelectItemSlot(0, false);
+        long revision = Traverse.Create(items).Field<long>("revision").Value;
+        host.RunReal(() => false, 1);
+        Assert.InRange(Traverse.Create(items).Field<long>("revision").Value - revision, 7, 14);
+        client.Send("click 960 540");
+        Assert.True(host.RunReal(() => host.Log.Contains("[CUSTOM] Activated gravity_swapper owner=" + guest.netId), 10));
+        Assert.True(host.RunReal(() => client.Printed("[CUSTOM] GRAVITY SHIFT incoming") && client.Printed("[CUSTOM] GRAVITY: " + items.Gravity.Effective.ToString("F2") + "x"), 10));
+        Assert.True(Use(host, "green_protector"));
+        Assert.True(host.RunReal(() => client.Printed("[CUSTOM] Green Protector collision active"), 10));
+        guest.Movement.Teleport(Me.transform.position + Vector3.forward * 2.5f, Quaternion.identity, true); host.RunReal(() => false, .3);
+        Assert.True(Use(host, "capture_ball"));
+        Assert.True(host.RunReal(() => client.Printed("[CUSTOM] Captured player suspended id=" + guest.netId), 10));
     }
 }

@@ -91,6 +91,18 @@ public class PluginVoteTests
     }
 
     [Fact]
+    public void SnapshotsStayValidWhenARoundWithTwoPicksFollowsABossRound()
+    {
+        using var host = new PluginHost(config: "[Progression]\nBossInterval = 2\n");
+        host.Game.StartCourse(5);
+        Assert.True(host.RunUntil(() => host.Field<RoundSelectionState>("roundSelections").RoundOrdinal == 3 && host.Plugin.Run.State == RunState.Voting, 400));
+        Assert.Equal(2, host.Field<RoundSelectionState>("roundSelections").PickCount);
+        host.Run(1);
+        Assert.DoesNotContain(host.Log, l => l.Contains("Rejected malformed"));
+        Assert.Equal(RunState.Voting, Traverse(host).Property<RunSnapshot>("View").Value.State);
+    }
+
+    [Fact]
     public void ShortCoursesGetExtraPicksPerRound()
     {
         using var host = AtFirstVote();

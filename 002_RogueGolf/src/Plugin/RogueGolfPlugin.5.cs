@@ -100,6 +100,8 @@ namespace RogueGolf.Plugin
         private static void CourseHoleStarted()
         {
             var p = Instance; if (p == null || !p.Run.HoleStarted(CourseManager.CurrentHoleCourseIndex)) return;
+            // No selection is in progress once a hole is played, so a boss round ends with its hole.
+            p.bossSelection = false;
             if (p.modifiers != null) { p.ApplyEffects(p.Run.RunId, p.gravityBaseline, p.modifiers.Values); p.StartHoleEffects(p.Run.HoleIndex); }
             p.Publish();
         }

@@ -75,7 +75,6 @@ namespace Course.Background
 
         static void BuildGround(Transform root, Vector3 origin, Vector3 size)
         {
-            // NEEDS-ENGINE: a ball resting on a flat TerrainCollider barely rolls (3 m/s gives 0.01 m; on a BoxCollider 0.5 m): the sweep seems to block moves along the surface.
             var data = new TerrainData { heightmapResolution = 33, size = size };
             var go = Terrain.CreateTerrainGameObject(data);
             go.name = "Terrain";

@@ -121,8 +121,10 @@ namespace Steamworks.Data
         void Update(Action<State> change, bool create = false, bool deleteWhenEmpty = false)
         {
             var path = FileOf(Id);
-            using var guard = Lock(path);
             if (!create && !File.Exists(path)) return; // a lobby that is gone takes no changes, as with Steam
+            using var guard = Lock(path);
+            if (guard == null) return;
+            if (!create && !File.Exists(path)) { try { File.Delete(path + ".lock"); } catch (IOException) { } return; } // it went while we waited
             var state = create ? new State() : Read();
             change(state);
             RememberNames(state);
@@ -143,6 +145,7 @@ namespace Steamworks.Data
             for (int attempt = 0; ; attempt++)
             {
                 try { return new FileStream(path + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (DirectoryNotFoundException) { return null; }
                 catch (IOException) when (attempt < 1000) { Thread.Sleep(2); }
                 catch (UnauthorizedAccessException) when (attempt < 1000) { Thread.Sleep(2); }
             }

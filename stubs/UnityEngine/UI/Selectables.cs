@@ -68,6 +68,7 @@ namespace UnityEngine.UI
         public float normalizedValue { get => Mathf.Approximately(min, max) ? 0 : Mathf.InverseLerp(min, max, v); set => this.value = Mathf.Lerp(min, max, value); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
         // A copy keeps no listeners added at run time (the engine copies only saved ones, which the stand-in has none of).
+        internal override void OnCloned() { base.OnCloned(); onValueChanged = new SliderEvent(); }
         void Set(float input, bool notify)
         {
             float c = Mathf.Clamp(input, Math.Min(min, max), Math.Max(min, max)); if (wholeNumbers) c = Mathf.Round(c);
