@@ -242,12 +242,12 @@ namespace RogueGolf.Plugin
         {
             var p = Instance;
             // Uses the stored death position when one exists, otherwise the current position.
-            if (p && Mirror.NetworkServer.active && p.HasRule(Mechanic.DeathExplosion)) p.TryExplosion(p.deathPositions.TryGetValue(eliminatedPlayer, out var position) ? position : eliminatedPlayer.transform.position, null, false);
+            if (p && Mirror.NetworkServer.active && p.HasRule(Mechanic.DeathExplosion | Mechanic.NuclearGolf)) p.TryExplosion(p.deathPositions.TryGetValue(eliminatedPlayer, out var position) ? position : eliminatedPlayer.transform.position, null, false);
         }
         private static void BallImpact(GolfBall __instance, Collision collision)
         {
             var p = Instance;
-            if (!p || !Mirror.NetworkServer.active || !p.HasRule(Mechanic.ExplosiveCollisions) || collision.relativeVelocity.magnitude < p.modifierSettings.ImpactThreshold) return;
+            if (!p || !Mirror.NetworkServer.active || !p.HasRule(Mechanic.ExplosiveCollisions | Mechanic.NuclearGolf) || collision.relativeVelocity.magnitude < p.modifierSettings.ImpactThreshold) return;
             // Hits on players do not trigger impact explosions.
             if (collision.collider.GetComponentInParent<PlayerInfo>()) return;
             for (var i = 0; i < collision.contactCount; i++)

@@ -299,19 +299,19 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         if (hitContext.GolfSwing && __instance.AsEntity.IsGolfBall) return;
         // Only hits with a known attacker take the incoming-knockback factor; environmental or
         // attacker-less knockback uses 1.
-        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Incoming] : 1f;
-        // With friendly_fire_sale active, hits on non-player targets recompose the incoming factor
-        // from every other active effect, so that modifier's own contribution is left out for
-        // those targets.
-        if (plugin.HasModifier("friendly_fire_sale") && hitContext.Attacker != null && !__instance.AsEntity.IsPlayer)
+        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Incoming] : 1f; var outgoing = plugin.effects[Parameter.Outgoing];
+        // With friendly_fire_sale active, hits other than a player's on a player recompose the
+        // outgoing factor from every other active effect, so that modifier's own contribution
+        // boosts only player versus player knockback.
+        if (plugin.HasModifier("friendly_fire_sale") && (hitContext.Attacker == null || !__instance.AsEntity.IsPlayer))
         {
             var registry = plugin.modifiers?.Registry ?? ModifierRegistry.Create(plugin.modifierSettings!);
-            factor = registry.Compose(plugin.CurrentEffects
-                .Where(e => e.Id != "friendly_fire_sale"))[Parameter.Incoming];
+            outgoing = registry.Compose(plugin.CurrentEffects
+                .Where(e => e.Id != "friendly_fire_sale"))[Parameter.Outgoing];
         }
         // The combined multiplier is clamped to 0.1–6, so stacked modifiers can never cancel
         // knockback entirely or scale it beyond six times the native vector.
-        __result *= Mathf.Clamp(factor * plugin.effects[Parameter.Outgoing], 0.1f, 6f);
+        __result *= Mathf.Clamp(factor * outgoing, 0.1f, 6f);
     }
 
     private static void ScaleProtection(MatchSetupRules.Rule rule, ref float __result)
