@@ -10,7 +10,7 @@ namespace RogueGolf.Tests;
 // Modifier families 1-5 applied through the lab on a solo host: the stand-in game's numbers change and return when the run ends.
 public class PluginEffectsTests
 {
-    // A one-hole course: the modifier is applied in the playing hole, and the run ends with that hole.
+    // A one-hole course by default: the modifier is applied in the playing hole, and the run ends with that hole.
     static void With(Action<PluginHost, GolfBall> body, int holes = 1)
     {
         using var host = new PluginHost(config: "[Diagnostics]\nLabCommands = true\n");
@@ -26,7 +26,7 @@ public class PluginEffectsTests
         Assert.Equal("OK " + request, File.ReadAllText(result));
     }
     static void EndRun(PluginHost host) => Assert.True(host.RunUntil(() => host.Plugin.Run.State is RunState.RunComplete or RunState.Inactive));
-    static float BallGravity(PluginHost host, GolfBall ball) { host.Run(.1f); return ball.AppliedGravity.y; }
+    static float BallGravity(PluginHost host, GolfBall ball) { host.Run(.1f); return (GameHost.LocalPlayer.AsGolfer.OwnBall ?? ball).AppliedGravity.y; }
 
     [Fact]
     public void GlobalAndBallOnlyGravity()
@@ -129,4 +129,34 @@ public class PluginEffectsTests
             Assert.Equal((onPlayer, onBall, immunity), (Hit(player.AsHittable), Hit(ball.AsEntity.AsHittable), MatchSetupRules.GetValue(MatchSetupRules.Rule.KnockbackImmunity)));
         });
     }
+
+    // Two players: won cards reach the joined client through the snapshot, and rank factors split the shot power.
+    [Fact]
+    public void AJoinedClientAppliesWonCardsFromTheSnapshotAndRankFactorsSplitShotPower()
+    {
+        var only = string.Join("", ModifierRegistry.Create(new ModifierSettings(1.2f, 2f, .5f, .6f, 1.5f, null)).Definitions
+            .Select(d => d.Id + " = " + (d.Id is "low_gravity" or "leader_tax" or "last_place_insurance" ? "true\n" : "false\n")));
+        using var host = new PluginHost(config: "[Modifiers.Enabled]\n" + only);
+        using var client = host.Join();
+        Assert.True(host.RunReal(() => host.Log.Contains("[NET] Admission verified connection=1"), 30));
+        host.Game.StartCourse(2);
+        float Speed(PlayerInfo p) => p.AsGolfer.OwnBall.AsEntity.AsHittable.GetSwingHitSpeed(false, SwingType.Normal, 1);
+        Assert.True(host.RunReal(() => GameHost.LocalPlayer?.AsGolfer.OwnBall != null, 30));
+        float native = Speed(GameHost.LocalPlayer);
+        var vote = host.Field<VoteCoordinator>("voting");
+        foreach (var id in new[] { "low_gravity", "leader_tax" })
+        {
+            Assert.True(host.RunReal(() => vote?.Vote is { Winner: "" } v && v.Eligible.Length == 2 && v.Options.Any(o => o.Id == id), 40));
+            int key = vote.Vote.Options.ToList().FindIndex(o => o.Id == id);
+            client.Send((key + 1).ToString()); host.Press(UnityEngine.InputSystem.Key.Digit1 + key);
+            Assert.True(host.RunReal(() => vote.Vote.Winner == id, 10));
+        }
+        Assert.True(host.RunReal(() => host.Plugin.Run.State == RunState.PlayingHole && client.Printed("[MODIFIER] Effective shot=1 gravity=0.6"), 40));
+        Assert.Equal(-9.81f * .6f, Physics.gravity.y, 3);
+        Assert.True(host.RunReal(() => GameHost.Players.Count(p => p.AsGolfer.OwnBall != null) == 2, 10));
+        Assert.Equal(new[] { native * .8f, native }, GameHost.Players.Select(Speed).OrderBy(v => v), new FloatEq());
+        Assert.True(host.RunReal(() => host.Plugin.Run.State is RunState.RunComplete or RunState.Inactive && client.Printed("[MODIFIER] Restored channels; gravity=(0.0000, -9.8100, 0.0000)"), 40));
+        Assert.True(GameHost.Players.All(p => Speed(p) == native));
+    }
+    sealed class FloatEq : System.Collections.Generic.IEqualityComparer<float> { public bool Equals(float a, float b) => Math.Abs(a - b) < 1e-3; public int GetHashCode(float v) => 0; }
 }

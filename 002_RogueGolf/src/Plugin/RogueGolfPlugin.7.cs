@@ -300,10 +300,10 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // Only hits with a known attacker take the incoming-knockback factor; environmental or
         // attacker-less knockback uses 1.
         var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Incoming] : 1f; var outgoing = plugin.effects[Parameter.Outgoing];
-        // With friendly_fire_sale active, hits other than a player's on a player recompose the
-        // outgoing factor from every other active effect, so that modifier's own contribution
-        // boosts only player versus player knockback.
-        if (plugin.HasModifier("friendly_fire_sale") && (hitContext.Attacker == null || !__instance.AsEntity.IsPlayer))
+        // With friendly_fire_sale active, hits on non-player targets recompose the outgoing factor
+        // from every other active effect, so that modifier's own contribution is left out for
+        // those targets.
+        if (plugin.HasModifier("friendly_fire_sale") && hitContext.Attacker != null && !__instance.AsEntity.IsPlayer)
         {
             var registry = plugin.modifiers?.Registry ?? ModifierRegistry.Create(plugin.modifierSettings!);
             outgoing = registry.Compose(plugin.CurrentEffects
