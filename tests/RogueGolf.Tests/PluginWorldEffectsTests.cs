@@ -110,6 +110,7 @@ public class PluginWorldEffectsTests
             var seen = new System.Collections.Generic.HashSet<GolfCartMovement>();
             int Spawned(float seconds) { seen.Clear(); host.RunUntil(() => { seen.UnionWith(UnityEngine.Object.FindObjectsByType<GolfCartMovement>(FindObjectsSortMode.None)); return false; }, seconds); return seen.Count; }
             float Fall() { var cart = GolfCartMovement.Create(new Vector3(0, 40, 0), Quaternion.identity, false); host.Run(.2f); var v = cart.GetComponent<Rigidbody>().linearVelocity.y; UnityEngine.Object.Destroy(cart.gameObject); return v; }
+            Lab(host, "clear"); // drops what the first hole's vote added
             var (cars, fall) = (Spawned(12), Fall());
             Lab(host, "apply golf_kart_warfare");
             Assert.True(Spawned(12) >= cars + 3, $"{cars}"); Assert.Equal(6f, spawner.SpawnDelay);
