@@ -24,14 +24,10 @@ namespace Mirror
         public static ConnectState connectState { get; private set; }
         public static bool active => connectState == ConnectState.Connecting || connectState == ConnectState.Connected;
         public static bool isConnected => connectState == ConnectState.Connected;
-        public static bool isConnecting => connectState == ConnectState.Connecting;
-        /// <summary>True for the host's own in-process client.</summary>
-        public static bool activeHost => connection is LocalConnectionToServer;
         public static bool ready { get; internal set; }
         public static NetworkConnectionToServer connection { get; private set; }
         public static NetworkIdentity localPlayer { get; internal set; }
         public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
-        public static string serverIp => connection?.address ?? "";
 
         public static Action OnConnectedEvent;
         public static Action OnDisconnectedEvent;
@@ -135,8 +131,6 @@ namespace Mirror
             prefabs[identity.assetId] = prefab;
         }
         public static void RegisterSpawnHandler(uint assetId, SpawnHandlerDelegate spawnHandler, UnSpawnDelegate unspawnHandler) => spawnHandlers[assetId] = (spawnHandler, unspawnHandler);
-        public static void UnregisterSpawnHandler(uint assetId) => spawnHandlers.Remove(assetId);
-        public static void ClearSpawners() { prefabs.Clear(); spawnHandlers.Clear(); }
 
         /// <summary>Closes the connection; the disconnect is handled on the next network update.</summary>
         public static void Disconnect()

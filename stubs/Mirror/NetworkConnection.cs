@@ -9,7 +9,6 @@ namespace Mirror
         protected NetworkConnection(int connectionId) { this.connectionId = connectionId; }
         public readonly int connectionId;
         public bool isAuthenticated;
-        public object authenticationData;
         public bool isReady;
         public double lastMessageTime;
         /// <summary>The player object of this connection, once added.</summary>

@@ -15,10 +15,7 @@ namespace Mirror
         public bool isClient { get; internal set; }
         public bool isLocalPlayer => NetworkClient.localPlayer == this;
         public bool isOwned { get; internal set; }
-        public bool isServerOnly => isServer && !isClient;
-        public bool isClientOnly => isClient && !isServer;
         public NetworkConnectionToClient connectionToClient { get; internal set; }
-        public NetworkConnection connectionToServer => isClient ? NetworkClient.connection : null;
         public NetworkBehaviour[] NetworkBehaviours => GetComponentsInChildren<NetworkBehaviour>(true);
 
         internal bool IsDirty { get { foreach (var b in NetworkBehaviours) if (b.dirty) return true; return false; } }
@@ -104,13 +101,9 @@ namespace Mirror
         public NetworkIdentity netIdentity => identity ? identity : identity = GetComponentInParent<NetworkIdentity>(true);
         public uint netId => netIdentity ? netIdentity.netId : 0;
         public bool isServer => netIdentity && netIdentity.isServer;
-        public bool isClient => netIdentity && netIdentity.isClient;
         public bool isLocalPlayer => netIdentity && netIdentity.isLocalPlayer;
         public bool isOwned => netIdentity && netIdentity.isOwned;
-        public bool isServerOnly => isServer && !isClient;
-        public bool isClientOnly => isClient && !isServer;
         public NetworkConnectionToClient connectionToClient => netIdentity ? netIdentity.connectionToClient : null;
-        public NetworkConnection connectionToServer => netIdentity ? netIdentity.connectionToServer : null;
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }

@@ -21,8 +21,6 @@ namespace Mirror
         public GameObject playerPrefab;
         public bool autoCreatePlayer = true;
         public NetworkManagerMode mode { get; private set; }
-        public bool isNetworkActive => NetworkServer.active || NetworkClient.active;
-        public int numPlayers => NetworkServer.connections.Values.Count(c => c.identity != null);
 
         public virtual void Awake()
         {
@@ -41,13 +39,6 @@ namespace Mirror
         }
 
         // ---- starting ----
-
-        public void StartServer()
-        {
-            if (NetworkServer.active) { Debug.LogWarning("Server already started."); return; }
-            mode = NetworkManagerMode.ServerOnly;
-            try { SetupServer(); } catch { mode = NetworkManagerMode.Offline; throw; }
-        }
 
         /// <summary>Connects to networkAddress (loopback only) at Port.</summary>
         public void StartClient()

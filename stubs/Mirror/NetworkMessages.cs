@@ -10,7 +10,6 @@ namespace Mirror
     public static class Channels
     {
         public const int Reliable = 0;
-        public const int Unreliable = 1;
     }
 
     /// <summary>Message ids: a stable 16-bit hash of the message type's full name, the same in every process.</summary>

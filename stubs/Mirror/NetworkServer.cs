@@ -74,7 +74,6 @@ namespace Mirror
             var frame = NetworkMessages.Pack(message);
             foreach (var c in connections.Values.ToArray()) if (!sendToReadyOnly || c.isReady) c.SendFrame(frame);
         }
-        public static void SendToReady<T>(T message, int channelId = Channels.Reliable) where T : struct, NetworkMessage => SendToAll(message, channelId, true);
 
         public static void DisconnectAll()
         {

@@ -27,10 +27,7 @@ namespace Mirror
     {
         byte[] buffer = new byte[256];
         public int Position;
-        public int Capacity => buffer.Length;
-        public void Reset() => Position = 0;
         public byte[] ToArray() { var a = new byte[Position]; Buffer.BlockCopy(buffer, 0, a, 0, Position); return a; }
-        public ArraySegment<byte> ToArraySegment() => new ArraySegment<byte>(buffer, 0, Position);
 
         void Ensure(int more)
         {
@@ -88,7 +85,6 @@ namespace Mirror
         public NetworkReader(ArraySegment<byte> segment) { SetBuffer(segment); }
         public void SetBuffer(ArraySegment<byte> segment) { buffer = segment.Array; Position = segment.Offset; end = segment.Offset + segment.Count; }
         public int Remaining => end - Position;
-        public int Capacity => end;
 
         void Need(int count) { if (count < 0 || Position + count > end) throw new EndOfStreamException($"ReadBlittable: not enough data in buffer to read {count} bytes: {Remaining} left"); }
         T Raw<T>() where T : struct
@@ -120,7 +116,6 @@ namespace Mirror
             Position += count;
             return bytes;
         }
-        public ArraySegment<byte> ReadBytesSegment(int count) { Need(count); var s = new ArraySegment<byte>(buffer, Position, count); Position += count; return s; }
         public byte[] ReadBytesAndSize() { uint n = ReadUInt(); return n == 0 ? null : ReadBytes(checked((int)(n - 1))); }
         public string ReadString() { var b = ReadBytesAndSize(); return b == null ? null : Encoding.UTF8.GetString(b); }
         public Vector2 ReadVector2() => new Vector2(ReadFloat(), ReadFloat());

@@ -15,9 +15,6 @@ namespace BepInEx.Bootstrap
 
         /// <summary>Loaded plug-ins by GUID.</summary>
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
-        public static List<BaseUnityPlugin> Plugins => PluginInfos.Values.Select(i => i.Instance).Where(p => p != null).ToList();
-        /// <summary>The object every plug-in component lives on (kept across scene loads).</summary>
-        public static GameObject ManagerObject => manager;
 
         /// <summary>
         /// Stand-in only: loads the dll, finds its [BepInPlugin] class, adds it to the manager object (so its Awake runs) and

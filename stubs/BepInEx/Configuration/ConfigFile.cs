@@ -20,8 +20,6 @@ namespace BepInEx.Configuration
         readonly List<ConfigEntryBase> order = new List<ConfigEntryBase>();
         readonly BepInPlugin ownerMetadata;
         bool reloading;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath ?? throw new ArgumentNullException(nameof(configPath)));
@@ -62,12 +60,6 @@ namespace BepInEx.Configuration
                 if (SaveOnConfigSet) Save();
                 return entry;
             }
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) => TryGetEntry(new ConfigDefinition(section, key), out entry);
-        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
-        {
-            lock (ioLock) { entry = entries.TryGetValue(configDefinition, out var e) ? e as ConfigEntry<T> : null; return entry != null; }
         }
 
         /// <summary>Reads the file again: bound keys take the file's values, unknown keys become orphaned entries. Throws when the file is missing.</summary>
@@ -136,7 +128,6 @@ namespace BepInEx.Configuration
         }
 
         public ConfigEntryBase this[ConfigDefinition key] { get { lock (ioLock) return entries[key]; } set => throw new InvalidOperationException("Directly setting a config entry is not supported; use Bind."); }
-        public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
         public ICollection<ConfigDefinition> Keys { get { lock (ioLock) return order.Select(e => e.Definition).ToArray(); } }
         public ICollection<ConfigEntryBase> Values { get { lock (ioLock) return order.ToArray(); } }
         public int Count { get { lock (ioLock) return entries.Count; } }

@@ -33,9 +33,6 @@ namespace BepInEx.Configuration
             return Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
         }
 
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
-        public static string ConvertToString<T>(T value) => ConvertToString(value, typeof(T));
-
         static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t").Replace("\"", "\\\"");
         static string Unescape(string s)
         {

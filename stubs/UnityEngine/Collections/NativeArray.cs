@@ -14,11 +14,7 @@ namespace Unity.Collections
         public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) { items = new T[length]; }
         public NativeArray(T[] array, Allocator allocator) { items = (T[])array.Clone(); }
         public int Length => items?.Length ?? 0;
-        public bool IsCreated => items != null;
         public T this[int index] { get => items[index]; set => items[index] = value; }
-        public T[] ToArray() => (T[])items.Clone();
-        public void CopyFrom(T[] array) => Array.Copy(array, items, Length);
-        public void CopyTo(T[] array) => Array.Copy(items, array, Length);
         public void Dispose() { items = null; }
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(items ?? Array.Empty<T>())).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

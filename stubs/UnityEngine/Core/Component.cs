@@ -11,26 +11,14 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string tag) => go.tag == tag;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => go.GetComponents(results);
-        public Component[] GetComponents(Type type) => go.GetComponents(type);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
-        public void GetComponentsInChildren<T>(List<T> results) => go.GetComponentsInChildren(results);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => go.GetComponentInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
 
         internal virtual void RefreshActive() { }
         internal virtual void OnDestroying(bool wasActive) { }
@@ -54,7 +42,6 @@ namespace UnityEngine
     {
         internal bool awoken, enabledState, started;
         internal List<Coroutine> coroutines;
-        public bool useGUILayout { get; set; } = true;
 
         internal override void OnCloned() { awoken = enabledState = started = false; coroutines = null; }
         internal override void RefreshActive()
@@ -91,17 +78,7 @@ namespace UnityEngine
             c.MoveNext();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(this, null));
-        public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines?.Remove(routine); } }
-        public void StopCoroutine(IEnumerator routine) { if (coroutines == null) return; foreach (var c in coroutines.ToArray()) if (c.routine == routine) StopCoroutine(c); }
         public void StopAllCoroutines() { if (coroutines == null) return; foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
-
-        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.Invokes.Add(new EngineLoop.PendingInvoke { target = this, method = methodName, at = Time.time + time, repeat = repeatRate });
-        public void CancelInvoke() => EngineLoop.Invokes.RemoveAll(i => i.target == this);
-        public void CancelInvoke(string methodName) => EngineLoop.Invokes.RemoveAll(i => i.target == this && i.method == methodName);
-        public bool IsInvoking(string methodName) => EngineLoop.Invokes.Exists(i => i.target == this && i.method == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -115,14 +92,6 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float until; public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> p; public WaitUntil(Func<bool> predicate) { p = predicate; } public override bool keepWaiting => !p(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> p; public WaitWhile(Func<bool> predicate) { p = predicate; } public override bool keepWaiting => p(); }
 
     // A running coroutine: the loop advances it once per frame after Update (or at end of frame / fixed step when it waits for those).
     public sealed class Coroutine : YieldInstruction

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
 
     [Serializable]
     public struct Scene : IEquatable<Scene>
@@ -17,18 +16,11 @@ namespace UnityEngine.SceneManagement
         internal SceneManager.SceneData Data => SceneManager.Get(h);
         public int handle => h;
         public string name { get => Data?.name; set { if (Data != null) Data.name = value; } }
-        public string path => Data?.path;
-        public int buildIndex => Data?.buildIndex ?? -1;
-        public bool isLoaded => Data?.loaded ?? false;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects()
         {
             var self = this;
             return EngineLoop.GameObjects.Where(g => Object.Alive(g) && g.transform.parent == null && g.scene == self).ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.h == b.h;
         public static bool operator !=(Scene a, Scene b) => a.h != b.h;
         public bool Equals(Scene o) => h == o.h;
@@ -69,34 +61,10 @@ namespace UnityEngine.SceneManagement
         internal static SceneData Get(int handle) => handle == -1 ? dontDestroy : scenes.FirstOrDefault(s => s.handle == handle);
         internal static Scene DontDestroyScene => new Scene(-1);
 
-        public static int sceneCount => scenes.Count;
-        public static int loadedSceneCount => scenes.Count(s => s.loaded);
-        public static int sceneCountInBuildSettings => BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(active?.handle ?? 0);
-        public static bool SetActiveScene(Scene scene)
-        {
-            var d = Get(scene.handle); if (d == null || d == dontDestroy) return false;
-            var old = GetActiveScene(); active = d; activeSceneChanged?.Invoke(old, scene); return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(scenes[index].handle);
-        public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int index) => new Scene(scenes.FirstOrDefault(s => s.buildIndex == index)?.handle ?? 0);
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent != null) throw new ArgumentException("Only root GameObjects can be moved to a scene.");
-            go.dontDestroyOnLoad = scene.handle == -1; if (scene.handle != -1) go.sceneField = scene;
-            foreach (var t in go.GetComponentsInChildren<Transform>(true)) if (scene.handle != -1) t.gameObject.sceneField = scene;
-        }
-        public static Scene CreateScene(string sceneName)
-        {
-            var d = new SceneData { handle = nextHandle++, name = sceneName, buildIndex = -1 };
-            scenes.Add(d); return new Scene(d.handle);
-        }
 
         // Loads at once: a Single load destroys every object not kept by DontDestroyOnLoad, then raises the events.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(BuildScenes[sceneBuildIndex], mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
@@ -115,21 +83,6 @@ namespace UnityEngine.SceneManagement
             if (active == s) active = null;
             sceneUnloaded?.Invoke(scene);
         }
-        // Async loads complete at the start of the next EngineLoop.Step.
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var op = new AsyncOperation();
-            pending.Add(() => { LoadScene(sceneName, mode); op.Complete(); });
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(BuildScenes[sceneBuildIndex], mode);
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new AsyncOperation();
-            pending.Add(() => { var d = Get(scene.handle); if (d != null && d != dontDestroy) Unload(d); if (active == null && scenes.Count > 0) active = scenes[0]; op.Complete(); });
-            return op;
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         internal static void ProcessPending()
         {
             var run = pending.ToArray(); pending.Clear();
@@ -140,13 +93,4 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
-    }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
             EngineLoop.SendOptional(so, "OnEnable", null);
             return so;
         }
-        public static ScriptableObject CreateInstance(string className) => CreateInstance(Type.GetType(className, true));
         internal override void DestroyNow() { if (destroyed) return; EngineLoop.SendOptional(this, "OnDisable", null); EngineLoop.SendOptional(this, "OnDestroy", null); destroyed = true; EngineLoop.Assets.Remove(this); }
     }
 }

@@ -11,25 +11,13 @@ namespace UnityEngine
         public static float time => inFixed ? (float)fixedNow : (float)now;
         public static double timeAsDouble => inFixed ? fixedNow : now;
         public static float deltaTime => inFixed ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime => inFixed ? fixedStepTime : unscaledDelta;
-        public static float smoothDeltaTime => frameDelta;
         public static float unscaledTime => (float)unscaledNow;
         public static double unscaledTimeAsDouble => unscaledNow;
-        public static float fixedTime => (float)fixedNow;
-        public static double fixedTimeAsDouble => fixedNow;
-        public static float fixedUnscaledTime => (float)fixedUnscaledNow;
-        public static float fixedUnscaledDeltaTime => fixedStepTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static float realtimeSinceStartup => (float)realNow;
         public static double realtimeSinceStartupAsDouble => realNow;
-        public static float timeSinceLevelLoad => (float)(now - levelLoadTime);
         public static int frameCount { get; internal set; }
-        public static int renderedFrameCount => frameCount;
-        public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get; set; }
-        public static bool inFixedTimeStep => inFixed;
         public static float timeScale { get => scale; set => scale = value < 0 ? 0 : value; }
 
         internal static void Reset()

@@ -10,9 +10,7 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl
     {
         public string name { get; internal set; }
-        public string path => "/" + device?.name + "/" + name;
         public InputDevice device { get; internal set; }
-        public string displayName => name;
         public abstract object ReadValueAsObject();
         internal virtual void EndFrame() { }
     }
@@ -27,20 +25,10 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputControl> controls = new List<InputControl>();
         public bool added { get; internal set; }
         public int deviceId { get; internal set; }
-        public bool enabled { get; set; } = true;
-        public DateTime lastUpdateTime { get; internal set; }
-        public IReadOnlyList<InputControl> allControls => controls;
         public override object ReadValueAsObject() => null;
         protected T Add<T>(T c, string controlName) where T : InputControl { c.name = controlName; c.device = this; controls.Add(c); return c; }
         internal override void EndFrame() { foreach (var c in controls) c.EndFrame(); }
         public InputControl this[string controlName] => controls.FirstOrDefault(c => string.Equals(c.name, controlName, StringComparison.OrdinalIgnoreCase));
-        public virtual void MakeCurrent() { }
-        /// <summary>Stand-in only: presses a button of this device for the next frame (released the frame after).</summary>
-        public void Press(Controls.ButtonControl button) => button.Press(true);
-        /// <summary>Stand-in only: holds a button down until Release.</summary>
-        public void Hold(Controls.ButtonControl button) => button.Press(false);
-        /// <summary>Stand-in only: releases a held button.</summary>
-        public void Release(Controls.ButtonControl button) => button.Release();
     }
 
     public partial class Keyboard : InputDevice
@@ -58,17 +46,9 @@ namespace UnityEngine.InputSystem
         static string KeyName(Key k) { var n = k.ToString(); if (n.StartsWith("Digit")) return n.Substring(5); return char.ToLowerInvariant(n[0]) + n.Substring(1); }
         public KeyControl this[Key key] => key == Key.None ? throw new ArgumentOutOfRangeException(nameof(key)) : keys[(int)key];
         public ButtonControl anyKey { get; }
-        public ButtonControl shiftKey => Either(leftShiftKey, rightShiftKey);
-        public ButtonControl ctrlKey => Either(leftCtrlKey, rightCtrlKey);
-        public ButtonControl altKey => Either(leftAltKey, rightAltKey);
-        static ButtonControl Either(ButtonControl a, ButtonControl b) => a.isPressed || a.wasPressedThisFrame || a.wasReleasedThisFrame ? a : b;
         internal IEnumerable<KeyControl> AllKeys => keys.Where(k => k != null);
         /// <summary>Stand-in only: the key is pressed this frame and released the next.</summary>
         public void Press(Key key) => this[key].Press(true);
-        /// <summary>Stand-in only: holds a key down until Release(key).</summary>
-        public void Hold(Key key) => this[key].Press(false);
-        /// <summary>Stand-in only: releases a held key.</summary>
-        public void Release(Key key) => this[key].Release();
         sealed class AnyKeyControl : ButtonControl
         {
             readonly Keyboard kb; public AnyKeyControl(Keyboard kb) { this.kb = kb; }
@@ -105,18 +85,12 @@ namespace UnityEngine.InputSystem
         public void Click(Vector2 screenPosition) { MoveTo(screenPosition); leftButton.Press(true); press.Press(true); }
         /// <summary>Stand-in only: moves the pointer; delta holds the move for this frame.</summary>
         public void MoveTo(Vector2 screenPosition) { delta.Set(screenPosition - position.ReadValue(), true); position.Set(screenPosition, false); }
-        /// <summary>Stand-in only: scrolls for one frame.</summary>
-        public void Scroll(Vector2 amount) => scroll.Set(amount, true);
-        public void WarpCursorPosition(Vector2 p) => position.Set(p, false);
     }
 
     public class Gamepad : InputDevice
     {
         public static Gamepad current => InputSystem.Current<Gamepad>();
-        public static IReadOnlyList<Gamepad> all => InputSystem.devices.OfType<Gamepad>().ToList();
         public ButtonControl buttonSouth { get; } public ButtonControl buttonEast { get; } public ButtonControl buttonWest { get; } public ButtonControl buttonNorth { get; }
-        public ButtonControl aButton => buttonSouth; public ButtonControl bButton => buttonEast; public ButtonControl xButton => buttonWest; public ButtonControl yButton => buttonNorth;
-        public ButtonControl crossButton => buttonSouth; public ButtonControl circleButton => buttonEast; public ButtonControl squareButton => buttonWest; public ButtonControl triangleButton => buttonNorth;
         public ButtonControl startButton { get; } public ButtonControl selectButton { get; }
         public ButtonControl leftShoulder { get; } public ButtonControl rightShoulder { get; }
         public ButtonControl leftTrigger { get; } public ButtonControl rightTrigger { get; }
@@ -153,14 +127,11 @@ namespace UnityEngine.InputSystem
         }
         public static IReadOnlyList<InputDevice> devices { get { EnsureDefaults(); return list; } }
         internal static T Current<T>() where T : InputDevice { EnsureDefaults(); return list.OfType<T>().LastOrDefault(); }
-        public static T AddDevice<T>(string name = null) where T : InputDevice, new() { var d = new T(); if (name != null) d.name = name; AddDevice(d); return d; }
         public static void AddDevice(InputDevice device)
         {
             EnsureDefaults(); if (list.Contains(device)) return;
             device.added = true; device.deviceId = nextId++; list.Add(device); onDeviceChange?.Invoke(device, InputDeviceChange.Added);
         }
-        public static void RemoveDevice(InputDevice device) { if (list.Remove(device)) { device.added = false; onDeviceChange?.Invoke(device, InputDeviceChange.Removed); } }
-        public static InputDevice GetDevice(string nameOrLayout) => devices.FirstOrDefault(d => d.name == nameOrLayout);
         public static void Update() { }
         // Called by EngineLoop at the start and the end of every frame.
         internal static void BeginFrame() { if (defaults) InputAction.Poll(); }
@@ -181,20 +152,18 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl<float>
     {
         bool down, pressedNow, releasedNow, auto;
-        public float pressPoint { get; set; } = 0.5f;
         public virtual bool isPressed => down;
         public virtual bool wasPressedThisFrame => pressedNow;
         public virtual bool wasReleasedThisFrame => releasedNow;
         public override float ReadValue() => isPressed ? 1f : 0f;
         internal void Press(bool oneFrame) { if (!down) pressedNow = true; down = true; auto = oneFrame; }
-        internal void Release() { if (down) releasedNow = true; down = false; auto = false; }
         internal override void EndFrame()
         {
             pressedNow = releasedNow = false;
             if (auto) { auto = false; down = false; releasedNow = true; }
         }
     }
-    public class KeyControl : ButtonControl { public Key keyCode { get; internal set; } public int scanCode => (int)keyCode; }
+    public class KeyControl : ButtonControl { public Key keyCode { get; internal set; } }
     public class Vector2Control : InputControl<Vector2>
     {
         Vector2 value; bool oneFrame;
@@ -206,8 +175,6 @@ namespace UnityEngine.InputSystem.Controls
     }
     public class StickControl : Vector2Control
     {
-        /// <summary>Stand-in only: sets the stick until changed.</summary>
-        public void SetValue(Vector2 v) => Set(v, false);
     }
     public class AxisControl : InputControl<float>
     {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Rect, Bounds, Ray, Plane, RectInt): plain replacement so RogueGolf runs without the engine; nothing is rendered.
+// Stand-in for the Unity engine (Rect, Bounds, Ray): plain replacement so RogueGolf runs without the engine; nothing is rendered.
 using System;
 using System.Globalization;
 
@@ -10,8 +10,6 @@ namespace UnityEngine
         float mx, my, mw, mh;
         public Rect(float x, float y, float width, float height) { mx = x; my = y; mw = width; mh = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-        public static Rect zero => new Rect(0, 0, 0, 0);
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         public float x { get => mx; set => mx = value; }
         public float y { get => my; set => my = value; }
         public float width { get => mw; set => mw = value; }
@@ -19,28 +17,17 @@ namespace UnityEngine
         public Vector2 position { get => new Vector2(mx, my); set { mx = value.x; my = value.y; } }
         public Vector2 size { get => new Vector2(mw, mh); set { mw = value.x; mh = value.y; } }
         public Vector2 center { get => new Vector2(mx + mw / 2f, my + mh / 2f); set { mx = value.x - mw / 2f; my = value.y - mh / 2f; } }
-        public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
         public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
         public float xMin { get => Math.Min(mx, mx + mw); set { float old = xMax; mx = value; mw = old - mx; } }
         public float yMin { get => Math.Min(my, my + mh); set { float old = yMax; my = value; mh = old - my; } }
         public float xMax { get => Math.Max(mx, mx + mw); set => mw = value - mx; }
         public float yMax { get => Math.Max(my, my + mh); set => mh = value - my; }
-        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains((Vector2)p);
-        public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
         public static bool operator ==(Rect a, Rect b) => a.mx == b.mx && a.my == b.my && a.mw == b.mw && a.mh == b.mh;
         public static bool operator !=(Rect a, Rect b) => !(a == b);
         public bool Equals(Rect o) => this == o;
         public override bool Equals(object o) => o is Rect r && this == r;
         public override int GetHashCode() => mx.GetHashCode() ^ (mw.GetHashCode() << 2) ^ (my.GetHashCode() >> 2) ^ (mh.GetHashCode() >> 1);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", mx, my, mw, mh);
-    }
-
-    [Serializable]
-    public struct RectInt
-    {
-        public int x, y, width, height;
-        public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     }
 
     [Serializable]
@@ -57,12 +44,9 @@ namespace UnityEngine
         public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
         public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public void Expand(float amount) => e += Vector3.one * (amount * 0.5f);
-        public void Expand(Vector3 amount) => e += amount * 0.5f;
-        public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
         public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
         public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         // Slab test; distance is 0 when the origin is inside.
         public bool IntersectRay(Ray ray, out float distance)
         {
@@ -92,25 +76,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
         public Vector3 origin { get => o; set => o = value; }
         public Vector3 direction { get => d; set => d = value.normalized; }
-        public Vector3 GetPoint(float distance) => o + d * distance;
         public override string ToString() => $"Origin: {o}, Dir: {d}";
-    }
-
-    public struct Plane
-    {
-        Vector3 n; float dist;
-        public Plane(Vector3 inNormal, Vector3 inPoint) { n = inNormal.normalized; dist = -Vector3.Dot(n, inPoint); }
-        public Plane(Vector3 inNormal, float d) { n = inNormal.normalized; dist = d; }
-        public Vector3 normal { get => n; set => n = value; }
-        public float distance { get => dist; set => dist = value; }
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(n, p) + dist;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
-        public Vector3 ClosestPointOnPlane(Vector3 p) => p - n * GetDistanceToPoint(p);
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vdot = Vector3.Dot(ray.direction, n), ndot = -Vector3.Dot(ray.origin, n) - dist;
-            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
-            enter = ndot / vdot; return enter > 0f;
-        }
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine.Localization.Tables
     {
         public string Key { get; internal set; }
         public string Value { get; set; }
-        public string LocalizedValue => Value;
-        public string GetLocalizedString() => Value;
     }
     public class StringTable : ScriptableObject
     {
@@ -22,8 +20,6 @@ namespace UnityEngine.Localization.Tables
             e.Value = localized; return e;
         }
         public StringTableEntry GetEntry(string key) => entries.TryGetValue(key, out var e) ? e : null;
-        public bool RemoveEntry(string key) => entries.Remove(key);
-        public int Count => entries.Count;
     }
 }
 
@@ -56,8 +52,6 @@ namespace UnityEngine.Localization
         /// <summary>Stand-in only: the text this string resolves to (no string tables in the stand-in).</summary>
         public string Value { get; set; }
         public string GetLocalizedString() => Value ?? (TableReference != null && TableEntryReference != null ? Settings.LocalizationSettings.StringDatabase.GetLocalizedString(TableReference, TableEntryReference) : TableEntryReference ?? "");
-        public event Action<string> StringChanged;
-        public void RefreshString() => StringChanged?.Invoke(GetLocalizedString());
     }
 }
 
@@ -71,6 +65,5 @@ namespace UnityEngine.Localization.Components
         public UnityEventString OnUpdateString { get; set; } = new UnityEventString();
         void OnEnable() => RefreshString();
         public void RefreshString() => OnUpdateString.Invoke(StringReference.GetLocalizedString());
-        public void SetEntry(string entryName) { StringReference.TableEntryReference = entryName; RefreshString(); }
     }
 }

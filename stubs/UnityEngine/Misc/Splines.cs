@@ -21,20 +21,9 @@ namespace UnityEngine.Splines
     {
         readonly List<BezierKnot> knots = new List<BezierKnot>();
         public Spline() { }
-        public Spline(IEnumerable<float3> points, bool closed = false) { foreach (var p in points) knots.Add(new BezierKnot(p)); Closed = closed; }
         public bool Closed { get; set; }
-        public int Count => knots.Count;
-        public IEnumerable<BezierKnot> Knots => knots;
-        public BezierKnot this[int index] { get => knots[index]; set => knots[index] = value; }
         public void Add(BezierKnot knot) => knots.Add(knot);
         public void Add(float3 position) => knots.Add(new BezierKnot(position));
-        public void Clear() => knots.Clear();
-        public float GetLength()
-        {
-            float l = 0; for (int i = 1; i < knots.Count; i++) l += Vector3.Distance(knots[i - 1].Position, knots[i].Position);
-            if (Closed && knots.Count > 1) l += Vector3.Distance(knots[knots.Count - 1].Position, knots[0].Position);
-            return l;
-        }
         // t in 0..1 is spread evenly over the segments (including the closing one when Closed).
         internal float3 Evaluate(float t)
         {
@@ -55,16 +44,11 @@ namespace UnityEngine.Splines
         internal override void OnCloned() { }
         public IReadOnlyList<Spline> Splines { get => splines; set { splines.Clear(); splines.AddRange(value); } }
         public Spline Spline { get => splines.FirstOrDefault(); set { if (splines.Count == 0) splines.Add(value); else splines[0] = value; } }
-        public Spline AddSpline() { var s = new Spline(); splines.Add(s); return s; }
-        public void AddSpline(Spline s) => splines.Add(s);
-        public float3 EvaluatePosition(float t) => transform.TransformPoint(SplineUtility.EvaluatePosition(Spline, t));
-        public float3 EvaluatePosition(int splineIndex, float t) => transform.TransformPoint(SplineUtility.EvaluatePosition(splines[splineIndex], t));
     }
 
     public static class SplineUtility
     {
         // Local-space position on the spline.
         public static float3 EvaluatePosition(Spline spline, float t) => spline.Evaluate(t);
-        public static float CalculateLength(Spline spline, Matrix4x4 transform) => spline.GetLength();
     }
 }

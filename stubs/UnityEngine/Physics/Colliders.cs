@@ -11,10 +11,7 @@ namespace UnityEngine
         public bool enabled { get => enabledField; set => enabledField = value; }
         public bool isTrigger { get; set; }
         public bool hasModifiableContacts { get; set; }
-        public bool providesContacts { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicsMaterial sharedMaterial { get; set; }
-        public PhysicsMaterial material { get => sharedMaterial ??= new PhysicsMaterial(name + " (Instance)"); set => sharedMaterial = value; }
         public Rigidbody attachedRigidbody => go == null ? null : go.GetComponentInParent<Rigidbody>(true);
         public Bounds bounds => WorldBounds();
         internal bool Active => Alive(this) && enabledField && go.activeInHierarchy;
@@ -46,9 +43,6 @@ namespace UnityEngine
                 }
             return false;
         }
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Cast(ray.origin, ray.direction, 0, maxDistance, out hitInfo);
-        public Vector3 ClosestPoint(Vector3 position) => Contact(position, float.MaxValue / 4, out var p, out _, out _) ? p : position;
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         internal float ScaleMax { get { var s = transform.lossyScale; return Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
     }
 
@@ -145,7 +139,6 @@ namespace UnityEngine
     {
         Mesh mesh; Vector3[] world; int[] tris; Matrix4x4 cachedMatrix; int cachedVersion = -1; Bounds cachedBounds;
         public Mesh sharedMesh { get => mesh; set { mesh = value; cachedVersion = -1; } }
-        public bool convex { get; set; }
         internal override void OnCloned() { base.OnCloned(); cachedVersion = -1; world = null; }
         void Refresh()
         {

@@ -6,8 +6,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum PhysicsMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     [Flags]
     public enum RigidbodyConstraints
     {
@@ -45,26 +43,16 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector3 barycentricCoordinate { get; set; }
         public int triangleIndex { get; internal set; }
-        public Vector2 textureCoord => Vector2.zero;
         public Collider collider => hitCollider;
-        public int colliderInstanceID => hitCollider != null ? hitCollider.GetInstanceID() : 0;
         public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
-        public ArticulationBody articulationBody => null;
-        public Transform transform => rigidbody != null ? rigidbody.transform : hitCollider != null ? hitCollider.transform : null;
     }
-    public sealed class ArticulationBody : Behaviour { }
 
     public struct ContactPoint
     {
         internal Vector3 p, n; internal Collider self, other; internal float sep; internal Vector3 imp;
         public Vector3 point => p;
         public Vector3 normal => n;
-        public Vector3 impulse => imp;
-        public Collider thisCollider => self;
-        public Collider otherCollider => other;
-        public float separation => sep;
     }
 
     public class Collision
@@ -73,23 +61,13 @@ namespace UnityEngine
         internal ContactPoint[] contactList = Array.Empty<ContactPoint>();
         internal Vector3 relVel, imp;
         public Collider collider => otherCollider;
-        public Rigidbody rigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
-        public ArticulationBody articulationBody => null;
-        public Component body => rigidbody;
-        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : otherCollider?.gameObject;
-        public Transform transform => gameObject?.transform;
         public Vector3 relativeVelocity => relVel;
-        public Vector3 impulse => imp;
         public int contactCount => contactList.Length;
-        public ContactPoint[] contacts => (ContactPoint[])contactList.Clone();
         public ContactPoint GetContact(int index) => contactList[index];
-        public int GetContacts(ContactPoint[] contacts) { int n = Math.Min(contacts.Length, contactList.Length); Array.Copy(contactList, contacts, n); return n; }
     }
 
     public struct PhysicsScene
     {
-        public bool IsValid() => true;
-        public void Simulate(float step) => PhysicsWorld.Simulate(step);
     }
 
     // Contact modification: a value that refers to shared contact data, so changes made through a copy stick (as in the engine).
@@ -103,25 +81,13 @@ namespace UnityEngine
         internal ModifiableContactPair(Data d) { data = d; }
         public int colliderInstanceID => data.a.GetInstanceID();
         public int otherColliderInstanceID => data.b.GetInstanceID();
-        public int bodyInstanceID => data.a.attachedRigidbody != null ? data.a.attachedRigidbody.GetInstanceID() : 0;
-        public int otherBodyInstanceID => data.b.attachedRigidbody != null ? data.b.attachedRigidbody.GetInstanceID() : 0;
         public Vector3 position => data.a.transform.position;
-        public Vector3 otherPosition => data.b.transform.position;
-        public Quaternion rotation => data.a.transform.rotation;
-        public Quaternion otherRotation => data.b.transform.rotation;
         public int contactCount => data.points.Length;
-        public Vector3 GetPoint(int i) => data.points[i];
-        public void SetPoint(int i, Vector3 v) => data.points[i] = v;
-        public Vector3 GetNormal(int i) => data.normals[i];
-        public void SetNormal(int i, Vector3 v) => data.normals[i] = v;
-        public float GetSeparation(int i) => data.separations[i];
-        public void SetSeparation(int i, float v) => data.separations[i] = v;
         public float GetBounciness(int i) => data.bounce[i];
         public void SetBounciness(int i, float v) => data.bounce[i] = v;
         public float GetStaticFriction(int i) => data.staticFriction[i];
         public void SetStaticFriction(int i, float v) => data.staticFriction[i] = v;
         public float GetDynamicFriction(int i) => data.dynamicFriction[i];
         public void SetDynamicFriction(int i, float v) => data.dynamicFriction[i] = v;
-        public void IgnoreContact(int i) => data.ignored[i] = true;
     }
 }

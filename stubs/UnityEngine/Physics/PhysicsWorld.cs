@@ -25,7 +25,6 @@ namespace UnityEngine
             triggers.RemoveWhere(k => k.Item1 == c || k.Item2 == c);
         }
         static (int, int) Key(Collider a, Collider b) { int x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? (x, y) : (y, x); }
-        internal static void IgnorePair(Collider a, Collider b, bool ignore) { if (ignore) ignoredPairs.Add(Key(a, b)); else ignoredPairs.Remove(Key(a, b)); }
         internal static bool Ignored(Collider a, Collider b) => ignoredPairs.Contains(Key(a, b)) || layerIgnore[a.gameObject.layer & 31, b.gameObject.layer & 31];
 
         internal static void AutoStep(float dt) { if (Physics.simulationMode == SimulationMode.FixedUpdate) Simulate(dt); }
@@ -110,19 +109,6 @@ namespace UnityEngine
         {
             foreach (var c in Collider.All.ToArray())
                 if (Passes(c, mask, q) && centres.Any(p => c.Contact(p, radius, out _, out _, out _))) yield return c;
-        }
-        internal static bool SweepBody(Rigidbody body, Vector3 dir, float maxDistance, QueryTriggerInteraction q, out RaycastHit best)
-        {
-            best = default; best.distance = float.MaxValue; bool found = false;
-            var own = Collider.All.Where(c => c.Active && c.attachedRigidbody == body).ToList();
-            foreach (var col in own.Where(c => !c.isTrigger))
-                foreach (var (c, r) in Spheres(col))
-                    foreach (var other in Collider.All.ToArray())
-                    {
-                        if (own.Contains(other) || !Passes(other, Physics.AllLayers, q)) continue;
-                        if (other.Cast(c, dir, r, maxDistance, out var h) && h.distance < best.distance) { best = h; found = true; }
-                    }
-            return found;
         }
 
         // ---------- simulation ----------

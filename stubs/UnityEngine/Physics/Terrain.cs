@@ -13,24 +13,9 @@ namespace UnityEngine
         public TerrainData() { EngineLoop.Assets.Add(this); }
         static bool[,] Solid(int n) { var h = new bool[n, n]; for (int i = 0; i < n; i++) for (int j = 0; j < n; j++) h[i, j] = true; return h; }
         public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
-        public Vector3 heightmapScale => new Vector3(size.x / (res - 1), size.y, size.z / (res - 1));
         // Setting the resolution resets heights and sizes the hole map to resolution - 1, as the engine does.
         public int heightmapResolution { get => res; set { res = Math.Max(2, value); heights = new float[res, res]; holesRes = res - 1; holes = Solid(holesRes); } }
         public int holesResolution => holesRes;
-        public int heightmapWidth => res;
-        public int heightmapHeight => res;
-        public Bounds bounds => new Bounds(size * 0.5f, size);
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var r = new float[height, width];
-            for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = heights[yBase + y, xBase + x];
-            return r;
-        }
-        public void SetHeights(int xBase, int yBase, float[,] values)
-        {
-            for (int y = 0; y < values.GetLength(0); y++) for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = Mathf.Clamp01(values[y, x]);
-        }
-        public float GetHeight(int x, int y) => heights[Mathf.Clamp(y, 0, res - 1), Mathf.Clamp(x, 0, res - 1)] * size.y;
         // u, v in 0..1 over the terrain; bilinear over the height samples.
         public float GetInterpolatedHeight(float u, float v)
         {
@@ -45,7 +30,6 @@ namespace UnityEngine
             float hx = GetInterpolatedHeight(u + du, v) - GetInterpolatedHeight(u - du, v), hz = GetInterpolatedHeight(u, v + dv) - GetInterpolatedHeight(u, v - dv);
             return new Vector3(-hx / (2 * du * size.x), 1, -hz / (2 * dv * size.z)).normalized;
         }
-        public float GetSteepness(float u, float v) => Vector3.Angle(GetInterpolatedNormal(u, v), Vector3.up);
         // Hole map: [z, x]; false is a hole, true keeps the surface.
         public bool[,] GetHoles(int xBase, int yBase, int width, int height)
         {
@@ -57,8 +41,6 @@ namespace UnityEngine
         {
             for (int y = 0; y < values.GetLength(0); y++) for (int x = 0; x < values.GetLength(1); x++) holes[yBase + y, xBase + x] = values[y, x];
         }
-        public void SetHolesDelayLOD(int xBase, int yBase, bool[,] values) => SetHoles(xBase, yBase, values);
-        public void SyncTexture(string textureName) { }
         internal bool IsHoleAt(float u, float v)
         {
             int x = Mathf.Clamp((int)(u * holesRes), 0, holesRes - 1), z = Mathf.Clamp((int)(v * holesRes), 0, holesRes - 1);
@@ -70,21 +52,9 @@ namespace UnityEngine
     {
         static readonly List<Terrain> live = new List<Terrain>();
         public static Terrain[] activeTerrains => live.Where(t => Alive(t) && t.isActiveAndEnabled).ToArray();
-        public static Terrain activeTerrain => activeTerrains.FirstOrDefault();
         public TerrainData terrainData { get; set; }
-        public Material materialTemplate { get; set; }
-        public bool drawHeightmap { get; set; } = true;
-        public bool drawTreesAndFoliage { get; set; } = true;
         internal override void RefreshActive() { if (!live.Contains(this)) live.Add(this); }
         internal override void OnDestroying(bool wasActive) => live.Remove(this);
-        public float SampleHeight(Vector3 worldPosition)
-        {
-            if (terrainData == null) return 0;
-            var o = transform.position; var s = terrainData.size;
-            return terrainData.GetInterpolatedHeight((worldPosition.x - o.x) / s.x, (worldPosition.z - o.z) / s.z);
-        }
-        public Vector3 GetPosition() => transform.position;
-        public void Flush() { }
         public static GameObject CreateTerrainGameObject(TerrainData assignTerrain)
         {
             var go = new GameObject("Terrain");

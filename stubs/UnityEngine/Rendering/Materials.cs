@@ -8,10 +8,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum CullMode { Off, Front, Back }
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 4, CustomProvided = 8 }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
 }
 
 namespace UnityEngine
@@ -34,8 +31,6 @@ namespace UnityEngine
             if (!ids.TryGetValue(name, out int id)) { id = ids.Count + 1; ids[name] = id; names[id] = name; }
             return id;
         }
-        internal static string NameOf(int id) => names.TryGetValue(id, out var n) ? n : "#" + id;
-        public bool isSupported => true;
         public int renderQueue => (int)Rendering.RenderQueue.Geometry;
     }
 
@@ -59,58 +54,23 @@ namespace UnityEngine
         public Shader shader { get; set; }
         // Properties a material "has": the common ones plus any set on it (no shader source to read in the stand-in).
         public bool HasProperty(string nameId) => props.ContainsKey(nameId);
-        public bool HasProperty(int nameId) => HasProperty(Shader.NameOf(nameId));
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get; set; }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public int renderQueue { get => queue >= 0 ? queue : shader?.renderQueue ?? 2000; set => queue = value; }
-        public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); foreach (var k in value ?? Array.Empty<string>()) keywords.Add(k); } }
-        public bool enableInstancing { get; set; }
-        public int passCount => 1;
         public void SetColor(string n, Color c) => props[n] = c;
-        public void SetColor(int id, Color c) => SetColor(Shader.NameOf(id), c);
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : default;
-        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetFloat(string n, float f) => props[n] = f;
-        public void SetFloat(int id, float f) => SetFloat(Shader.NameOf(id), f);
-        public float GetFloat(string n) => props.TryGetValue(n, out var v) ? Convert.ToSingle(v) : 0f;
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
         public void SetInt(string n, int i) => props[n] = (float)i;
-        public void SetInt(int id, int i) => SetInt(Shader.NameOf(id), i);
-        public int GetInt(string n) => (int)GetFloat(n);
-        public void SetInteger(string n, int i) => SetInt(n, i);
-        public void SetVector(string n, Vector4 v) => props[n] = v;
-        public Vector4 GetVector(string n) => props.TryGetValue(n, out var v) && v is Vector4 x ? x : default;
         public void SetTexture(string n, Texture t) => props[n] = t;
-        public void SetTexture(int id, Texture t) => SetTexture(Shader.NameOf(id), t);
         public Texture GetTexture(string n) => props.TryGetValue(n, out var v) ? v as Texture : null;
-        public Texture GetTexture(int id) => GetTexture(Shader.NameOf(id));
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         public void SetOverrideTag(string tag, string val) => tags[tag] = val;
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "") => tags.TryGetValue(tag, out var v) ? v : defaultValue;
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.props) props[kv.Key] = kv.Value; }
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
-        public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
         public void SetColor(int id, Color c) => values[id] = c;
-        public void SetColor(string n, Color c) => SetColor(Shader.PropertyToID(n), c);
-        public Color GetColor(int id) => values.TryGetValue(id, out var v) && v is Color c ? c : default;
-        public Color GetColor(string n) => GetColor(Shader.PropertyToID(n));
-        public void SetFloat(int id, float f) => values[id] = f;
-        public void SetFloat(string n, float f) => SetFloat(Shader.PropertyToID(n), f);
-        public float GetFloat(int id) => values.TryGetValue(id, out var v) && v is float f ? f : 0f;
-        public float GetFloat(string n) => GetFloat(Shader.PropertyToID(n));
-        public void SetVector(int id, Vector4 v) => values[id] = v;
-        public void SetVector(string n, Vector4 v) => SetVector(Shader.PropertyToID(n), v);
-        public void SetTexture(int id, Texture t) => values[id] = t;
-        public void SetTexture(string n, Texture t) => SetTexture(Shader.PropertyToID(n), t);
         internal void CopyFrom(MaterialPropertyBlock o) { values.Clear(); foreach (var kv in o.values) values[kv.Key] = kv.Value; }
     }
 }

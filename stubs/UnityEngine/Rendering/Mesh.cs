@@ -5,8 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-    namespace Rendering { public enum IndexFormat { UInt16, UInt32 } }
+    namespace Rendering { }
 
     public struct CombineInstance
     {
@@ -27,17 +26,12 @@ namespace UnityEngine
         internal override void OnCloned() { subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList(); verts = (Vector3[])verts.Clone(); }
         void Changed() => version++;
 
-        public Rendering.IndexFormat indexFormat { get; set; }
-        public bool isReadable => true;
         public Bounds bounds { get; set; }
         public int vertexCount => verts.Length;
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); Changed(); } }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); }
-        public Vector4[] tangents { get => (Vector4[])tangs.Clone(); set => tangs = (Vector4[])(value ?? Array.Empty<Vector4>()).Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
-        public Vector2[] uv2 { get => (Vector2[])uv2s.Clone(); set => uv2s = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
         public Color[] colors { get => (Color[])cols.Clone(); set => cols = (Color[])(value ?? Array.Empty<Color>()).Clone(); }
-        public Color32[] colors32 { get => cols.Select(c => (Color32)c).ToArray(); set => cols = (value ?? Array.Empty<Color32>()).Select(c => (Color)c).ToArray(); }
         public int[] triangles
         {
             get => subMeshes.SelectMany(s => s).ToArray();
@@ -53,9 +47,6 @@ namespace UnityEngine
             if (indices.Length % 3 != 0) throw new ArgumentException("Mesh.triangles: the number of indices must be a multiple of 3.");
             foreach (var i in indices) if (i < 0 || i >= verts.Length) throw new ArgumentException("Mesh.triangles: some indices reference out of bounds vertices.");
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
-        public void SetTriangles(int[] tris, int submesh) => SetTriangles(tris, submesh, true);
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds)
         {
             Check(tris); if (submesh >= subMeshes.Count) subMeshCount = submesh + 1;
@@ -63,20 +54,9 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh, true);
-        public void SetTriangles(List<int> tris, int submesh, bool calculateBounds) => SetTriangles(tris.ToArray(), submesh, calculateBounds);
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetTriangles(indices, submesh);
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void SetVertices(Vector3[] v) => vertices = v;
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(verts); }
         public void SetNormals(List<Vector3> n) => normals = n.ToArray();
-        public void SetNormals(Vector3[] n) => normals = n;
-        public void GetNormals(List<Vector3> n) { n.Clear(); n.AddRange(norms); }
         public void SetColors(List<Color> c) => colors = c.ToArray();
-        public void SetColors(Color[] c) => colors = c;
-        public void SetColors(List<Color32> c) => colors32 = c.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else if (channel == 1) uv2 = u.ToArray(); }
-        public void SetUVs(int channel, Vector2[] u) { if (channel == 0) uv = u; else if (channel == 1) uv2 = u; }
-        public void SetTangents(List<Vector4> t) => tangents = t.ToArray();
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
@@ -101,12 +81,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             norms = n;
         }
-        public void RecalculateTangents() { tangs = new Vector4[verts.Length]; for (int i = 0; i < tangs.Length; i++) tangs[i] = new Vector4(1, 0, 0, 1); }
-        public void Optimize() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             var v = new List<Vector3>(); var n = new List<Vector3>(); var uvl = new List<Vector2>(); var c = new List<Color>(); var subs = new List<int[]>();

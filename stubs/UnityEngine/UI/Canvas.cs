@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Canvas, CanvasScaler, GraphicRaycaster, CanvasGroup): plain replacement so RogueGolf runs without the engine; nothing is rendered.
+// Stand-in for the Unity engine (Canvas, CanvasScaler, GraphicRaycaster): plain replacement so RogueGolf runs without the engine; nothing is rendered.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -15,41 +14,10 @@ namespace UnityEngine
         float factor = 1f;
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public int targetDisplay { get; set; }
-        public Camera worldCamera { get; set; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         // The root canvas takes its factor from a CanvasScaler on the same object when there is one.
         public float scaleFactor { get => go?.GetComponent<UI.CanvasScaler>() is UI.CanvasScaler s && s.enabled ? s.Factor : factor; set => factor = value; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas { get { Canvas c = this; for (var t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() is Canvas p) c = p; return c; } }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public static void ForceUpdateCanvases() => UI.Graphic.UpdateCanvases();
         internal static void RaiseWillRender() => willRenderCanvases?.Invoke();
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        public bool cull { get; set; }
-        public int absoluteDepth => 0;
-        float a = 1f; Color c = Color.white;
-        public void SetAlpha(float alpha) => a = alpha;
-        public float GetAlpha() => a;
-        public void SetColor(Color color) => c = color;
-        public Color GetColor() => c;
     }
 }
 
@@ -60,16 +28,11 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
         public ScaleMode uiScaleMode { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96f;
-        public float defaultSpriteDPI { get; set; } = 96f;
         internal float Factor
         {
             get
@@ -90,9 +53,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
         // Hits are the raycast-target graphics under this canvas that contain the point, topmost (last drawn) first.
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {

@@ -15,7 +15,6 @@ namespace UnityEngine.UI
         public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert = new UIVertex { normal = Vector3.back, tangent = new Vector4(1, 0, 0, -1), color = new Color32(255, 255, 255, 255) };
     }
 
     public class VertexHelper : IDisposable
@@ -23,32 +22,17 @@ namespace UnityEngine.UI
         readonly List<UIVertex> verts = new List<UIVertex>();
         readonly List<int> indices = new List<int>();
         public VertexHelper() { }
-        public VertexHelper(Mesh m) { var v = m.vertices; var c = m.colors; var uv = m.uv; for (int i = 0; i < v.Length; i++) AddVert(v[i], i < c.Length ? (Color32)c[i] : new Color32(255, 255, 255, 255), i < uv.Length ? (Vector4)uv[i] : Vector4.zero); indices.AddRange(m.triangles); }
         public int currentVertCount => verts.Count;
-        public int currentIndexCount => indices.Count;
         public void Clear() { verts.Clear(); indices.Clear(); }
         public void Dispose() => Clear();
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => AddVert(position, color, uv0, Vector4.zero, Vector3.back, new Vector4(1, 0, 0, -1));
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector3 normal, Vector4 tangent)
             => verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, normal = normal, tangent = tangent });
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent)
-            => verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
-        public void AddVert(UIVertex v) => verts.Add(v);
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
             if (idx0 < 0 || idx1 < 0 || idx2 < 0) throw new ArgumentOutOfRangeException("index");
             indices.Add(idx0); indices.Add(idx1); indices.Add(idx2);
         }
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount; foreach (var v in verts) AddVert(v);
-            AddTriangle(start, start + 1, start + 2); AddTriangle(start + 2, start + 3, start);
-        }
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices) { int s = currentVertCount; this.verts.AddRange(verts); foreach (var i in indices) this.indices.Add(i + s); }
-        public void AddUIVertexTriangleStream(List<UIVertex> verts) { int s = currentVertCount; this.verts.AddRange(verts); for (int i = 0; i < verts.Count; i++) indices.Add(s + i); }
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = verts[i];
-        public void SetUIVertex(UIVertex vertex, int i) => verts[i] = vertex;
-        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); foreach (var i in indices) stream.Add(verts[i]); }
         public void FillMesh(Mesh mesh)
         {
             mesh.Clear();
@@ -64,24 +48,15 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         static readonly List<Graphic> live = new List<Graphic>();
-        static Material sharedDefault;
         Color col = Color.white;
-        Material mat;
         bool vertsDirty = true, materialDirty = true, layoutDirty = true;
         Rect lastRect;
         Mesh builtMesh;
-        public static Material defaultGraphicMaterial => sharedDefault ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
-        public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Color color { get => col; set { if (col == value) return; col = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get; set; } = true;
-        public Vector4 raycastPadding { get; set; }
-        public virtual Material material { get => mat != null ? mat : defaultMaterial; set { if (mat == value) return; mat = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => Texture2D.whiteTexture;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
-        public int depth => transform.GetSiblingIndex();
         /// <summary>Stand-in only: the mesh built by the last OnPopulateMesh (vertices and triangles), or null before the first canvas update.</summary>
         public Mesh StandInMesh => builtMesh;
         /// <summary>Stand-in only: how many times OnPopulateMesh ran.</summary>
@@ -104,7 +79,6 @@ namespace UnityEngine.UI
         public virtual void SetLayoutDirty() => layoutDirty = true;
         public virtual void SetVerticesDirty() => vertsDirty = true;
         public virtual void SetMaterialDirty() => materialDirty = true;
-        public virtual void SetRaycastDirty() { }
         public virtual void Rebuild(CanvasUpdate update)
         {
             if (update != CanvasUpdate.PreRender) return;
@@ -131,10 +105,7 @@ namespace UnityEngine.UI
         }
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : default;
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
         public virtual void SetNativeSize() { }
-        public void OnRebuildRequested() => SetAllDirty();
 
         // The canvas update: every active, dirty graphic under a canvas (or whose rect changed) is rebuilt.
         internal static void UpdateCanvases()
@@ -153,12 +124,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
-        public CullStateChangedEvent onCullStateChanged { get; set; } = new CullStateChangedEvent();
-        public bool maskable { get; set; } = true;
-        public bool isMaskingGraphic { get; set; }
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() => SetMaterialDirty();
     }
 }

@@ -7,21 +7,17 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     [Serializable]
     public class RectOffset
     {
-        public int left { get; set; } public int right { get; set; } public int top { get; set; } public int bottom { get; set; }
+        public int left { get; set; } public int right { get; set; } public int top { get; set; }
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
         public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 }
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement { float minWidth { get; } float preferredWidth { get; } float minHeight { get; } float preferredHeight { get; } }
     public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
     public interface ILayoutGroup : ILayoutController { }
 
@@ -33,7 +29,6 @@ namespace UnityEngine.UI
             if (layoutRoot == null) return;
             foreach (var g in layoutRoot.GetComponentsInChildren<LayoutGroup>()) g.Arrange();
         }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
         internal static void ApplyAll() { foreach (var g in Object.FindObjectsByType<LayoutGroup>(FindObjectsSortMode.None)) if (g.isActiveAndEnabled) g.Arrange(); }
     }
 
@@ -41,22 +36,16 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour, ILayoutGroup
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
         protected List<RectTransform> rectChildren => transform.Cast<Transform>().OfType<RectTransform>().Where(t => t.gameObject.activeInHierarchy && !(t.GetComponent<LayoutElement>()?.ignoreLayout ?? false)).ToList();
         internal virtual void Arrange() { }
         public virtual void SetLayoutHorizontal() => Arrange();
         public virtual void SetLayoutVertical() => Arrange();
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1; public float minHeight { get; set; } = -1;
-        public float preferredWidth { get; set; } = -1; public float preferredHeight { get; set; } = -1;
-        public float flexibleWidth { get; set; } = -1; public float flexibleHeight { get; set; } = -1;
     }
 
     public class GridLayoutGroup : LayoutGroup
@@ -90,21 +79,5 @@ namespace UnityEngine.UI
                 k.anchoredPosition = new Vector2(x + cellSize.x * k.pivot.x, -(y + cellSize.y * (1 - k.pivot.y)));
             }
         }
-    }
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
-    }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
     }
 }

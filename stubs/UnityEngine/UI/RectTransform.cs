@@ -6,15 +6,12 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
         Vector2 aMin = new Vector2(.5f, .5f), aMax = new Vector2(.5f, .5f), anchored, delta = new Vector2(100, 100), piv = new Vector2(.5f, .5f);
         float z;
 
         public Vector2 anchorMin { get => aMin; set => aMin = value; }
         public Vector2 anchorMax { get => aMax; set => aMax = value; }
         public Vector2 anchoredPosition { get => anchored; set => anchored = value; }
-        public Vector3 anchoredPosition3D { get => new Vector3(anchored.x, anchored.y, z); set { anchored = value; z = value.z; } }
         public Vector2 sizeDelta { get => delta; set => delta = value; }
         public Vector2 pivot { get => piv; set => piv = value; }
         public Vector2 offsetMin
@@ -28,25 +25,12 @@ namespace UnityEngine
             set { var d = value - offsetMax; delta += d; anchored += Vector2.Scale(d, piv); }
         }
         public Rect rect { get { var s = Size; return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y); } }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var p = ParentSize; int i = (int)axis;
-            var d = delta; d[i] = size - p[i] * (aMax[i] - aMin[i]); delta = d;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0; bool end = edge == Edge.Top || edge == Edge.Right;
-            var mn = aMin; var mx = aMax; mn[axis] = mx[axis] = end ? 1 : 0; aMin = mn; aMax = mx;
-            var d = delta; d[axis] = size; delta = d;
-            var a = anchored; a[axis] = end ? -inset - size * (1 - piv[axis]) : inset + size * piv[axis]; anchored = a;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
             corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax); corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
         }
         public void GetWorldCorners(Vector3[] corners) { GetLocalCorners(corners); for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]); }
-        public void ForceUpdateRectTransforms() { }
 
         Canvas RootCanvas => parentField is RectTransform ? null : go?.GetComponent<Canvas>() is Canvas c && c.renderMode != RenderMode.WorldSpace ? c : null;
         Vector2 ParentSize => parentField is RectTransform p ? p.rect.size : Vector2.zero;
@@ -95,12 +79,5 @@ namespace UnityEngine
             var r = rect.rect;
             return local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax;
         }
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
-            return true;
-        }
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
     }
 }
