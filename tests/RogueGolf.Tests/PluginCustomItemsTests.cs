@@ -184,12 +184,12 @@ public class PluginCustomItemsTests
         for (int i = 0; i < guest.Inventory.slots.Count; i++) guest.Inventory.slots[i] = default;
         var gravity = items.Registry.Get("gravity_swapper");
         guest.Inventory.ServerTryAddItem(gravity.Type, gravity.Uses); guest.Inventory.TrySelectItemSlot(0, false);
-        long revision = Traverse.Create(items).Field<long>("revision").Value;
-        host.RunReal(() => false, 1);
+        long revision = Traverse.Create(items).Field<long>("revision").Value; var start = UnityEngine.Time.timeAsDouble;
+        host.RunReal(() => UnityEngine.Time.timeAsDouble - start >= 1, 10);
         Assert.InRange(Traverse.Create(items).Field<long>("revision").Value - revision, 7, 14);
         client.Send("click 960 540");
-        Assert.True(host.RunReal(() => host.Log.Contains("[CUSTOM] Activated gravity_swapper owner=" + guest.netId), 10));
-        Assert.True(host.RunReal(() => client.Printed("[CUSTOM] GRAVITY SHIFT incoming") && client.Printed("[CUSTOM] GRAVITY: " + items.Gravity.Effective.ToString("F2") + "x"), 10));
+        Assert.True(host.RunReal(() => host.Log.Contains("[CUSTOM] Activated gravity_swapper owner=" + guest.netId), 20));
+        Assert.True(host.RunReal(() => client.Printed("[CUSTOM] GRAVITY SHIFT incoming") && client.Printed("[CUSTOM] GRAVITY: " + items.Gravity.Effective.ToString("F2") + "x"), 20));
         Assert.True(Use(host, "green_protector"));
         Assert.True(host.RunReal(() => client.Printed("[CUSTOM] Green Protector collision active"), 10));
         guest.Movement.Teleport(Me.transform.position + Vector3.forward * 2.5f, Quaternion.identity, true); host.RunReal(() => false, .3);

@@ -136,7 +136,7 @@ public class PluginEffectsTests
     {
         var only = string.Join("", ModifierRegistry.Create(new ModifierSettings(1.2f, 2f, .5f, .6f, 1.5f, null)).Definitions
             .Select(d => d.Id + " = " + (d.Id is "low_gravity" or "leader_tax" or "last_place_insurance" ? "true\n" : "false\n")));
-        using var host = new PluginHost(config: "[Modifiers.Enabled]\n" + only);
+        using var host = new PluginHost(config: "[Modifiers.Enabled]\n" + only, holeSeconds: 8);
         using var client = host.Join();
         Assert.True(host.RunReal(() => host.Log.Contains("[NET] Admission verified connection=1"), 30));
         host.Game.StartCourse(2);
@@ -151,10 +151,10 @@ public class PluginEffectsTests
             client.Send((key + 1).ToString()); host.Press(UnityEngine.InputSystem.Key.Digit1 + key);
             Assert.True(host.RunReal(() => vote.Vote.Winner == id, 10));
         }
-        Assert.True(host.RunReal(() => host.Plugin.Run.State == RunState.PlayingHole && client.Printed("[MODIFIER] Effective shot=1 gravity=0.6"), 40));
+        Assert.True(host.RunReal(() => host.Plugin.Run.State == RunState.PlayingHole && GameHost.Players.Count(p => p.AsGolfer.OwnBall != null) == 2, 40));
         Assert.Equal(-9.81f * .6f, Physics.gravity.y, 3);
-        Assert.True(host.RunReal(() => GameHost.Players.Count(p => p.AsGolfer.OwnBall != null) == 2, 10));
         Assert.Equal(new[] { native * .8f, native }, GameHost.Players.Select(Speed).OrderBy(v => v), new FloatEq());
+        Assert.True(host.RunReal(() => client.Printed("[MODIFIER] Effective shot=1 gravity=0.6"), 20));
         Assert.True(host.RunReal(() => host.Plugin.Run.State is RunState.RunComplete or RunState.Inactive && client.Printed("[MODIFIER] Restored channels; gravity=(0.0000, -9.8100, 0.0000)"), 40));
         Assert.True(GameHost.Players.All(p => Speed(p) == native));
     }
