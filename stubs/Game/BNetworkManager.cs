@@ -33,7 +33,6 @@ public class BNetworkManager : NetworkManager
         return steamGuidPerConnectionId.TryGetValue(connection.connectionId, out guid);
     }
 
-    public void SetLobbyMode(LobbyMode mode) { lobbyMode = mode; if (hasLobby && NetworkServer.active) ApplyLobbyMode(); }
     void ApplyLobbyMode()
     {
         if (lobbyMode == LobbyMode.Private) lobby.SetPrivate(); else if (lobbyMode == LobbyMode.FriendsOnly) lobby.SetFriendsOnly(); else lobby.SetPublic();

@@ -9,7 +9,6 @@ using UnityEngine;
 
 public class GameHost
 {
-    public GameManager Game { get; private set; }
     public BNetworkManager Network { get; private set; }
     public CourseManager Course { get; private set; }
     public MatchSetupRules Rules { get; private set; }
@@ -22,7 +21,7 @@ public class GameHost
         var host = new GameHost();
         var root = new GameObject("Game");
         Object.DontDestroyOnLoad(root);
-        var gm = host.Game = root.AddComponent<GameManager>();
+        var gm = root.AddComponent<GameManager>();
         gm.layerSettings = ScriptableObject.CreateInstance<LayerSettings>();
         gm.golfSettings = ScriptableObject.CreateInstance<GolfSettings>();
         gm.playerMovementSettings = ScriptableObject.CreateInstance<PlayerMovementSettings>();
@@ -66,7 +65,6 @@ public class GameHost
 
     static void SetPort(ushort port) => NetworkManager.Port = port;
 
-    public void SetLobbyMode(LobbyMode mode) => Network.SetLobbyMode(mode);
 
     // Server: plays a course of `holes` holes from the first.
     public CourseData StartCourse(int holes, string name = "Meadow")
