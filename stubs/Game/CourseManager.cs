@@ -1,5 +1,4 @@
 // Stand-in for the game's CourseManager: server-side course flow (course start, hole load, countdown, play, hole over, next match, course end) and the leaderboard; not the game's code.
-// NEEDS-G2: BNetworkManager must declare its own overrides of OnStopServer() and OnStopClient() (the plug-in patches them with AccessTools.DeclaredMethod); keep ServerStartCourse, ServerOnHoleLoaded, ServerStartMatch, ServerEndMatch, ServerStartNextMatch as separate methods (the plug-in patches them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,8 +22,6 @@ public class CourseManager : SingletonNetworkBehaviour<CourseManager>
 
     public static int CurrentHoleCourseIndex => HasInstance ? Instance.currentHoleCourseIndex : -1;
     public static MatchState MatchState => HasInstance ? Instance.matchState : MatchState.None;
-    public static double StateEndTime => HasInstance ? Instance.stateEndTime : 0;
-    public static IReadOnlyCollection<PlayerGolfer> MatchParticipants => HasInstance ? Instance.matchParticipants : (IReadOnlyCollection<PlayerGolfer>)Array.Empty<PlayerGolfer>();
     public static event Action<MatchState> MatchStateChanged;
 
     protected override void Awake() { base.Awake(); if (Timing == null) Timing = MatchTimingSettings.CreateDefault(); }

@@ -28,7 +28,6 @@ public class GameManager : SingletonBehaviour<GameManager>
     public static PlayerId LocalPlayerId => LocalPlayerInfo != null ? LocalPlayerInfo.PlayerId : null;
     // Live players (this process's view), in spawn order.
     public static IEnumerable<PlayerInfo> Players { get { if (!HasInstance) yield break; Instance.players.RemoveAll(p => p == null); foreach (var p in Instance.players.ToArray()) yield return p; } }
-    public static bool TryGetRemotePlayer(int connectionId, out PlayerInfo player) { player = null; return HasInstance && Instance.remotePlayerPerconnectionId.TryGetValue(connectionId, out player) && player != null; }
 
     internal static void SetCurrentCourse(CourseData course) { if (HasInstance) Instance.currentCourse = course; }
 
@@ -43,17 +42,6 @@ public class GameManager : SingletonBehaviour<GameManager>
         if (playerInfo.isLocalPlayer) self.localPlayerInfo = playerInfo;
         else if (NetworkServer.active && playerInfo.connectionToClient != null) self.remotePlayerPerconnectionId[playerInfo.connectionToClient.connectionId] = playerInfo;
         if (NetworkServer.active && CourseManager.HasInstance) CourseManager.Instance.ServerOnPlayerRegistered(playerInfo);
-    }
-
-    // Called by each player when it goes away.
-    public static void DeregisterPlayer(PlayerInfo playerInfo)
-    {
-        if (!HasInstance || ReferenceEquals(playerInfo, null)) return;
-        var self = Instance;
-        self.players.Remove(playerInfo);
-        if (ReferenceEquals(self.localPlayerInfo, playerInfo)) self.localPlayerInfo = null;
-        foreach (var pair in new List<KeyValuePair<int, PlayerInfo>>(self.remotePlayerPerconnectionId))
-            if (ReferenceEquals(pair.Value, playerInfo)) self.remotePlayerPerconnectionId.Remove(pair.Key);
     }
 
     internal static void ServerForgetConnection(int connectionId) { if (HasInstance) Instance.remotePlayerPerconnectionId.Remove(connectionId); }

@@ -1,5 +1,4 @@
 // Stand-in for the game's GolfBall: plain ball physics so RogueGolf's effects show; not the game's code.
-// NEEDS-ENGINE: Rigidbody (linearVelocity, angularVelocity, position, rotation, isKinematic, useGravity, mass, constraints, WakeUp, AddForce), RigidbodyConstraints, SphereCollider/CapsuleCollider/BoxCollider, MeshRenderer, Collision (collider, relativeVelocity, contactCount, GetContact(i).normal/point), Physics.gravity/Raycast(origin, dir, out hit, dist, int mask, QueryTriggerInteraction)/RaycastAll/SphereCastAll, Physics.ContactModifyEvent, PhysicsScene, ModifiableContactPair, Unity.Collections.NativeArray<T>.
 using System.Runtime.CompilerServices;
 using Mirror;
 using UnityEngine;

@@ -1,5 +1,4 @@
 // Stand-in for the game's Hittable (anything swings, dives, items and projectiles can hit): plain replacement so RogueGolf runs without the game; not the game's code.
-// NEEDS-NET: NetworkBehaviour (isLocalPlayer as a property declared on NetworkBehaviour, isServer, netId, netIdentity, connectionToClient, virtual OnStartLocalPlayer), NetworkIdentity, NetworkServer.active/Spawn(GameObject)/Destroy(GameObject)/spawned, NetworkTime.time.
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -35,9 +34,7 @@ public class Hittable : NetworkBehaviour
     public float NetworksideSpin { get => sideSpin; set => sideSpin = value; }
     public Vector3 NetworkswingHitPosition { get => swingHitPosition; set => swingHitPosition = value; }
     public bool HasHomingTargetHittable => homingTargetHittable != null;
-    public Hittable HomingTargetHittable => homingTargetHittable;
     public PlayerGolfer ResponsibleSwingProjectilePlayer => isSwingProjectile ? responsibleSwingProjectilePlayer : null;
-    public bool IsSwingProjectile => isSwingProjectile;
 
     void FixedUpdate()
     {
@@ -163,20 +160,10 @@ public class Hittable : NetworkBehaviour
         WillApplyRocketLauncherBackBlastHitPhysics?.Invoke(itemUser, knock);
         Deliver(WillApplyRocketLauncherBackBlastHitPhysics, knock, KnockoutType.Explosion);
     }
-    public void HitWithRocketDriverSwingPostHitSpin(PlayerGolfer hitter, Vector3 velocityChange)
-    {
-        WillApplyRocketDriverSwingPostHitSpinHitPhysics?.Invoke(hitter, velocityChange);
-        Deliver(WillApplyRocketDriverSwingPostHitSpinHitPhysics, velocityChange, KnockoutType.Swing);
-    }
     public void HitWithReturnedBall(Hittable ball, Vector3 velocityChange)
     {
         WillApplyReturnedBallHitPhysics?.Invoke(ball, velocityChange);
         Deliver(WillApplyReturnedBallHitPhysics, velocityChange, KnockoutType.Swing);
-    }
-    public void ApplyJumpPad(Vector3 velocityChange)
-    {
-        WillApplyJumpPadPhysics?.Invoke(velocityChange);
-        Deliver(WillApplyJumpPadPhysics, velocityChange, KnockoutType.Swing);
     }
 
     // A swung object flies as a projectile (credited to its swinger) until it slows down.

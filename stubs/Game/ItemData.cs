@@ -1,5 +1,4 @@
 // Stand-in for the game's item data and item collection: plain replacement so RogueGolf runs without the game; not the game's code.
-// NEEDS-ENGINE: Sprite, AnimatorOverrideController (unsealed, parameterless ctor).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

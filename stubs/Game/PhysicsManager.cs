@@ -6,7 +6,7 @@ using UnityEngine;
 public class PhysicsManager : SingletonBehaviour<PhysicsManager>
 {
     public static PhysicsManager EnsureInstance() => HasInstance ? Instance : new GameObject("PhysicsManager").AddComponent<PhysicsManager>();
-    void OnEnable() => Physics.ContactModifyEvent += OnContactModify; // NEEDS-ENGINE: Physics.ContactModifyEvent (Action<PhysicsScene, NativeArray<ModifiableContactPair>>)
+    void OnEnable() => Physics.ContactModifyEvent += OnContactModify;
     void OnDisable() => Physics.ContactModifyEvent -= OnContactModify;
     void OnContactModify(PhysicsScene scene, NativeArray<ModifiableContactPair> pairs) => ModifyContactsInternal(pairs);
 

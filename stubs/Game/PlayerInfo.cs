@@ -1,5 +1,5 @@
 // Stand-in for the game's PlayerInfo (the hub of a player object): plain replacement so RogueGolf runs without the game; not the game's code.
-// For G2 (stand-in-only entry points):
+// Stand-in-only entry points:
 //   PlayerInfo.Prefab            -> the inactive player template (use as BNetworkManager.playerPrefab).
 //   PlayerInfo.Create(ulong guid, string name, Vector3 position, Quaternion rotation) -> instantiates the template, sets the
 //                                   guid and name; the caller then hands it to NetworkServer.AddPlayerForConnection.
@@ -10,7 +10,6 @@
 //   PlayerMovement.SetMoveInput(Vector2) / TryTriggerJump() / TryDive() -> walking input for a driven player.
 //   Items: ItemSpawner.Create(position, settings, parent) gives an item to a player who walks within ItemSettings.PickupRange;
 //   PlayerInventory.TrySelectItemSlot(i) then TryUseItem(false, out _) uses one charge of the equipped item.
-//   NEEDS-G2: when a hole's objects are built, call ThunderstormManager.EnsureInstance() and PhysicsManager.EnsureInstance().
 //   PlayerGolfer.ServerFinishHole(PlayerMatchResolution) -> ball holed (from GolfHole.ServerInformFellIn), strokes in Strokes.
 //   PlayerGolfer.ServerResetForHole() -> clears the resolution/strokes before a new hole.
 //   PlayerInfo.AllPlayers        -> live players. Players call GameManager.RegisterPlayer(this) on start.
@@ -78,7 +77,6 @@ public class PlayerInfo : NetworkBehaviour
     public static PlayerInfo Create(ulong guid, string name, Vector3 position, Quaternion rotation)
     {
         // The template is kept inactive (the stand-in has no prefab assets), so the copy is switched on here.
-        // NEEDS-NET: NetworkServer.Spawn(go) activates an inactive instance (player, ball and rocket templates are inactive GameObjects).
         var go = Instantiate(Prefab, position, rotation);
         go.name = "Player " + name;
         var info = go.GetComponent<PlayerInfo>();

@@ -13,7 +13,6 @@ public class GameControls
         public InputAction Dive => controls.dive;
         public InputAction UseItem => controls.useItem;
     }
-    // NEEDS-ENGINE: InputAction(string name, InputActionType type, string binding) and ReadValue<T>() reading the bound control.
     readonly InputAction swing = new InputAction("Swing", InputActionType.Button, "<Mouse>/leftButton");
     readonly InputAction move = new InputAction("Move", InputActionType.Value, "<Gamepad>/leftStick");
     readonly InputAction jump = new InputAction("Jump", InputActionType.Button, "<Keyboard>/space");

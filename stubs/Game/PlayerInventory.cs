@@ -10,7 +10,6 @@ public struct InventorySlot
 {
     public ItemType itemType; public int remainingUses;
     public InventorySlot(ItemType itemType, int remainingUses) { this.itemType = itemType; this.remainingUses = remainingUses; }
-    public bool IsEmpty => itemType == ItemType.None;
     // Ties a use request to what the slot held when the client pressed (item and use count).
     public int GetUsageValidationHash(int usesOverride = -1) => ((int)itemType * 397) ^ (usesOverride >= 0 ? usesOverride : remainingUses);
 }

@@ -40,7 +40,6 @@ public class PlayerMovement : NetworkBehaviour
     public bool NetworkisVisible { get => isVisible; set => isVisible = value; }
     public StatusEffect NetworkstatusEffects { get => statusEffects; set => statusEffects = value; }
     public Vector3 NetworksyncedVelocity { get => syncedVelocity; set => syncedVelocity = value; }
-    public Vector2 MoveInput => moveVector2d;
 
     // Stand-in entry points for whoever drives a player (keyboard or an automatic player).
     public void SetMoveInput(Vector2 input) => moveVector2d = Vector2.ClampMagnitude(input, 1f);
@@ -136,7 +135,9 @@ public class PlayerMovement : NetworkBehaviour
         UpdateGrounded();
         var v = Body.linearVelocity;
         v.y += GetBaseGravitySpeedDelta();
-        if (CanWalk)
+        // Walking steers only while the player gives input; a standing player is slowed by ground friction alone, so a push
+        // from outside carries.
+        if (CanWalk && moveVector2d != Vector2.zero)
         {
             var wish = new Vector3(moveVector2d.x, 0, moveVector2d.y) * (Settings.MoveSpeed * ((statusEffects & StatusEffect.SpeedBoost) != 0 ? Settings.SpeedBoostFactor : 1f));
             var flat = Vector3.MoveTowards(new Vector3(v.x, 0, v.z), wish, Settings.Acceleration * Time.fixedDeltaTime * (isGrounded ? 1f : .3f));

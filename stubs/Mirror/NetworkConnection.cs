@@ -14,7 +14,6 @@ namespace Mirror
         /// <summary>The player object of this connection, once added.</summary>
         public NetworkIdentity identity { get; internal set; }
         public readonly HashSet<NetworkIdentity> owned = new HashSet<NetworkIdentity>();
-        public virtual string address => "localhost";
 
         public void Send<T>(T message, int channelId = Channels.Reliable) where T : struct, NetworkMessage => SendFrame(NetworkMessages.Pack(message));
         internal abstract void SendFrame(byte[] frame);
@@ -28,7 +27,6 @@ namespace Mirror
     {
         internal TcpPeer peer;
         public NetworkConnectionToClient(int networkConnectionId) : base(networkConnectionId) { }
-        public override string address => peer?.Address ?? "localhost";
         internal override void SendFrame(byte[] frame) => peer?.Send(frame);
         public override void Disconnect() { isReady = false; peer?.Close(); }
     }
@@ -38,7 +36,6 @@ namespace Mirror
     {
         internal TcpPeer peer;
         public NetworkConnectionToServer() : base(0) { }
-        public override string address => peer?.Address ?? "localhost";
         internal override void SendFrame(byte[] frame) => peer?.Send(frame);
         public override void Disconnect() { isReady = false; peer?.Close(); NetworkClient.QueueDisconnect(this); }
     }
@@ -48,7 +45,6 @@ namespace Mirror
     {
         internal LocalConnectionToServer connectionToServer;
         public LocalConnectionToClient() : base(LocalConnectionId) { }
-        public override string address => "localhost";
         internal override void SendFrame(byte[] frame) { if (connectionToServer != null) NetworkClient.Enqueue(new NetEvent { Kind = NetEventKind.Data, Connection = connectionToServer, Frame = frame }); }
         public override void Disconnect()
         {
@@ -62,7 +58,6 @@ namespace Mirror
     public class LocalConnectionToServer : NetworkConnectionToServer
     {
         internal LocalConnectionToClient connectionToClient;
-        public override string address => "localhost";
         internal override void SendFrame(byte[] frame) { if (connectionToClient != null) NetworkServer.Enqueue(new NetEvent { Kind = NetEventKind.Data, Connection = connectionToClient, Frame = frame }); }
         public override void Disconnect()
         {

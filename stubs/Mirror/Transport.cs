@@ -22,7 +22,6 @@ namespace Mirror
         volatile bool remoteClosed;
 
         internal TcpPeer(TcpClient client) { this.client = client; client.NoDelay = true; stream = client.GetStream(); }
-        internal string Address { get { try { return ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString(); } catch (Exception) { return "?"; } } }
         /// <summary>Why this side dropped the socket (a read/send error, a bad frame), or null for a plain close.</summary>
         internal string Error => error;
         /// <summary>The other side closed the socket (between frames).</summary>

@@ -83,6 +83,21 @@ public class PluginCustomItemsTests
     }
 
     [Fact]
+    public void LeafBlowerPushesAFarTrainingGolferByThePluginsOwnCheck()
+    {
+        using var host = Range(On + "[Diagnostics]\nLabCommands = true\n");
+        GameHost.SetConsole(true); host.Game.Rules.SetValue(MatchSetupRules.Rule.ConsoleCommands, 1);
+        try
+        {
+            var lab = Path.Combine(host.ConfigDir, "RogueGolf.lab.txt");
+            foreach (var request in new[] { "dummy_spawn", "custom_test blower_player_far" }) { File.WriteAllText(lab, request); Assert.True(host.RunUntil(() => !File.Exists(lab), 2)); }
+            Assert.True(host.RunUntil(() => host.Log.Any(l => l.Contains("DIAGNOSTIC ")), 2));
+            Assert.Contains(host.Log, l => l.Contains("DIAGNOSTIC PASS blower_player_far"));
+        }
+        finally { GameHost.SetConsole(false); }
+    }
+
+    [Fact]
     public void GreenProtectorDomeReturnsBallsAndRocketsToTheirSender()
     {
         using var host = Range();

@@ -112,18 +112,22 @@ public class PluginEffectsTests
         With((host, ball) =>
         {
             var player = GameHost.LocalPlayer;
-            float Hit(Hittable target)
+            float Hit(Hittable target, bool attacker = true)
             {
                 var body = target.AsEntity.Rigidbody; var before = body.linearVelocity;
-                target.HitWithItem(ItemType.Airhorn, default, target.transform.position + Vector3.forward, Vector3.back, player.Inventory);
+                target.HitWithItem(ItemType.Airhorn, default, target.transform.position + Vector3.forward, Vector3.back, attacker ? player.Inventory : null, true);
                 return (body.linearVelocity - before).magnitude;
             }
             float onPlayer = Hit(player.AsHittable), onBall = Hit(ball.AsEntity.AsHittable), immunity = MatchSetupRules.GetValue(MatchSetupRules.Rule.KnockbackImmunity);
             Lab(host, "apply glass_cannon");
             Assert.Equal((onPlayer * 4, onBall * 4), (Hit(player.AsHittable), Hit(ball.AsEntity.AsHittable)), (a, b) => Math.Abs(a.Item1 - b.Item1) < 1e-3 && Math.Abs(a.Item2 - b.Item2) < 1e-3);
+            // A hit with no attacker takes the received factor only, never the dealt one.
+            Lab(host, "apply thick_skin");
+            Assert.Equal(onBall * .8f, Hit(ball.AsEntity.AsHittable, false), 3);
             Lab(host, "stack friendly_fire_sale no_mercy");
             Assert.Equal(onPlayer * 2.5f, Hit(player.AsHittable), 3);
             Assert.Equal(onBall, Hit(ball.AsEntity.AsHittable), 3);
+            Assert.Equal(onBall, Hit(ball.AsEntity.AsHittable, false), 3);
             Assert.Equal(immunity * .5f, MatchSetupRules.GetValue(MatchSetupRules.Rule.KnockbackImmunity));
             EndRun(host);
             Assert.Equal((onPlayer, onBall, immunity), (Hit(player.AsHittable), Hit(ball.AsEntity.AsHittable), MatchSetupRules.GetValue(MatchSetupRules.Rule.KnockbackImmunity)));

@@ -52,7 +52,8 @@ public class PluginNetworkTests
     {
         using var host = new PluginHost(LobbyMode.Public);
         host.Game.StartCourse(2);
-        Assert.False(host.Plugin.Run.Active);
+        Assert.False(host.Plugin.Run.Active); host.Run(1);
+        Assert.Equal((-1, MatchState.None), (GameHost.HoleIndex, GameHost.MatchState));
         Assert.Contains(host.Log, l => l == "[RUN] Course start blocked: Set lobby mode to Invite Only or Friends Only for RogueGolf.");
     }
 }

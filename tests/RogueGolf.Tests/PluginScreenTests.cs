@@ -64,20 +64,21 @@ public class PluginScreenTests
     }
 
     [Fact]
-    public void PhaseStartSteppersMoveByOnePercentInsideTheirNeighbours()
+    public void PhaseStartSteppersMoveByOneStrictlyInsideTheirNeighbours()
     {
-        using var host = new PluginHost(config: "[Progression]\nEarlyMidStartsAtPercent = 2\nLateStartsAtPercent = 99\n");
+        using var host = new PluginHost(config: "[Progression]\nEarlyMidStartsAtPercent = 1\nLateStartsAtPercent = 150\n");
         GameHost.OpenMatchSetup(); host.Run(.2f); host.Press(Key.F7); Press(host, Key.E, 2);
         // Back, Reset, three tabs and How it works come first; then ‹ › for Early-mid, Mid-late and Late.
         Press(host, Key.Tab, 10); host.Press(Key.Enter);
-        Assert.Contains("LateStartsAtPercent = 98", Config(host)); Assert.Contains("98%", Texts());
-        host.Press(Key.Tab); Press(host, Key.Enter, 3);
-        Assert.Contains("LateStartsAtPercent = 100\n", Config(host));
+        Assert.Contains("LateStartsAtPercent = 149\n", Config(host)); Assert.Contains("149%", Texts());
+        host.Press(Key.Tab); Press(host, Key.Enter, 2);
+        Assert.Contains("LateStartsAtPercent = 151\n", Config(host));
+        // A step that would reach the fixed 0 start moves halfway to it.
         Press(host, Key.LeftArrow, 5); Press(host, Key.Enter, 2);
-        Assert.Contains("EarlyMidStartsAtPercent = 1\n", Config(host));
+        Assert.Contains("EarlyMidStartsAtPercent = 0.25\n", Config(host));
         host.Game.StartCourse(3);
         Assert.True(host.RunUntil(() => host.Plugin.Run.Active));
-        Assert.Equal(new[] { 0f, 1, 50, 100 }, host.Field<ProgressionSettings>("progression").PhaseThresholds);
+        Assert.Equal(new[] { 0f, .25f, 50, 151 }, host.Field<ProgressionSettings>("progression").PhaseThresholds);
     }
 
     [Fact]
@@ -147,7 +148,7 @@ public class PluginScreenTests
         Assert.Equal((true, CursorLockMode.None, true), (host.Field<bool>("cursorOwned"), Cursor.lockState, Cursor.visible));
         host.Press(Key.Digit1);
         Assert.True(host.RunUntil(() => host.Plugin.Run.State == RunState.PlayingHole)); host.Run(.1f);
-        Assert.False(host.Field<bool>("cursorOwned"));
+        Assert.Equal((false, CursorLockMode.Locked, false), (host.Field<bool>("cursorOwned"), Cursor.lockState, Cursor.visible));
     }
 
     [Fact]

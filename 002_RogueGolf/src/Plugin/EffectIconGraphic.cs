@@ -111,7 +111,7 @@ public sealed class EffectIconGraphic : MaskableGraphic
             // dots.
             default: Circle(50, 50, 28); break;
         }
-        // Race shows its variant as ring size, so it gets no dots; other glyphs get variant - 1
+        // Ball shows its variant as ring size, so it gets no dots; other glyphs get variant - 1
         // dots, e.g. variant 3 draws two dots at x = 32 and 42.
         if (Symbol.Glyph != EffectGlyph.Ball && value > 1)
             for (var i = 0; i < value - 1; i++) Circle(32 + i * 10, 95, 2.5f, true);

@@ -155,10 +155,10 @@ namespace RogueGolf.Plugin
             cursorOwned = false;
             // When quitting, ownership is dropped but the cursor is left alone.
             if (quitting) return;
-            // In these menu modes the saved lock state is put back. In every other mode the cursor
-            // is forced free and visible.
-            bool nativeMouse = InputManager.CurrentMode != InputMode.NetworkPrivateMatchMenu && InputManager.CurrentMode != InputMode.SceneCutscene &&
-                InputManager.CurrentMode != InputMode.Settings && InputManager.CurrentMode != InputMode.Splash;
+            // In these menu modes the cursor is left free and visible for the menu. In every other
+            // mode the saved lock state is put back.
+            bool nativeMouse = InputManager.CurrentMode == InputMode.NetworkPrivateMatchMenu || InputManager.CurrentMode == InputMode.SceneCutscene ||
+                InputManager.CurrentMode == InputMode.Settings || InputManager.CurrentMode == InputMode.Splash;
             Cursor.lockState = nativeMouse ? CursorLockMode.None : previousCursor;
             Cursor.visible = nativeMouse || previousVisible;
         }

@@ -61,7 +61,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
     {
         var choices=new[]{SelectionDensityMode.Standard,SelectionDensityMode.SinglePick,SelectionDensityMode.Custom};
         // High is not one of the choices, so it can be shown but never selected here. From High,
-        // IndexOf gives -1, so Next goes to Full and Previous to Balanced.
+        // IndexOf gives -1, so Next goes to Standard and Previous to SinglePick.
         return new(){Kind=SettingControlKind.Enum,Name="Modifier density",Value=densityMode.Value==SelectionDensityMode.High ? "High unavailable" : SplitWords(densityMode.Value.ToString()),Previous=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+choices.Length-1)%choices.Length];SaveUiConfig();},Next=()=>{densityMode.Value=choices[(Array.IndexOf(choices,densityMode.Value)+1)%choices.Length];SaveUiConfig();}};
     }
     SettingRow IntRow(string name,ConfigEntry<int> entry,int min,int max,int step=1)=>new(){Name=name,Value=entry.Value.ToString(),Previous=()=>{entry.Value=Mathf.Clamp(entry.Value-step,min,max);SaveUiConfig();},Next=()=>{entry.Value=Mathf.Clamp(entry.Value+step,min,max);SaveUiConfig();}};
@@ -122,12 +122,11 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                 }
                 for(var p=0;p<phaseThresholds.Count;p++)
                 {
-                    var index=p;var entry=phaseThresholds[p];
-                    // Thresholds are percentages stepped by 1 and kept 1 inside their neighbours
-                    // (the fixed 0 start below the first), so the three stay strictly increasing
-                    // within 1..100. For example, with neighbours at 30 and 60 this entry can range
-                    // over 31..59. The names array assumes exactly three entries.
-                    rows.Add(new() {Name=new[]{"Early-mid starts at progress","Mid-late starts at progress","Late starts at progress"}[p],Value=entry.Value.ToString("0.##")+"%",Previous=()=>{entry.Value=Mathf.Clamp(entry.Value-1,index==0?1:phaseThresholds[index-1].Value+1,index==2?100:phaseThresholds[index+1].Value-1);SaveUiConfig();},Next=()=>{entry.Value=Mathf.Clamp(entry.Value+1,index==0?1:phaseThresholds[index-1].Value+1,index==2?100:phaseThresholds[index+1].Value-1);SaveUiConfig();}});
+                    var entry=phaseThresholds[p];var stepper=new ThresholdStepper{index=p,entry=entry,owner=this};
+                    // ThresholdStepper steps by 1 and keeps each threshold strictly inside its
+                    // neighbours (the fixed 0 start below the first, 15001 above the last), moving
+                    // halfway when a step would reach one. The names array assumes exactly three entries.
+                    rows.Add(new() {Name=new[]{"Early-mid starts at progress","Mid-late starts at progress","Late starts at progress"}[p],Value=entry.Value.ToString("0.##")+"%",Previous=stepper.Decrease,Next=stepper.Increase});
                 }
             }
             else if (View is not null)
@@ -249,11 +248,11 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
         }
         else
         {
-            // Choice rows use the choice arrow glyphs. Numeric rows get stepping arrows and a
+            // Choice rows use the choice arrow glyphs. Numeric rows get minus and plus steppers and a
             // framed value box.
             var staggered=row.Kind!=SettingControlKind.Enum;
             SetupAction(panel,473,y+1,24,24,()=>{if(NetworkServer.active)row.Previous?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Left : SetupGlyph.Left);
+                Gold,host,staggered ? SetupGlyph.Minus : SetupGlyph.Left);
             if(staggered)
             {
                 SetupSurface(panel,502,y+1,117,24,SetupBorder,8);
@@ -264,7 +263,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                 ? "Every "+row.Value+" rounds" : row.Value.Replace(" For "," for ");
             Label(panel,501,y+1,120,24,displayed,14,null,true).alignment=TMPro.TextAlignmentOptions.Center;
             SetupAction(panel,623,y+1,24,24,()=>{if(NetworkServer.active)row.Next?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Right : SetupGlyph.Right);
+                Gold,host,staggered ? SetupGlyph.Plus : SetupGlyph.Right);
         }
         // Only the actions added for this row receive its help text, because firstAction was
         // recorded before they were created.

@@ -73,7 +73,7 @@ namespace RogueGolf.Plugin
         private void ReleaseIntermission()
         {
             if (!gate.Held || !NetworkServer.active) return;
-            // The state moves to Holing before the gate releases; if the release fails, the run is
+            // The state moves to StartingHole before the gate releases; if the release fails, the run is
             // stopped rather than left mid-transition.
             Run.Transition(Run.State, RunState.StartingHole, "IntermissionReleased");
             if (!gate.Release()) { ClearRunResources(); Run.Stop("InvalidTransitionTarget"); }
@@ -86,16 +86,15 @@ namespace RogueGolf.Plugin
         /// </summary>
         private void PatchCourseFlow()
         {
-            void Hook(Type type, string method, string prefix, string postfix) => harmony.Patch(AccessTools.DeclaredMethod(type, method) ?? throw new MissingMethodException(method),
-                prefix == null ? null : new HarmonyMethod(typeof(RogueGolfPlugin), prefix), postfix == null ? null : new HarmonyMethod(typeof(RogueGolfPlugin), postfix));
-            Hook(typeof(CourseManager), "ServerStartCourse", nameof(CourseStarting), null);
-            Hook(typeof(CourseManager), "ServerOnHoleLoaded", nameof(CourseHoleLoaded), null);
-            Hook(typeof(CourseManager), "ServerStartMatch", null, nameof(CourseHoleStarted));
-            Hook(typeof(CourseManager), "ServerEndMatch", null, nameof(CourseHoleOver));
-            Hook(typeof(BNetworkManager), "OnStopServer", null, nameof(ServerStopped));
-            Hook(typeof(BNetworkManager), "OnStopClient", null, nameof(ClientStopped));
+            NativeHook(typeof(CourseManager), "ServerStartCourse", nameof(CourseStarting), null);
+            NativeHook(typeof(CourseManager), "ServerOnHoleLoaded", nameof(CourseHoleLoaded), null);
+            NativeHook(typeof(CourseManager), "ServerStartMatch", null, nameof(CourseHoleStarted));
+            NativeHook(typeof(CourseManager), "ServerEndMatch", null, nameof(CourseHoleOver));
+            NativeHook(typeof(BNetworkManager), "OnStopServer", null, nameof(ServerStopped));
+            NativeHook(typeof(BNetworkManager), "OnStopClient", null, nameof(ClientStopped));
         }
-        private static void CourseStarting() => Instance?.BeginAuthoritativeRun();
+        // The game's course start runs only when the run may begin; a blocked start blocks the course.
+        private static bool CourseStarting() => Instance?.BeginAuthoritativeRun() ?? true;
         private static void CourseHoleLoaded() => Instance?.Run.HoleLoaded(CourseManager.CurrentHoleCourseIndex);
         private static void CourseHoleStarted()
         {

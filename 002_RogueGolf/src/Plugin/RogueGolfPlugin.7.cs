@@ -285,7 +285,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         __state = hitContext;
         hitContext = new HitContext { Attacker = itemUser?.PlayerInfo };
         // Returning false skips the native item hit; offensive items are blocked only while the
-        // BanPhoneDrop rule is active.
+        // Pacifist rule is active.
         return Instance == null || !Instance.HasRule(Mechanic.Pacifist) || !Offensive(itemType);
     }
     private static void EndHit(HitContext __state) { hitContext = __state; }
@@ -297,21 +297,21 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // A golf swing striking a ball keeps its native knockback, so shot strength is never
         // altered by knockback modifiers.
         if (hitContext.GolfSwing && __instance.AsEntity.IsGolfBall) return;
-        // Only hits with a known attacker take the incoming-knockback factor; environmental or
+        // Only hits with a known attacker take the outgoing (dealt) knockback factor; environmental or
         // attacker-less knockback uses 1.
-        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Incoming] : 1f; var outgoing = plugin.effects[Parameter.Outgoing];
+        var factor = hitContext.Attacker != null ? plugin.effects[Parameter.Outgoing] : 1f;
         // With friendly_fire_sale active, hits on non-player targets recompose the outgoing factor
         // from every other active effect, so that modifier's own contribution is left out for
         // those targets.
         if (plugin.HasModifier("friendly_fire_sale") && hitContext.Attacker != null && !__instance.AsEntity.IsPlayer)
         {
             var registry = plugin.modifiers?.Registry ?? ModifierRegistry.Create(plugin.modifierSettings!);
-            outgoing = registry.Compose(plugin.CurrentEffects
+            factor = registry.Compose(plugin.CurrentEffects
                 .Where(e => e.Id != "friendly_fire_sale"))[Parameter.Outgoing];
         }
         // The combined multiplier is clamped to 0.1–6, so stacked modifiers can never cancel
         // knockback entirely or scale it beyond six times the native vector.
-        __result *= Mathf.Clamp(factor * outgoing, 0.1f, 6f);
+        __result *= Mathf.Clamp(factor * plugin.effects[Parameter.Incoming], 0.1f, 6f);
     }
 
     private static void ScaleProtection(MatchSetupRules.Rule rule, ref float __result)

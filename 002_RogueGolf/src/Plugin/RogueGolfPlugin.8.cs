@@ -110,7 +110,7 @@ namespace RogueGolf.Plugin
 
         private void DrawVote()
         {
-            // The vote screen is reused for the reveal: in RunSummary state it shows the winner
+            // The vote screen is reused for the reveal: in ApplyingModifier state it shows the winner
             // instead.
             if (View.State == RunState.ApplyingModifier) { DrawVoteResult(); return; }
             var s = View; bool tie = s.State == RunState.ResolvingVote;

@@ -9,8 +9,6 @@ namespace AntiCheat
         public int strikes; public double lastTime; bool used;
         public RateLimiter(float minInterval, int suspicionLimit = 10, int confirmationLimit = 20, float resetGap = 1f)
         { this.minInterval = minInterval; this.suspicionLimit = suspicionLimit; this.confirmationLimit = confirmationLimit; this.resetGap = resetGap; strikes = 0; lastTime = 0; used = false; }
-        public bool IsSuspicious => strikes >= suspicionLimit;
-        public bool IsConfirmed => strikes >= confirmationLimit;
         public bool TryAct() => TryAct(Mirror.NetworkTime.time);
         public bool TryAct(double now)
         {

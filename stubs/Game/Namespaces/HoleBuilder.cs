@@ -53,7 +53,7 @@ namespace Course.Background
             var side = new RandomBag<float>(new[] { -14f, -7f, 7f, 14f }, 1000 + index);
             if (MatchSetupRules.GetValue(MatchSetupRules.Rule.ItemsEnabled) > 0f)
                 foreach (float t in new[] { .3f, .55f, .8f }) ItemSpawner.Create(new Vector3(side.Next(), .5f, length * t), settings, root);
-            if (index % 3 == 1) TrafficSpawner.Create(new Vector3(-45f, 0f, length * .45f), new Vector3(45f, 0f, length * .45f), root); // NEEDS-G1: TrafficSpawner.Create(Vector3 from, Vector3 to, Transform parent)
+            if (index % 3 == 1) TrafficSpawner.Create(new Vector3(-45f, 0f, length * .45f), new Vector3(45f, 0f, length * .45f), root);
         }
 
         static void BuildRange()

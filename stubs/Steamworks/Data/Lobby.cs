@@ -63,8 +63,6 @@ namespace Steamworks.Data
         public Friend Owner { get => new Friend(Read().Owner); set { var id = value.Id.Value; Update(s => { if (s.Members.ContainsKey(id)) s.Owner = id; }); } }
         public bool IsOwnedBy(SteamId k) => Read().Owner == k.Value;
         public IEnumerable<Friend> Members => Read().Members.Keys.Select(k => new Friend(k)).ToArray();
-        public int MemberCount => Read().Members.Count;
-        public int MaxMembers { get => Read().Max; set { var v = value; Update(s => s.Max = v); } }
 
         public string GetData(string key) => Read().Data.TryGetValue(key, out var v) ? v : "";
         public bool SetData(string key, string value) { Update(s => s.Data[key] = value ?? ""); return true; }
@@ -82,7 +80,6 @@ namespace Steamworks.Data
         public bool SetPublic() { Update(s => s.Mode = "Public"); return true; }
         public bool SetPrivate() { Update(s => s.Mode = "Private"); return true; }
         public bool SetFriendsOnly() { Update(s => s.Mode = "FriendsOnly"); return true; }
-        public bool SetInvisible() { Update(s => s.Mode = "Invisible"); return true; }
         /// <summary>Stand-in only: the visibility last set (Private, FriendsOnly, Public, Invisible).</summary>
         public string Mode => Read().Mode;
 

@@ -42,7 +42,7 @@ namespace UnityEngine
         internal void SetAll(int w, int h, Color32[] p) { base.width = w; base.height = h; pixels = p; }
     }
 
-    // PNG reading (8-bit, non-interlaced: grey, RGB, palette, grey+alpha, RGBA) and writing (RGBA, stored with zlib deflate).
+    // PNG reading (8-bit, non-interlaced: grey, RGB, palette, grey+alpha, RGBA).
     public static class ImageConversion
     {
         public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
