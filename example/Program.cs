@@ -67,12 +67,12 @@ static class Program
         return true;
     }
 
-    // The texts the plug-in's screens show, top to bottom and left to right.
+    // The texts the plug-in's screens show, top to bottom and left to right, then the cursor state.
     static void PrintUi()
     {
         var texts = UnityEngine.Object.FindObjectsByType<TMPro.TextMeshProUGUI>(FindObjectsSortMode.None)
             .Where(t => t.isActiveAndEnabled && t.GetComponentInParent<Canvas>() is { } c && c.name.StartsWith("RogueGolf") && !string.IsNullOrWhiteSpace(t.text))
             .OrderByDescending(t => Math.Round(t.rectTransform.position.y)).ThenBy(t => t.rectTransform.position.x);
-        Console.WriteLine("--- ui ---"); foreach (var t in texts) Console.WriteLine(t.text.Replace("\n", " / ")); Console.WriteLine("--- end ---");
+        Console.WriteLine("--- ui ---"); foreach (var t in texts) Console.WriteLine(t.text.Replace("\n", " / ")); Console.WriteLine("cursor " + Cursor.lockState + (Cursor.visible ? " visible" : " hidden")); Console.WriteLine("--- end ---");
     }
 }

@@ -39,7 +39,7 @@ public class GameManager : SingletonBehaviour<GameManager>
         var self = Instance;
         if (!self.players.Contains(playerInfo)) self.players.Add(playerInfo);
         DontDestroyOnLoad(playerInfo.gameObject); // players stay across holes
-        if (playerInfo.isLocalPlayer) self.localPlayerInfo = playerInfo;
+        if (playerInfo.isLocalPlayer) { self.localPlayerInfo = playerInfo; InputManager.UpdateCursor(); }
         else if (NetworkServer.active && playerInfo.connectionToClient != null) self.remotePlayerPerconnectionId[playerInfo.connectionToClient.connectionId] = playerInfo;
         if (NetworkServer.active && CourseManager.HasInstance) CourseManager.Instance.ServerOnPlayerRegistered(playerInfo);
     }

@@ -25,7 +25,9 @@ public static class InputManager
     public static InputMode CurrentMode => enabled[enabled.Count - 1];
     public static InputMode CurrentModeMask { get { var mask = InputMode.None; foreach (var m in enabled) mask |= m; return mask; } }
     public static bool IsEnabled(InputMode mode) => enabled.Contains(mode);
-    public static void EnableMode(InputMode mode) { if (mode == InputMode.None) return; enabled.Remove(mode); enabled.Add(mode); }
-    public static void DisableMode(InputMode mode) { if (mode != InputMode.Gameplay) enabled.Remove(mode); }
+    public static void EnableMode(InputMode mode) { if (mode == InputMode.None) return; enabled.Remove(mode); enabled.Add(mode); UpdateCursor(); }
+    public static void DisableMode(InputMode mode) { if (mode != InputMode.Gameplay) enabled.Remove(mode); UpdateCursor(); }
+    // Play captures the cursor (locked and hidden); any other mode on top frees it.
+    internal static void UpdateCursor() { bool play = CurrentMode == InputMode.Gameplay; UnityEngine.Cursor.lockState = play ? UnityEngine.CursorLockMode.Locked : UnityEngine.CursorLockMode.None; UnityEngine.Cursor.visible = !play; }
     public static bool GameplayInputAllowed => CurrentMode == InputMode.Gameplay;
 }

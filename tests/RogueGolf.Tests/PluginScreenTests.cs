@@ -142,7 +142,6 @@ public class PluginScreenTests
         Assert.Equal(new[] { "RogueGolf disabled" }, Texts());
         host.Run(7.5f); Assert.NotEmpty(Texts()); host.Run(.5f); Assert.Empty(Texts());
         host.Press(Key.F8);
-        Cursor.lockState = CursorLockMode.Locked; Cursor.visible = false;
         host.Game.StartCourse(3);
         Assert.True(host.RunUntil(() => host.Plugin.Run.State == RunState.Voting)); host.Run(.1f);
         Assert.Equal((true, CursorLockMode.None, true), (host.Field<bool>("cursorOwned"), Cursor.lockState, Cursor.visible));
