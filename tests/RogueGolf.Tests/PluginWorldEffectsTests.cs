@@ -40,7 +40,7 @@ public class PluginWorldEffectsTests
             var spawner = MatchSetupRules.Instance.itemSpawnerSettings; GameManager.AllItems.TryGetItemData(ItemType.Pistol, out var pistol);
             var far = spawner.ItemPools[1].pool; int Blunderbusses() => Enumerable.Range(0, 2000).Count(_ => far.GetWeightedRandomItem() == ItemType.Blunderbuss);
             Assert.Equal((10f, 6), (spawner.RespawnTime, pistol.MaxUses)); Assert.InRange(Blunderbusses(), 60, 190); // weight 1 of 16.5
-            Lab(host, "stack arsenal extra_ammo hot_start");
+            Lab(host, "empty"); Lab(host, "stack arsenal extra_ammo hot_start");
             Assert.Equal((2.5f, 12), (spawner.RespawnTime, pistol.MaxUses)); Assert.InRange(Blunderbusses(), 400, 580); // luck 5: 5 of 20.5
             Assert.True(host.RunUntil(() => Items.Length == 1, 2));
             Assert.Contains(Items[0], new[] { ItemType.Coffee, ItemType.DuelingPistol, ItemType.Airhorn, ItemType.SpringBoots });
