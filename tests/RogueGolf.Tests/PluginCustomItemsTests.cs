@@ -164,6 +164,8 @@ public class PluginCustomItemsTests
         Assert.Equal(new[] { 12, 10, 50, 8 }, items.Registry.Items.Select(d => d.Weight.Value));
         Assert.Single(host.Log, l => l.StartsWith("[CUSTOM] Native slider"));
         Assert.Contains("[CustomItems.capture_ball]", File.ReadAllText(host.ConfigFile).Split("Weight = 50")[0].Split("\n[").Last().Insert(0, "["));
+        sliders[2].value = 10; host.Run(.3f); // the full range, not just the current weight's
+        Assert.Equal(1000, items.Registry.Items[2].Weight.Value);
     }
 
     [Fact]

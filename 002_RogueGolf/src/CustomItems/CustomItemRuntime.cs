@@ -1050,9 +1050,8 @@ namespace RogueGolf.CustomItems
            if(enabled)
            {
             int weight=MenuWeight(index);customWeight+=weight;
-            // The upper limit follows the current weight, so the slider can only raise the cap one
-            // step at a time.
-            current.Slider.SetLimits(0,Mathf.Max(1,Mathf.Ceil(weight/100f)));
+            // The slider shows the weight over 100, so it runs 0 to 10 for the full 0 to 1000.
+            current.Slider.SetLimits(0,10);
             current.Slider.valueWithoutNotify=weight/100f;
             current.Slider.Slider.interactable=NetworkServer.active;
             menu.SetLabelGreyedOut(current.Root,weight==0);

@@ -253,8 +253,8 @@ namespace RogueGolf.Plugin
             for (var i = 0; i < collision.contactCount; i++)
             {
                 var contact = collision.GetContact(i);
-                // Only contacts whose normal is not mostly upward (y below 0.5), such as walls,
-                // trigger a blast; the first such contact wins.
+                // Only contacts whose normal is mostly upward (y at least 0.5), ball landings as the
+                // card says, trigger a blast; the first such contact wins.
                 if (!(contact.normal.y < .5f)) { p.TryExplosion(contact.point, __instance.AsEntity.AsHittable, false); return; }
             }
         }

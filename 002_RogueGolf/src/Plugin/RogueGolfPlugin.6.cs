@@ -65,13 +65,14 @@ namespace RogueGolf.Plugin
                     // This modifier depends on the scene's native traffic spawners, so it is
                     // refused when none are active.
                     if (d.Id == "golf_kart_warfare" && UnityEngine.Object.FindObjectsByType<TrafficSpawner>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Length == 0) throw new ArgumentException("No native traffic in current scene");
+                    ModifierManager next = new ModifierManager(registry, registry.Definitions.Select(x => x.Id), Capabilities);
+                    next.ContextAllows = AllowsContext;
+                    // The modifier is activated for the current hole with run persistence, before
+                    // anything is restored, so a rejection leaves the current run untouched.
+                    if (!next.Activate(d.Id, Run.HoleIndex, PersistenceMode.StackForRun)) throw new InvalidOperationException("Lab activation rejected");
                     // The old effects are undone before the manager is replaced. Otherwise they
                     // would remain applied with nothing left to restore them.
-                    RestoreEffects();
-                    modifiers = new ModifierManager(registry, registry.Definitions.Select(x => x.Id), Capabilities);
-                    modifiers.ContextAllows = AllowsContext;
-                    // The modifier is activated for the current hole with run persistence.
-                    if (!modifiers.Activate(d.Id, Run.HoleIndex, PersistenceMode.StackForRun)) throw new InvalidOperationException("Lab activation rejected");
+                    RestoreEffects(); modifiers = next;
                     ApplyEffects(Run.RunId, gravityBaseline, modifiers.Values); StartHoleEffects(Run.HoleIndex); Publish();
                     Logger.LogInfo("[LAB] Applied " + d.Id);
                 }

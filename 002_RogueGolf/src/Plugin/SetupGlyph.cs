@@ -86,7 +86,7 @@ internal sealed class SetupArtwork : MaskableGraphic
             case SetupGlyph.Golf:
                 // Skipping the four corner cells of the 4 by 4 loop leaves 12 dots in a rounded
                 // pattern.
-                Box(green, 9, 85, 83, 6); Poly(green, 13, 85, 17, 63, 25, 78, 32, 66, 39, 85); Poly(green, 62, 85, 73, 65, 77, 79, 88, 67, 85, 85); Disc(green, 60, 46, 34); Disc(new Color32(252, 251, 224, 255), 60, 45, 29); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) { if ((i == 0 || i == 3) && (j == 0 || j == 3)) continue; Disc(new Color32(148, 162, 119, 255), 42 + i * 12, 27 + j * 12, 3); } Poly(green, 8, 26, 22, 17, 32, 32, 13, 35); Poly(green, 1, 51, 21, 41, 28, 58, 6, 64); break;
+                Box(green, 9, 85, 83, 6); Poly(green, 25, 78, 32, 66, 39, 85, 13, 85, 17, 63); Poly(green, 77, 79, 88, 67, 85, 85, 62, 85, 73, 65); Disc(green, 60, 46, 34); Disc(new Color32(252, 251, 224, 255), 60, 45, 29); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) { if ((i == 0 || i == 3) && (j == 0 || j == 3)) continue; Disc(new Color32(148, 162, 119, 255), 42 + i * 12, 27 + j * 12, 3); } Poly(green, 8, 26, 22, 17, 32, 32, 13, 35); Poly(green, 1, 51, 21, 41, 28, 58, 6, 64); break;
             case SetupGlyph.Stripes:
             {
                 // Repeating diagonal stripes clipped against the panel.

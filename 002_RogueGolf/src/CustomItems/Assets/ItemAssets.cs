@@ -320,9 +320,8 @@ namespace RogueGolf.CustomItems.Assets
         internal GameObject Rings(string name, Color color, float radius)
         {
             var root = new GameObject(name);
-            // The ring material is cached under the ring name, so every later ring with that name
-            // reuses the first color.
-            Ring(root, "wave", radius, Material(name, color, true));
+            // The ring material is cached under the ring name and color, so each color keeps its own.
+            Ring(root, "wave", radius, Material(name + color, color, true));
             return root;
         }
         internal void Animate(GameObject model, bool occupied, bool blowing)
