@@ -30,7 +30,7 @@ namespace RogueGolf.Core {
         /// </summary>
         public static bool Matches(string build, string expectedBuild, int protocol, int policy,
             EffectChannel capabilities, EffectChannel expectedCapabilities) => BuildIdentity.Valid(build)
-            && build == expectedBuild && protocol == 10 && policy == Version
+            && build == expectedBuild && protocol == Wire.Version && policy == Version
             && capabilities == expectedCapabilities;
 
         // A tenth of the native interval, never longer than 0.01 s.
@@ -45,7 +45,7 @@ namespace RogueGolf.Core {
 
     public sealed class AdmissionGate {
         sealed class Peer { public string Challenge; public double Deadline; public bool Verified; }
-        const double Lifetime = 12;
+        const double Lifetime = CompatibilityPolicy.AdmissionTimeout;
         readonly Dictionary<int, Peer> peers = new Dictionary<int, Peer>();
 
         /// <summary>
@@ -287,11 +287,11 @@ namespace RogueGolf.Core {
                 case Mechanic.MusicalChairs: lines.Add(cycle + ", balls swap positions. Requires at least two balls."); break;
                 case Mechanic.TotalWar: lines.Add(cycle + ", powerful loadouts are replenished."); break;
                 case Mechanic.LeaderTax:
-                    lines.Add("Leader shot speed ×" + Number(settings.Get("LeaderTaxFactor", .8f)) + ". No solo penalty."); break;
+                    lines.Add("Leader shot speed ×" + Number(settings.Get("LeaderTaxFactor", RogueGolfDefaults.LeaderTax)) + ". No solo penalty."); break;
                 case Mechanic.LastPlaceInsurance:
-                    lines.Add("Last-place shot speed ×" + Number(settings.Get("LastPlaceFactor", 1.2f)) + ". Requires multiple players."); break;
+                    lines.Add("Last-place shot speed ×" + Number(settings.Get("LastPlaceFactor", RogueGolfDefaults.LastPlace)) + ". Requires multiple players."); break;
                 case Mechanic.ComebackSeason:
-                    lines.Add("Rank-based shot speed assistance, up to ×" + Number(settings.Get("ComebackMaximum", 1.3f)) + ". Requires multiple players."); break;
+                    lines.Add("Rank-based shot speed assistance, up to ×" + Number(settings.Get("ComebackMaximum", RogueGolfDefaults.ComebackMaximum)) + ". Requires multiple players."); break;
                 case Mechanic.DunkGolf:
                     lines.Add("The whole green is a giant rim. Drop the ball through from above. A Rocket Driver is supplied at hole start."); break;
                 case Mechanic.DeathExplosion: case Mechanic.ExplosiveCollisions: case Mechanic.NuclearGolf:
@@ -311,8 +311,8 @@ namespace RogueGolf.Core {
                     lines.Add(cycle + (d.Rule == Mechanic.GravityRoulette ? ", gravity cycles."
                         : d.Rule == Mechanic.RandomRules ? ", a temporary rule rotates." : ", physics rerolls."));
                     if (d.Rule == Mechanic.UnstableReality || d.Rule == Mechanic.RealityBreakdown)
-                        lines.Add("Reroll factors: ×" + Number(settings.Get("TimedLow", .35f)) + " / ×" +
-                            Number(settings.Get("TimedHigh", 2f)) + " (combined limits apply).");
+                        lines.Add("Reroll factors: ×" + Number(settings.Get("TimedLow", RogueGolfDefaults.TimedLow)) + " / ×" +
+                            Number(settings.Get("TimedHigh", RogueGolfDefaults.TimedHigh)) + " (combined limits apply).");
                     if (active != null) {
                         // The current values come from the active variant. This line is added only
                         // when an active modifier is given.
@@ -383,7 +383,7 @@ namespace RogueGolf.Core {
             this.read = read;
             this.write = write;
         }
-        public void Apply(string runId, GravityVector hostBaseline, float factor = .6f) {
+        public void Apply(string runId, GravityVector hostBaseline, float factor = LowGravity.Factor) {
             if (string.IsNullOrEmpty(runId)) throw new ArgumentException("Effect requires a run identity");
             if (!VoteSettings.Finite(factor) || factor < .1f || factor > 4) throw new ArgumentOutOfRangeException("factor");
             // The host value is captured only on the first Apply of a run. Later Applies for the
@@ -403,7 +403,7 @@ namespace RogueGolf.Core {
 
     public static class LowGravity {
         public const string Id = "low_gravity";
-        public const float Factor = .6f;
+        public const float Factor = RogueGolfDefaults.LowGravity;
         public static VoteOption[] Candidates(bool skip) {
             var normal = new VoteOption(Id, "Low Gravity",
                 "60% gravity for balls and players. Lasts this run; does not stack.");

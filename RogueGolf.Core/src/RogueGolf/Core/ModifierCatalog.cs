@@ -14,7 +14,7 @@ namespace RogueGolf.Core
         /// Maximum.
         /// </summary>
         public Contribution(Parameter parameter,float factor)
-        {if((int)parameter<0||(int)parameter>=16||!VoteSettings.Finite(factor)||factor<.01f||factor>120)throw new ArgumentException("Invalid contribution"); Parameter=parameter; Factor=factor;}
+        {if((int)parameter<0||parameter>=Parameter.Count||!VoteSettings.Finite(factor)||factor<.01f||factor>120)throw new ArgumentException("Invalid contribution"); Parameter=parameter; Factor=factor;}
     }
     public static class CanonicalCatalog
     {
@@ -44,19 +44,19 @@ namespace RogueGolf.Core
         public static Contribution[] Variation(Mechanic rule,int variant,ModifierSettings settings=null)
         {
             // A non-timed rule yields no contributions even when settings are supplied.
-            if(!IsTimed(rule))return Array.Empty<Contribution>();settings=settings??new ModifierSettings(1.2f,2f,.5f,.6f,1.5f,null);
+            if(!IsTimed(rule))return Array.Empty<Contribution>();settings=settings??new ModifierSettings(RogueGolfDefaults.PowerSurge,RogueGolfDefaults.HeavyBall,RogueGolfDefaults.Featherweight,RogueGolfDefaults.LowGravity,RogueGolfDefaults.HighGravity,null);
             // Gravity roulette cycles four presets by variant % 4, and the third preset is 1,
             // meaning unchanged gravity.
-            if(rule==Mechanic.GravityRoulette)return new[]{new Contribution(Parameter.Gravity,new[]{settings.Get("RouletteMoon",.2f),settings.Get("RouletteLow",.6f),1,settings.Get("RouletteHigh",1.5f)}[variant%4])};
+            if(rule==Mechanic.GravityRoulette)return new[]{new Contribution(Parameter.Gravity,new[]{settings.Get("RouletteMoon",RogueGolfDefaults.RouletteMoon),settings.Get("RouletteLow",RogueGolfDefaults.RouletteLow),1,settings.Get("RouletteHigh",RogueGolfDefaults.RouletteHigh)}[variant%4])};
             // The seed depends only on the variant, so the same variant always rolls the same low
             // and high picks. Adding 1 keeps variant 0 from producing seed 0.
             var random=new RunRandom((uint)((variant+1)*7919));var options=new[]{Parameter.Gravity,Parameter.Bounce,Parameter.Friction,Parameter.ShotPower,Parameter.Incoming,Parameter.BallScale};
             // Reality breakdown touches all six options at once, each independently low or high.
-            if(rule==Mechanic.RealityBreakdown)return options.Select(p=>new Contribution(p,random.Next(2)==0?settings.Get("TimedLow",.35f):settings.Get("TimedHigh",2f))).ToArray();
+            if(rule==Mechanic.RealityBreakdown)return options.Select(p=>new Contribution(p,random.Next(2)==0?settings.Get("TimedLow",RogueGolfDefaults.TimedLow):settings.Get("TimedHigh",RogueGolfDefaults.TimedHigh))).ToArray();
             // The parameter cycles through the six options, and low or high flips every six
             // variants. Example: variant 7 gives Bounce, and 7 / 6 = 1 is odd, so it uses
             // TimedHigh.
-            var p1=options[variant%options.Length];return new[]{new Contribution(p1,variant/options.Length%2==0?settings.Get("TimedLow",.35f):settings.Get("TimedHigh",2f))};
+            var parameter=options[variant%options.Length];return new[]{new Contribution(parameter,variant/options.Length%2==0?settings.Get("TimedLow",RogueGolfDefaults.TimedLow):settings.Get("TimedHigh",RogueGolfDefaults.TimedHigh))};
         }
 
         public static ModifierDefinition[] Create(ModifierSettings s)
@@ -113,8 +113,8 @@ namespace RogueGolf.Core
             Define("juggernauts","Juggernauts",ModifierRarity.Rare,new[]{Term(Parameter.Incoming,.4f),Term(Parameter.BallMass,3)});
             // The percentage in this text is read from settings, so it changes with the
             // LeaderTaxFactor tuning value.
-            Define("leader_tax","Leader Tax",ModifierRarity.Rare,none,Mechanic.LeaderTax,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Leader shot power: "+(s.Get("LeaderTaxFactor",.8f)*100).ToString("0")+"%");
-            Define("last_place_insurance","Last Place Insurance",ModifierRarity.Rare,none,Mechanic.LastPlaceInsurance,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Last place shot power: "+(s.Get("LastPlaceFactor",1.2f)*100).ToString("0")+"%");
+            Define("leader_tax","Leader Tax",ModifierRarity.Rare,none,Mechanic.LeaderTax,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Leader shot power: "+(s.Get("LeaderTaxFactor",RogueGolfDefaults.LeaderTax)*100).ToString("0")+"%");
+            Define("last_place_insurance","Last Place Insurance",ModifierRarity.Rare,none,Mechanic.LastPlaceInsurance,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Last place shot power: "+(s.Get("LastPlaceFactor",RogueGolfDefaults.LastPlace)*100).ToString("0")+"%");
             Define("no_mercy","No Mercy",ModifierRarity.Rare,new[]{Term(Parameter.Protection,.5f)});
             Define("sudden_inventory","Sudden Inventory",ModifierRarity.Rare,none,Mechanic.SuddenInventory,EffectDuration.Run,"",EffectChannel.Inventory,"Periodic random item grants");
             Define("moon_golf","Moon Golf",ModifierRarity.Legendary,new[]{Term(Parameter.Gravity,.2f)},Mechanic.None,EffectDuration.Run,"gravity");
@@ -139,7 +139,7 @@ namespace RogueGolf.Core
             // Friendly fire sale, glass cannon and total war start from the values that Apply0101
             // migrates to.
             Define("friendly_fire_sale","Friendly Fire Sale",ModifierRarity.Legendary,new[]{Term(Parameter.Outgoing,2.5f)},Mechanic.None,EffectDuration.Run,"",EffectChannel.None,"Player versus player knockback boosted");
-            Define("comeback_season","Comeback Season",ModifierRarity.Legendary,none,Mechanic.ComebackSeason,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Rank shot power up to "+(s.Get("ComebackMaximum",1.3f)*100).ToString("0")+"%");
+            Define("comeback_season","Comeback Season",ModifierRarity.Legendary,none,Mechanic.ComebackSeason,EffectDuration.Run,"",EffectChannel.ShotPower|EffectChannel.Ranking,"Rank shot power up to "+(s.Get("ComebackMaximum",RogueGolfDefaults.ComebackMaximum)*100).ToString("0")+"%");
             Define("unstable_reality","Unstable Reality",ModifierRarity.Legendary,none,Mechanic.UnstableReality,EffectDuration.Run,"",physics,"One physics property rerolls periodically");
             Define("random_rules","Random Rules",ModifierRarity.Legendary,none,Mechanic.RandomRules,EffectDuration.Run,"",physics,"One removable physics rule rotates periodically");
             Define("law_of_zeus","LAW OF ZEUS",ModifierRarity.Boss,none,Mechanic.LawOfZeus,EffectDuration.OneHole,"",EffectChannel.WorldEvents,"The gods are displeased");

@@ -43,10 +43,10 @@ namespace RogueGolf.Core
         /// These tuning values come from the extra keys with fallbacks. The constructor
         /// range-checks them, so reads need no further validation.
         /// </summary>
-        public float Interval { get { return Get("IntervalSeconds", 20f); } }
-        public float ImpactThreshold { get { return Get("ImpactThreshold", 12f); } }
-        public float ExplosionCooldown { get { return Get("ExplosionCooldown", 2f); } }
-        public float ExplosionRadius { get { return Get("ExplosionRadius", 5f); } }
+        public float Interval { get { return Get("IntervalSeconds", RogueGolfDefaults.IntervalSeconds); } }
+        public float ImpactThreshold { get { return Get("ImpactThreshold", RogueGolfDefaults.ImpactThreshold); } }
+        public float ExplosionCooldown { get { return Get("ExplosionCooldown", RogueGolfDefaults.ExplosionCooldown); } }
+        public float ExplosionRadius { get { return Get("ExplosionRadius", RogueGolfDefaults.ExplosionRadius); } }
         public float PowerSurge { get; }
         public float HeavyBall { get; }
         public float Featherweight { get; }
@@ -57,7 +57,7 @@ namespace RogueGolf.Core
         /// below 1, on top of the general 0.1..4 factor range. Duplicate tuning keys make
         /// ToDictionary throw.
         /// </summary>
-        public ModifierSettings(float power=1.2f,float heavy=2f,float feather=.5f,float low=.6f,float high=1.5f,IEnumerable<KeyValuePair<string,float>> tuning=null){ if(!ModifierDefinition.ValidFactor(power)||!ModifierDefinition.ValidFactor(heavy)||!ModifierDefinition.ValidFactor(feather)||!ModifierDefinition.ValidFactor(low)||!ModifierDefinition.ValidFactor(high)||power<1||power>3||heavy<1||feather>1||low>1||high<1) throw new ArgumentOutOfRangeException("power"); extra=tuning==null?new Dictionary<string,float>():tuning.ToDictionary(p=>p.Key,p=>p.Value,StringComparer.Ordinal); if(extra.Count>256||extra.Any(p=>p.Key.Length>64||!VoteSettings.Finite(p.Value)||p.Value<.01f||p.Value>120f))throw new ArgumentException("Invalid tuning"); if(Interval<5||Interval>120||ImpactThreshold<5||ImpactThreshold>80||ExplosionCooldown<.5f||ExplosionCooldown>30||ExplosionRadius<1||ExplosionRadius>12)throw new ArgumentException("Unsafe runtime settings"); PowerSurge=power;HeavyBall=heavy;Featherweight=feather;LowGravity=low;HighGravity=high; }
+        public ModifierSettings(float power=RogueGolfDefaults.PowerSurge,float heavy=RogueGolfDefaults.HeavyBall,float feather=RogueGolfDefaults.Featherweight,float low=RogueGolfDefaults.LowGravity,float high=RogueGolfDefaults.HighGravity,IEnumerable<KeyValuePair<string,float>> tuning=null){ if(!ModifierDefinition.ValidFactor(power)||!ModifierDefinition.ValidFactor(heavy)||!ModifierDefinition.ValidFactor(feather)||!ModifierDefinition.ValidFactor(low)||!ModifierDefinition.ValidFactor(high)||power<1||power>3||heavy<1||feather>1||low>1||high<1) throw new ArgumentOutOfRangeException("power"); extra=tuning==null?new Dictionary<string,float>():tuning.ToDictionary(p=>p.Key,p=>p.Value,StringComparer.Ordinal); if(extra.Count>256||extra.Any(p=>p.Key.Length>64||!VoteSettings.Finite(p.Value)||p.Value<.01f||p.Value>120f))throw new ArgumentException("Invalid tuning"); if(Interval<5||Interval>120||ImpactThreshold<5||ImpactThreshold>80||ExplosionCooldown<.5f||ExplosionCooldown>30||ExplosionRadius<1||ExplosionRadius>12)throw new ArgumentException("Unsafe runtime settings"); PowerSurge=power;HeavyBall=heavy;Featherweight=feather;LowGravity=low;HighGravity=high; }
     }
 
     public sealed class ActiveModifier
@@ -87,7 +87,7 @@ namespace RogueGolf.Core
         /// <summary>
         /// A default struct has no array and reads every parameter as neutral 1.
         /// </summary>
-        public float this[Parameter channel] { get { return values==null?1f:values[(int)channel]; } }
+        public float this[Parameter parameter] { get { return values==null?1f:values[(int)parameter]; } }
         public float ShotPower { get { return this[Parameter.ShotPower]; } }
         public float Gravity { get { return this[Parameter.Gravity]; } }
         public float EffectiveBallGravity { get { return Math.Max(.2f,Gravity*this[Parameter.BallGravity]); } }
@@ -97,7 +97,7 @@ namespace RogueGolf.Core
         /// </summary>
         public float BallGravityScale { get { return EffectiveBallGravity/Gravity; } }
         public float BallMass { get { return this[Parameter.BallMass]; } }
-        public EffectValues(float shot,float gravity,float mass){values=Enumerable.Repeat(1f,16).ToArray();values[0]=shot;values[1]=gravity;values[2]=mass;}
+        public EffectValues(float shot,float gravity,float mass){values=Enumerable.Repeat(1f,(int)Parameter.Count).ToArray();values[0]=shot;values[1]=gravity;values[2]=mass;}
         public EffectValues(float[] source){values=(float[])source.Clone();}
         public static EffectValues Normal { get { return new EffectValues(1f, 1f, 1f); } }
     }
@@ -116,7 +116,7 @@ namespace RogueGolf.Core
         /// clamping. Slot 3 is capped at 4 unless a DunkGolf rule is active; then the catalog
         /// maximum applies.
         /// </summary>
-        public EffectValues Compose(IEnumerable<ActiveModifier> effects){var factors=Enumerable.Repeat(1d,16).ToArray();bool dunk=false;foreach(var e in effects.Where(e=>!e.Suspended).OrderBy(e=>e.Id,StringComparer.Ordinal)){var d=Get(e.Id)??throw new ArgumentException("Unknown effect");dunk|=d.Rule==Mechanic.DunkGolf;foreach(var c in d.Contributions.Concat(d.Rule==Mechanic.RandomRules?Get(CanonicalCatalog.TemporaryRuleId(e.Variant)).Contributions:CanonicalCatalog.Variation(d.Rule,e.Variant,settings)))factors[(int)c.Parameter]*=c.Factor;}factors[1]=Math.Max(.2,factors[1]);return new EffectValues(factors.Select((v,i)=>Clamp(v,CanonicalCatalog.Minimum((Parameter)i),i==3&&!dunk?4:CanonicalCatalog.Maximum((Parameter)i))).ToArray());}
+        public EffectValues Compose(IEnumerable<ActiveModifier> effects){var factors=Enumerable.Repeat(1d,(int)Parameter.Count).ToArray();bool dunk=false;foreach(var e in effects.Where(e=>!e.Suspended).OrderBy(e=>e.Id,StringComparer.Ordinal)){var d=Get(e.Id)??throw new ArgumentException("Unknown effect");dunk|=d.Rule==Mechanic.DunkGolf;foreach(var c in d.Contributions.Concat(d.Rule==Mechanic.RandomRules?Get(CanonicalCatalog.TemporaryRuleId(e.Variant)).Contributions:CanonicalCatalog.Variation(d.Rule,e.Variant,settings)))factors[(int)c.Parameter]*=c.Factor;}factors[1]=Math.Max(.2,factors[1]);return new EffectValues(factors.Select((v,i)=>Clamp(v,CanonicalCatalog.Minimum((Parameter)i),i==3&&!dunk?4:CanonicalCatalog.Maximum((Parameter)i))).ToArray());}
         static float Clamp(double x,double min,double max)=>(float)Math.Max(min,Math.Min(max,x));
         /// <summary>
         /// Mirrors Activate's rules for restored state. Ids must be unique and available, and
@@ -210,8 +210,8 @@ namespace RogueGolf.Core
         /// <summary>
         /// Ids without an explicit weight default to 100.
         /// </summary>
-        public int Weight(string id) { int w; return weights.TryGetValue(id, out w) ? w : 100; }
-        public ProgressionSettings(SelectionMode selection=SelectionMode.Vote,PersistenceMode persistence=PersistenceMode.StackForRun,SkipMode skips=SkipMode.SharedRun,SkipBehavior skipEffect=SkipBehavior.NoNewModifier,bool bossEnabled=true,int bossInterval=4,bool randomSkips=false,int randomSkipWeight=10,int randomModifierWeight=100,int[] tierWeights=null,float[] phaseThresholds=null,IEnumerable<KeyValuePair<string,int>> modifierWeights=null){if(!Enum.IsDefined(typeof(SelectionMode),selection)||!Enum.IsDefined(typeof(PersistenceMode),persistence)||!Enum.IsDefined(typeof(SkipMode),skips)||!Enum.IsDefined(typeof(SkipBehavior),skipEffect)||bossInterval<1||bossInterval>99||randomSkipWeight<0||randomSkipWeight>10000||randomModifierWeight<1||randomModifierWeight>10000)throw new ArgumentException("Invalid progression settings");
+        public int Weight(string id) { int w; return weights.TryGetValue(id, out w) ? w : RogueGolfDefaults.ModifierWeight; }
+        public ProgressionSettings(SelectionMode selection=SelectionMode.Vote,PersistenceMode persistence=PersistenceMode.StackForRun,SkipMode skips=SkipMode.SharedRun,SkipBehavior skipEffect=SkipBehavior.NoNewModifier,bool bossEnabled=true,int bossInterval=RogueGolfDefaults.BossInterval,bool randomSkips=false,int randomSkipWeight=RogueGolfDefaults.AutomaticSkipWeight,int randomModifierWeight=RogueGolfDefaults.AutomaticModifierWeight,int[] tierWeights=null,float[] phaseThresholds=null,IEnumerable<KeyValuePair<string,int>> modifierWeights=null){if(!Enum.IsDefined(typeof(SelectionMode),selection)||!Enum.IsDefined(typeof(PersistenceMode),persistence)||!Enum.IsDefined(typeof(SkipMode),skips)||!Enum.IsDefined(typeof(SkipBehavior),skipEffect)||bossInterval<1||bossInterval>99||randomSkipWeight<0||randomSkipWeight>10000||randomModifierWeight<1||randomModifierWeight>10000)throw new ArgumentException("Invalid progression settings");
             tiers=(int[])(tierWeights??RogueGolfDefaults.TierWeights).Clone();thresholds=(float[])(phaseThresholds??RogueGolfDefaults.PhaseThresholds).Clone();weights=modifierWeights==null?new Dictionary<string,int>():modifierWeights.ToDictionary(p=>p.Key,p=>p.Value,StringComparer.Ordinal);
             // Fourteen tier weights are needed: four phases of three rarities plus the two boss
             // slots. Thresholds must start at 0, be strictly ascending and have no duplicates,

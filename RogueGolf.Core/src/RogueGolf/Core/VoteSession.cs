@@ -55,6 +55,6 @@ public sealed class WorldEventController{ readonly List<Job> jobs=new List<Job>(
  /// <summary>
  /// Every hazard gets Stop even if some throw, and only the last failure is wrapped and rethrown.
  /// </summary>
- public void Stop(){if(stopped)return;stopped=true;jobs.Clear();requests.Clear();Exception first=null;foreach(var o in owned.ToArray()){try{o.Hazard.Stop();}catch(Exception e){first=e;}}owned.Clear();if(first!=null)throw new InvalidOperationException("World hazard cleanup failed",first);} sealed class Job{public string Id;public double Next,Min,Max;public Action Action;} sealed class Owned{public string Source,Type;public IWorldHazard Hazard;}
+ public void Stop(){if(stopped)return;stopped=true;jobs.Clear();requests.Clear();Exception lastFailure=null;foreach(var o in owned.ToArray()){try{o.Hazard.Stop();}catch(Exception e){lastFailure=e;}}owned.Clear();if(lastFailure!=null)throw new InvalidOperationException("World hazard cleanup failed",lastFailure);} sealed class Job{public string Id;public double Next,Min,Max;public Action Action;} sealed class Owned{public string Source,Type;public IWorldHazard Hazard;}
 }
 }
