@@ -52,9 +52,9 @@ internal sealed class CustomItemRegistry : System.IDisposable
     internal CustomItemRegistry(BepInEx.Configuration.ConfigFile config)
     {
         Master = config.Bind("CustomItems", "Enabled", CustomItemDefaults.Master, "Host-authoritative Custom Items master switch. OFF by default.");
-        Items = new[] { new CustomItemDefinition(config, "leaf_blower", "Leaf Blower", 1396834561, 40, 12, new Vector3(0, .245f, .06f), ItemType.USEABLE_ITEM),
-            new CustomItemDefinition(config, "green_protector", "Green Protector", 1396834562, 1, 10, new Vector3(0, -.07f, 0)), new CustomItemDefinition(config, "capture_ball", "Capture Ball", 1396834563, 1, 3, new Vector3(0, -.1f, -.04f)),
-            new CustomItemDefinition(config, "gravity_swapper", "Gravity Swapper", 1396834564, 1, 8, new Vector3(0, -.215f, 0), ItemType.PUTT_BUMPER) };
+        Items = new[] { new CustomItemDefinition(config, "leaf_blower", "Leaf Blower", 1396834561, 40, CustomItemDefaults.BlowerWeight, new Vector3(0, .245f, .06f), ItemType.USEABLE_ITEM),
+            new CustomItemDefinition(config, "green_protector", "Green Protector", 1396834562, 1, CustomItemDefaults.ProtectorWeight, new Vector3(0, -.07f, 0)), new CustomItemDefinition(config, "capture_ball", "Capture Ball", 1396834563, 1, CustomItemDefaults.CaptureWeight, new Vector3(0, -.1f, -.04f)),
+            new CustomItemDefinition(config, "gravity_swapper", "Gravity Swapper", 1396834564, 1, CustomItemDefaults.GravityWeight, new Vector3(0, -.215f, 0), ItemType.PUTT_BUMPER) };
         // ToDictionary throws on duplicate types, so each definition needs its own ItemType
         // number.
         byType = System.Linq.Enumerable.ToDictionary(Items, x => x.Type);

@@ -31,8 +31,8 @@ namespace RogueGolf.CustomItems
         internal static CustomItemRuntime Current;
         void ConfigureCapture(ConfigFile c)
         {
-         captureDuration=c.Bind("CustomItems.capture_ball","MaximumSeconds",3.5f,new ConfigDescription("Maximum occupied time, including throw flight.",new AcceptableValueRange<float>(2f,4f)));
-         captureImmunity=c.Bind("CustomItems.capture_ball","ImmunitySeconds",2.5f,new ConfigDescription("Post-release capture immunity.",new AcceptableValueRange<float>(1f,5f)));
+         captureDuration=c.Bind("CustomItems.capture_ball","MaximumSeconds",CustomItemDefaults.CaptureDuration,new ConfigDescription("Maximum occupied time, including throw flight.",new AcceptableValueRange<float>(2f,4f)));
+         captureImmunity=c.Bind("CustomItems.capture_ball","ImmunitySeconds",CustomItemDefaults.CaptureImmunity,new ConfigDescription("Post-release capture immunity.",new AcceptableValueRange<float>(1f,5f)));
         }
         /// <summary>
         /// A player counts as captured either once suspended or while they are any active capture's
@@ -278,7 +278,7 @@ namespace RogueGolf.CustomItems
          captures.Clear();
          // Anyone still hidden whose capture was not found above is put back at the position saved
          // when they were suspended.
-         foreach(var id in hiddenPlayers.ToArray())ApplyCapturePlayer(id.Key,id.Value.Position,true);
+         foreach(var pair in hiddenPlayers.ToArray())ApplyCapturePlayer(pair.Key,pair.Value.Position,true);
          immunity.Clear();
         }
         void WriteCapture(BinaryWriter w)
@@ -594,9 +594,9 @@ namespace RogueGolf.CustomItems
         readonly List<GravityEvent> gravityEvents=new List<GravityEvent>();GameObject gravityVisual;
         void ConfigureGravity(ConfigFile c)
         {
-         gravityWarning=c.Bind("CustomItems.gravity_swapper","WarningSeconds",1.7f,new ConfigDescription("Global activation warning.",new AcceptableValueRange<float>(1f,3f)));
-         gravityDuration=c.Bind("CustomItems.gravity_swapper","DurationSeconds",5f,new ConfigDescription("TOTAL override duration.",new AcceptableValueRange<float>(2f,10f)));
-         extremeChance=c.Bind("CustomItems.gravity_swapper","ExtremeChance",.12f,new ConfigDescription("Probability of an extreme instead of common range.",new AcceptableValueRange<float>(0f,1f)));
+         gravityWarning=c.Bind("CustomItems.gravity_swapper","WarningSeconds",CustomItemDefaults.GravityWarning,new ConfigDescription("Global activation warning.",new AcceptableValueRange<float>(1f,3f)));
+         gravityDuration=c.Bind("CustomItems.gravity_swapper","DurationSeconds",CustomItemDefaults.GravityDuration,new ConfigDescription("TOTAL override duration.",new AcceptableValueRange<float>(2f,10f)));
+         extremeChance=c.Bind("CustomItems.gravity_swapper","ExtremeChance",CustomItemDefaults.ExtremeChance,new ConfigDescription("Probability of an extreme instead of common range.",new AcceptableValueRange<float>(0f,1f)));
          var names=new[]{"LowMin","LowMax","ExtremeLowMin","ExtremeLowMax","HighMin","HighMax","ExtremeHighMin","ExtremeHighMax"};var defaults=CustomItemDefaults.GravityRanges;
          for(int i=0;i<names.Length;i++)gravityRanges.Add(c.Bind("CustomItems.gravity_swapper",names[i],defaults[i],new ConfigDescription("Host random distribution range.",new AcceptableValueRange<float>(.2f,5f))));
         }
@@ -668,9 +668,9 @@ namespace RogueGolf.CustomItems
         GameObject greenVisual,greenColliders;
         void ConfigureGreen(ConfigFile c)
         {
-         greenRadius=c.Bind("CustomItems.green_protector","FallbackRadius",9f,new ConfigDescription("Used if the current hole has no reliable green spline.",new AcceptableValueRange<float>(4f,30f)));
-         greenWarning=c.Bind("CustomItems.green_protector","WarningSeconds",1.2f,new ConfigDescription("Warning before solid collision.",new AcceptableValueRange<float>(1f,2f)));
-         greenDuration=c.Bind("CustomItems.green_protector","DurationSeconds",7f,new ConfigDescription("Solid neutral barrier lifetime.",new AcceptableValueRange<float>(3f,15f)));
+         greenRadius=c.Bind("CustomItems.green_protector","FallbackRadius",CustomItemDefaults.GreenRadius,new ConfigDescription("Used if the current hole has no reliable green spline.",new AcceptableValueRange<float>(4f,30f)));
+         greenWarning=c.Bind("CustomItems.green_protector","WarningSeconds",CustomItemDefaults.GreenWarning,new ConfigDescription("Warning before solid collision.",new AcceptableValueRange<float>(1f,2f)));
+         greenDuration=c.Bind("CustomItems.green_protector","DurationSeconds",CustomItemDefaults.GreenDuration,new ConfigDescription("Solid neutral barrier lifetime.",new AcceptableValueRange<float>(3f,15f)));
         }
         bool StartGreen(PlayerInfo deployer=null)
         {
@@ -853,8 +853,8 @@ namespace RogueGolf.CustomItems
         ConfigEntry<float> blowerRange,blowerAcceleration;double nextBlowerInput;
         void ConfigureBlower(ConfigFile c)
         {
-         blowerRange=c.Bind("CustomItems.leaf_blower","Range",10f,new ConfigDescription("Cone range in metres.",new AcceptableValueRange<float>(3f,20f)));
-         blowerAcceleration=c.Bind("CustomItems.leaf_blower","PlayerAcceleration",22f,new ConfigDescription("Player acceleration, with distance falloff.",new AcceptableValueRange<float>(5f,40f)));
+         blowerRange=c.Bind("CustomItems.leaf_blower","Range",CustomItemDefaults.BlowerRange,new ConfigDescription("Cone range in metres.",new AcceptableValueRange<float>(3f,20f)));
+         blowerAcceleration=c.Bind("CustomItems.leaf_blower","PlayerAcceleration",CustomItemDefaults.BlowerAcceleration,new ConfigDescription("Player acceleration, with distance falloff.",new AcceptableValueRange<float>(5f,40f)));
         }
         void StartBlower(PlayerInfo p,int slot,Vector3 direction)
         {
@@ -1063,18 +1063,18 @@ namespace RogueGolf.CustomItems
          var selectedPool=(ItemPool)nativePool.Invoke(menu,null);int selectedIndex=(int)nativePoolIndex.GetValue(menu);
          // The percentages add the custom weights to the native pool total, matching how TrySelect
          // adds them.
-         float pool=menu.GetItemPoolTotalWeight(selectedIndex)+customWeight;var sliders=(List<SliderOption>)nativeSliders.GetValue(menu);
+         float totalWeight=menu.GetItemPoolTotalWeight(selectedIndex)+customWeight;var sliders=(List<SliderOption>)nativeSliders.GetValue(menu);
          for(int i=0;i<menu.itemOrder.Length&&i<sliders.Count;i++)
          {
           bool hasNative=selectedPool.SpawnChances.Any(x=>x.item==menu.itemOrder[i]);
           float weight=hasNative?menu.GetWeight(selectedIndex,menu.itemOrder[i]):0;
-          sliders[i].SetValueText((pool>0?weight/pool*100:0).ToString("0.#")+"%");
+          sliders[i].SetValueText((totalWeight>0?weight/totalWeight*100:0).ToString("0.#")+"%");
          }
          for(int index=0;index<Registry.Items.Length;index++)
          {
           WeightRow row;
           if(weightRows.TryGetValue(Registry.Items[index].Id,out row)&&row.Root.activeSelf)
-           row.Slider.SetValueText((pool>0?MenuWeight(index)/pool*100:0).ToString("0.#")+"%");
+           row.Slider.SetValueText((totalWeight>0?MenuWeight(index)/totalWeight*100:0).ToString("0.#")+"%");
          }
          if(layoutDirty)
          {
@@ -1243,7 +1243,7 @@ namespace RogueGolf.CustomItems
           {
            // A hello triggers a full snapshot to that one peer, but no more than once per second
            // per connection. Clients send hellos every 2 s.
-           double ready;if(!lastHello.TryGetValue(c.connectionId,out ready)||NetworkTime.time-ready>1){lastHello[c.connectionId]=NetworkTime.time;SendState(c);}
+           double previousHello;if(!lastHello.TryGetValue(c.connectionId,out previousHello)||NetworkTime.time-previousHello>1){lastHello[c.connectionId]=NetworkTime.time;SendState(c);}
            return;
           }
           // Use intents are accepted only while the host is enabled and the match is playing, and
@@ -1261,7 +1261,7 @@ namespace RogueGolf.CustomItems
           long last;if(lastSequence.TryGetValue(c.connectionId,out last)&&sent<=last)return;lastSequence[c.connectionId]=sent;
           // Intents from one connection are accepted at most once every 0.07 s. The leaf blower
           // resends every 0.1 s while the trigger is held, so that rate fits under this limit.
-          double now;if(lastRequest.TryGetValue(c.connectionId,out now)&&NetworkTime.time-now<.07)return;lastRequest[c.connectionId]=NetworkTime.time;
+          double previousRequest;if(lastRequest.TryGetValue(c.connectionId,out previousRequest)&&NetworkTime.time-previousRequest<.07)return;lastRequest[c.connectionId]=NetworkTime.time;
           var player=c.identity?.GetComponent<PlayerInfo>();
           if(player==null)return;
           Activate(player,slot,direction.normalized);
@@ -1273,8 +1273,8 @@ namespace RogueGolf.CustomItems
          // The host's own player reads the local equipped index, and remote players read the
          // networked one. A slot that is not the one currently equipped is rejected, so a client
          // cannot use an item that is only sitting in its inventory.
-         int native=p.isLocalPlayer?p.Inventory.EquippedItemIndex:p.NetworkedEquippedItemIndex;
-         if(native!=slot)return;
+         int equippedIndex=p.isLocalPlayer?p.Inventory.EquippedItemIndex:p.NetworkedEquippedItemIndex;
+         if(equippedIndex!=slot)return;
          var s=p.Inventory.slots[slot];var d=Registry.Get(s.itemType);if(d==null||!Setting(d.Enabled)||s.remainingUses<=0)return;
          // While a capture ball is in flight or occupied, the carrier can only act on that ball's
          // slot.

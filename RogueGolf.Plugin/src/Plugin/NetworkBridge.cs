@@ -63,14 +63,14 @@ internal sealed class NetworkBridge : IDisposable
         if (NetworkMessages.Lookup.TryGetValue(id, out var type) && type != typeof(T)) throw new InvalidOperationException("Mirror message ID collision with " + type.FullName);
     }
     private static void Write(NetworkWriter w, byte[] bytes)
-    { if (bytes == null || bytes.Length > 16_384) throw new InvalidDataException("Invalid RogueGolf message length"); w.WriteInt(bytes.Length); w.WriteBytes(bytes, 0, bytes.Length); }
+    { if (bytes == null || bytes.Length > Wire.MaxBytes) throw new InvalidDataException("Invalid RogueGolf message length"); w.WriteInt(bytes.Length); w.WriteBytes(bytes, 0, bytes.Length); }
     /// <summary>
     /// Rejects negative, oversized or truncated lengths before allocating, so a bad length prefix
     /// cannot force a large read.
     /// </summary>
     private static byte[] Read(NetworkReader r)
-    { var length = r.ReadInt(); if (length < 0 || length > 16_384 || length > r.Remaining) throw new InvalidDataException("Invalid RogueGolf message length"); return r.ReadBytes(length); }
-    private static void Serializers()
+    { var length = r.ReadInt(); if (length < 0 || length > Wire.MaxBytes || length > r.Remaining) throw new InvalidDataException("Invalid RogueGolf message length"); return r.ReadBytes(length); }
+    private static void RegisterSerializers()
     {
         Writer<RogueClientMessage>.write = (w, m) => Write(w, m.Data);
         Reader<RogueClientMessage>.read = r => new RogueClientMessage { Data = Read(r) };
@@ -80,7 +80,7 @@ internal sealed class NetworkBridge : IDisposable
 
     internal void StartServer()
     {
-        CheckId<RogueClientMessage>(); Serializers();
+        CheckId<RogueClientMessage>(); RegisterSerializers();
         // A fresh 32-character session per server start makes stale hello, vote and snapshot
         // packets from earlier sessions fail the Session check.
         ready.Clear(); guard.Clear(); Session = Guid.NewGuid().ToString("N");
@@ -92,7 +92,7 @@ internal sealed class NetworkBridge : IDisposable
 
     internal void StartClient()
     {
-        CheckId<RogueServerMessage>(); Serializers();
+        CheckId<RogueServerMessage>(); RegisterSerializers();
         nonce = Guid.NewGuid().ToString("N"); expectedHost = ""; intentSequence = 0; helloAt = 0;
         NetworkClient.RegisterHandler<RogueServerMessage>(ReceiveServer, true);
         clientRegistered = true;
@@ -282,14 +282,14 @@ internal sealed class NetworkBridge : IDisposable
         {
             Kind = kind, Session = Session, Nonce = token,
             Build = plugin.BuildFingerprint,
-            Policy = 1,
+            Policy = CompatibilityPolicy.Version,
             Capabilities = plugin.Capabilities
         };
 
     private bool Matches(Packet p)
         => p.Nonce.Length == 32 && p.Session.Length == 32 &&
            CompatibilityPolicy.Matches(
-               p.Build, plugin.BuildFingerprint, 10,
+               p.Build, plugin.BuildFingerprint, Wire.Version,
                p.Policy, p.Capabilities, plugin.Capabilities);
 
     private void BeginServerAdmission()
@@ -306,7 +306,7 @@ internal sealed class NetworkBridge : IDisposable
         heldClientConnect = heldClientScene = false;
         rejectingHost = false;
         challenge = "";
-        clientDeadline = Now + 12;
+        clientDeadline = Now + CompatibilityPolicy.AdmissionTimeout;
     }
 
     internal bool HoldServerConnect(NetworkConnectionToClient c)
@@ -425,7 +425,7 @@ internal sealed class NetworkBridge : IDisposable
             NetworkClient.Send(new RogueClientMessage { Data = Wire.Encode(new Packet
             {
                 Kind = PacketKind.Proof, Session = expectedHost, Nonce = challenge,
-                Build = plugin.BuildFingerprint, Policy = 1,
+                Build = plugin.BuildFingerprint, Policy = CompatibilityPolicy.Version,
                 Capabilities = plugin.Capabilities
             }) });
             return;

@@ -16,7 +16,7 @@ namespace RogueGolf.Plugin
     {
         void SpawnDummy()
         {
-            if (!dummyHooks || !CanUseTestingMenu(out _)) throw new InvalidOperationException("Dummy requires the private host testing context.");
+            if (!dummyHooksInstalled || !CanUseTestingMenu(out _)) throw new InvalidOperationException("Dummy requires the private host testing context.");
             // The training golfer is only supported with exactly one connection, the host.
             if (Mirror.NetworkServer.connections.Count != 1) throw new InvalidOperationException("Training golfer currently requires a solo host session.");
             // A second request moves the existing golfer back to ground rather than spawning
@@ -165,25 +165,25 @@ namespace RogueGolf.Plugin
                 foreach (var ball in UnityEngine.Object.FindObjectsByType<GolfBall>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
                 {
                     if (!ball.Owner || ball.Owner.IsMatchResolved || ball.Rigidbody.isKinematic) continue;
-                    var value = ball.Rigidbody.position - dunkCenter;
+                    var offset = ball.Rigidbody.position - dunkCenter;
                     // A ball scores only when DunkGoal.Crossed sees the step from the previous
                     // sample to this one enter the goal. A ball's first tick only records its
                     // position.
-                    if (dunkPrevious.TryGetValue(ball, out var previous) && DunkGoal.Crossed(previous.x, previous.y, previous.z, value.x, value.y, value.z, dunkRadius, ball.Collider.radius))
+                    if (dunkPrevious.TryGetValue(ball, out var previous) && DunkGoal.Crossed(previous.x, previous.y, previous.z, offset.x, offset.y, offset.z, dunkRadius, ball.Collider.radius))
                     {
                         dunkPrevious.Remove(ball); Logger.LogInfo("[DUNK] Scored golfer=" + ball.Owner.PlayerInfo.netId + " radius=" + dunkRadius);
                         // The return ends the tick after one score, because ServerInformFellIn may
                         // change game state.
                         dunkHole.ServerInformFellIn(ball.AsEntity); return;
                     }
-                    dunkPrevious[ball] = value;
+                    dunkPrevious[ball] = offset;
                 }
                 foreach (var player in Players())
                 {
-                    var golfer = player.AsGolfer; var value = golfer.transform.position - dunkCenter;
+                    var golfer = player.AsGolfer; var offset = golfer.transform.position - dunkCenter;
                     // A player counts as fallen in once more than 1.5 m below the cup and at least
                     // 0.5 m inside the opening's edge.
-                    if (golfer.IsMatchResolved || !player.Movement.IsVisible || value.y >= -1.5f || new Vector2(value.x, value.z).magnitude >= dunkRadius - .5f) continue;
+                    if (golfer.IsMatchResolved || !player.Movement.IsVisible || offset.y >= -1.5f || new Vector2(offset.x, offset.z).magnitude >= dunkRadius - .5f) continue;
                     dunkHole.ServerInformFellIn(player.AsEntity); return;
                 }
                 // Destroyed balls compare equal to null in Unity and are dropped from the map.
@@ -202,7 +202,7 @@ namespace RogueGolf.Plugin
         {
             var spline = (UnityEngine.Splines.SplineContainer)AccessTools.Field(typeof(BoundsManager), "greenBounds").GetValue(SingletonBehaviour<BoundsManager>.Instance);
             if (!spline) throw new InvalidOperationException("No native green splines");
-            dunkCenter = hole.transform.position; var green = 0f;
+            dunkCenter = hole.transform.position; var greenRadius = 0f;
             foreach (var contour in spline.Splines)
             {
                 var points = new Vector3[128];
@@ -214,14 +214,14 @@ namespace RogueGolf.Plugin
                 if (!inside) continue;
                 // The green's radius is the farthest of the 128 samples from the cup, so an oval
                 // green gets a round opening that covers its widest reach.
-                green = points.Max(p => new Vector2(p.x - dunkCenter.x, p.z - dunkCenter.z).magnitude); break;
+                greenRadius = points.Max(p => new Vector2(p.x - dunkCenter.x, p.z - dunkCenter.z).magnitude); break;
             }
             // Radii outside 2 to 80 metres, including 0 when no contour holds the cup, abort the
             // build rather than carve a tiny or huge crater.
-            if (green < 2 || green > 80) throw new InvalidOperationException("Unsupported green radius " + green);
+            if (greenRadius < 2 || greenRadius > 80) throw new InvalidOperationException("Unsupported green radius " + greenRadius);
             // The opening is 1.5 m wider than the green, so a green reaching 10 m gives an 11.5 m
             // opening.
-            dunkRadius = green + 1.5f; dunkHole = hole;
+            dunkRadius = greenRadius + 1.5f; dunkHole = hole;
             var terrainCount = 0;
             foreach (var terrain in Terrain.activeTerrains)
             {
@@ -239,7 +239,7 @@ namespace RogueGolf.Plugin
                 // The margin is about half a cell's diagonal (0.71 ≈ √2/2), so any cell the circle
                 // touches is cut. With size 1000 and res 1000, a cell is 1 m and the margin is
                 // 0.71 m.
-                var modified = (bool[,])original.Clone(); var changed = false; var margin = (float)Math.Max(data.size.x, data.size.z) / res * .71f;
+                var modified = (bool[,])original.Clone(); var changed = false; var margin = Math.Max(data.size.x, data.size.z) / res * .71f;
                 // GetHoles returns [z, x], so the outer loop walks rows along z.
                 for (int hz = 0; hz < modified.GetLength(0); hz++) for (int hx = 0; hx < modified.GetLength(1); hx++)
                 {
@@ -266,7 +266,7 @@ namespace RogueGolf.Plugin
             foreach (var renderer in hole.GetComponentsInChildren<Renderer>().Where(r => r.name.IndexOf("cup", StringComparison.OrdinalIgnoreCase) >= 0 || r.name.IndexOf("hole", StringComparison.OrdinalIgnoreCase) >= 0))
             { renderer.enabled = false; dunkRestore.Add(() => { if (renderer) renderer.enabled = true; }); }
             CreateDunkRim();
-            Logger.LogInfo("[DUNK] Built center=" + dunkCenter + " greenRadius=" + green + " opening=" + dunkRadius + " terrains=" + terrainCount);
+            Logger.LogInfo("[DUNK] Built center=" + dunkCenter + " greenRadius=" + greenRadius + " opening=" + dunkRadius + " terrains=" + terrainCount);
         }
 
         void CreateDunkRim()

@@ -14,9 +14,9 @@ namespace RogueGolf.Plugin
     {
         private void ConfigureIntermission()
         {
-            stage = Config.Bind("General", "Stage", PrototypeStage.Modifiers,
+            stage = Config.Bind("General", "Stage", DefaultsConfig.Stage,
                 "Modifiers (canonical catalogue), Voting (dummy cards), Intermission, or Lifecycle.");
-            holdSeconds = Config.Bind("Intermission", "DurationSeconds", 5f,
+            holdSeconds = Config.Bind("Intermission", "DurationSeconds", DefaultsConfig.IntermissionSeconds,
                 new ConfigDescription("Phase 2 automatic hold duration.",
                     new AcceptableValueRange<float>(1f, 60f)));
             nextMethod = AccessTools.DeclaredMethod(typeof(CourseManager),

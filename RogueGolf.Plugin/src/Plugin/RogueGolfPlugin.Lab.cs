@@ -25,12 +25,12 @@ namespace RogueGolf.Plugin
             // The next read is scheduled before checking for the file, so a missing request still
             // waits out the full interval.
             nextLabRead = NetworkTime.time + 0.25;
-            string request = Path.Combine(Paths.ConfigPath, "RogueGolf.lab.txt");
-            if (!File.Exists(request)) return;
-            string lab = File.ReadAllText(request).Trim();
+            string requestPath = Path.Combine(Paths.ConfigPath, "RogueGolf.lab.txt");
+            if (!File.Exists(requestPath)) return;
+            string request = File.ReadAllText(requestPath).Trim();
             // The request is deleted before it runs, so a command that throws is not picked up
             // again on the next poll. The outcome is reported only through the result file.
-            File.Delete(request);
+            File.Delete(requestPath);
             try
             {
                 string reason;
@@ -39,11 +39,11 @@ namespace RogueGolf.Plugin
                 // needs a playing hole, except dummy_ and custom_ commands, which may also run in
                 // the driving range. This guard runs before the length check, so an over-long
                 // request is rejected here first when the state is wrong.
-                if (!NetworkServer.active || NetworkServer.connections.Count != 1 || bridge == null || !bridge.CanStart(out reason) || (lab != "density_probe" && Run.State != RunState.PlayingHole && (!InDrivingRange || !(lab.StartsWith("dummy_") || lab.StartsWith("custom_"))))) throw new InvalidOperationException("Lab requires a playing hole in a solo private host run");
-                if (lab.Length > 256) throw new ArgumentException("Lab request too long");
+                if (!NetworkServer.active || NetworkServer.connections.Count != 1 || bridge == null || !bridge.CanStart(out reason) || (request != "density_probe" && Run.State != RunState.PlayingHole && (!InDrivingRange || !(request.StartsWith("dummy_") || request.StartsWith("custom_"))))) throw new InvalidOperationException("Lab requires a playing hole in a solo private host run");
+                if (request.Length > 256) throw new ArgumentException("Lab request too long");
                 // The request is split on single spaces, so two spaces in a row produce an empty
                 // id argument.
-                string[] parts = lab.Split(' '); string c = parts[0];
+                string[] parts = request.Split(' '); string c = parts[0];
                 if (c == "density_probe") Logger.LogInfo("[DENSITY-PROBE] active=" + Run.Active + " held=" + gate.Held + " status=" + roundSelections.Status + " round=" + roundSelections.RoundOrdinal + " pick=" + roundSelections.PickIndex + "/" + roundSelections.PickCount + " acquisitions=" + roundSelections.AcquisitionOrdinal + " vote=" + (voting?.Vote?.Id ?? 0) + " replicaPick=" + (View?.CurrentRoundPickIndex ?? 0) + "/" + (View?.CurrentRoundPickCount ?? 0) + " replicaVote=" + (View?.VoteId ?? 0));
                 else if (c == "custom_enable") { customItems.Registry.Master.Value = true; Config.Save(); }
                 else if (c == "custom_disable") { customItems.Registry.Master.Value = false; customItems.Cleanup("lab disable"); Config.Save(); }
@@ -119,7 +119,7 @@ namespace RogueGolf.Plugin
                     ball.Rigidbody.position = dunkCenter + Vector3.right * (c == "dummy_dunk_drop" ? dunkRadius * 0.5f : dunkRadius + 5) + Vector3.up * 8;
                     ball.transform.position = ball.Rigidbody.position; ball.Rigidbody.linearVelocity = Vector3.down * 12; ball.AsEntity.InformTeleported();
                 }
-                else if (c == "dummy_dunk_expire") { modifiers.CompleteHole(TestHole); ApplyEffects(EffectRunId, gravityBaseline, modifiers.Values); Publish(); }
+                else if (c == "dummy_dunk_expire") { modifiers.CompleteHole(EffectHole); ApplyEffects(EffectRunId, gravityBaseline, modifiers.Values); Publish(); }
                 else if (c == "dummy_dunk_verify_clean")
                 {
                     // Cleanup counts as complete only with no rim, empty restore and previous
@@ -159,7 +159,7 @@ namespace RogueGolf.Plugin
                     }
                 }
                 else if (c == "equip_pistol") { PlayerInventory inv = Players().First().Inventory; Grant(inv, ItemType.Pistol, true); inv.TrySelectItemSlot(0, false); }
-                else if (c == "use_item") { bool changed = Players().First().Inventory.TryUseItem(false, out bool used); Logger.LogInfo("[LAB] Native item use=" + changed + " ateInput=" + used); }
+                else if (c == "use_item") { bool used = Players().First().Inventory.TryUseItem(false, out bool ateInput); Logger.LogInfo("[LAB] Native item use=" + used + " ateInput=" + ateInput); }
                 else if (c == "thunder") SpawnThunderProof(false);
                 else if (c == "thunder_here") SpawnThunderProof(true);
                 else if (c == "thunder_stop") StopThunderProof();
@@ -281,7 +281,7 @@ namespace RogueGolf.Plugin
                 ProbeLab();
                 // Each command overwrites the result file with OK or ERROR followed by the request
                 // or the exception message.
-                File.WriteAllText(Path.Combine(Paths.ConfigPath, "RogueGolf.lab.result.txt"), "OK " + lab);
+                File.WriteAllText(Path.Combine(Paths.ConfigPath, "RogueGolf.lab.result.txt"), "OK " + request);
             }
             catch (Exception e) { Logger.LogWarning("[LAB] Rejected " + e.Message); File.WriteAllText(Path.Combine(Paths.ConfigPath, "RogueGolf.lab.result.txt"), "ERROR " + e.Message); }
         }

@@ -83,13 +83,13 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     private void ConfigureModifiers()
     {
         traceGravity = Config.Bind("Diagnostics", "TraceGravity", false, "Read-only native physics and shot-speed samples for local verification.");
-        powerFactor = Factor("PowerSurge", 1.2f, 1f, 3f);
-        heavyFactor = Factor("HeavyBall", 2f, 1f, 4f, "Ball-only gravity multiplier (previously mass). Multiplies shared gravity; players are unchanged.");
-        featherFactor = Factor("Featherweight", .5f, .25f, 1f, "Ball-only gravity multiplier (previously mass). Multiplies shared gravity; players are unchanged.");
-        lowFactor = Factor("LowGravity", .6f, .1f, 1f);
-        highFactor = Factor("HighGravity", 1.5f, 1f, 4f);
+        powerFactor = Factor("PowerSurge", RogueGolfDefaults.PowerSurge, 1f, 3f);
+        heavyFactor = Factor("HeavyBall", RogueGolfDefaults.HeavyBall, 1f, 4f, "Ball-only gravity multiplier (previously mass). Multiplies shared gravity; players are unchanged.");
+        featherFactor = Factor("Featherweight", RogueGolfDefaults.Featherweight, .25f, 1f, "Ball-only gravity multiplier (previously mass). Multiplies shared gravity; players are unchanged.");
+        lowFactor = Factor("LowGravity", RogueGolfDefaults.LowGravity, .1f, 1f);
+        highFactor = Factor("HighGravity", RogueGolfDefaults.HighGravity, 1f, 4f);
         // Only the definition list is used here. These factors do not reach the config.
-        foreach (var definition in ModifierRegistry.Create(new(1.2f, 2f, .5f, .6f, 1.5f, null)).Definitions)
+        foreach (var definition in ModifierRegistry.Create(new(RogueGolfDefaults.PowerSurge, RogueGolfDefaults.HeavyBall, RogueGolfDefaults.Featherweight, RogueGolfDefaults.LowGravity, RogueGolfDefaults.HighGravity, null)).Definitions)
         {
             modifierEnabled[definition.Id] = Config.Bind("Modifiers.Enabled", definition.Id, true, "Offer " + definition.Name + " when supported and compatible.");
             // These five modifiers are tuned by their own Factor entries above, so they get no
@@ -106,24 +106,24 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             if (tuning["infinite_warfare.Ammo"].Value == 10) tuning["infinite_warfare.Ammo"].Value = 5;
             infiniteAmmoMigration.Value = true; Config.Save();
         }
-        tuning["LeaderTaxFactor"] = Config.Bind("Tuning", "LeaderTaxFactor", .8f, new ConfigDescription("Leader shot factor.", new AcceptableValueRange<float>(.5f, 1)));
-        tuning["LastPlaceFactor"] = Config.Bind("Tuning", "LastPlaceFactor", 1.2f, new ConfigDescription("Last place shot factor.", new AcceptableValueRange<float>(1, 1.5f)));
-        tuning["ComebackMaximum"] = Config.Bind("Tuning", "ComebackMaximum", 1.3f, new ConfigDescription("Maximum rank assistance.", new AcceptableValueRange<float>(1, 1.5f)));
-        foreach (var preset in new (string Key, float Value, float Min, float Max)[] { ("TimedLow", .35f, .1f, 1), ("TimedHigh", 2, 1, 3), ("RouletteMoon", .2f, .1f, 1), ("RouletteLow", .6f, .1f, 1), ("RouletteHigh", 1.5f, 1, 4) })
+        tuning["LeaderTaxFactor"] = Config.Bind("Tuning", "LeaderTaxFactor", RogueGolfDefaults.LeaderTax, new ConfigDescription("Leader shot factor.", new AcceptableValueRange<float>(.5f, 1)));
+        tuning["LastPlaceFactor"] = Config.Bind("Tuning", "LastPlaceFactor", RogueGolfDefaults.LastPlace, new ConfigDescription("Last place shot factor.", new AcceptableValueRange<float>(1, 1.5f)));
+        tuning["ComebackMaximum"] = Config.Bind("Tuning", "ComebackMaximum", RogueGolfDefaults.ComebackMaximum, new ConfigDescription("Maximum rank assistance.", new AcceptableValueRange<float>(1, 1.5f)));
+        foreach (var preset in new (string Key, float Value, float Min, float Max)[] { ("TimedLow", RogueGolfDefaults.TimedLow, .1f, 1), ("TimedHigh", RogueGolfDefaults.TimedHigh, 1, 3), ("RouletteMoon", RogueGolfDefaults.RouletteMoon, .1f, 1), ("RouletteLow", RogueGolfDefaults.RouletteLow, .1f, 1), ("RouletteHigh", RogueGolfDefaults.RouletteHigh, 1, 4) })
             tuning[preset.Key] = Config.Bind("Tuning", preset.Key, preset.Value, new ConfigDescription("Timed physics preset factor.", new AcceptableValueRange<float>(preset.Min, preset.Max)));
-        tuning["IntervalSeconds"] = Config.Bind("Tuning", "IntervalSeconds", 20f, new ConfigDescription("Host interval for timed effects.", new AcceptableValueRange<float>(5, 120)));
-        tuning["ImpactThreshold"] = Config.Bind("Tuning", "ImpactThreshold", 12f, new ConfigDescription("Minimum impact speed for explosions.", new AcceptableValueRange<float>(5, 80)));
-        tuning["ExplosionCooldown"] = Config.Bind("Tuning", "ExplosionCooldown", 2f, new ConfigDescription("Global explosion cooldown.", new AcceptableValueRange<float>(.5f, 30)));
-        tuning["ExplosionRadius"] = Config.Bind("Tuning", "ExplosionRadius", 5f, new ConfigDescription("Native explosion radius, Nuclear Golf doubles it up to 12.", new AcceptableValueRange<float>(1, 12)));
-        var balanceV2 = Config.Bind("Compatibility", "Balance0101", false, "Tracks the one-time 0.10.1 balance-default migration; custom values are preserved.");
-        if (!balanceV2.Value)
+        tuning["IntervalSeconds"] = Config.Bind("Tuning", "IntervalSeconds", RogueGolfDefaults.IntervalSeconds, new ConfigDescription("Host interval for timed effects.", new AcceptableValueRange<float>(5, 120)));
+        tuning["ImpactThreshold"] = Config.Bind("Tuning", "ImpactThreshold", RogueGolfDefaults.ImpactThreshold, new ConfigDescription("Minimum impact speed for explosions.", new AcceptableValueRange<float>(5, 80)));
+        tuning["ExplosionCooldown"] = Config.Bind("Tuning", "ExplosionCooldown", RogueGolfDefaults.ExplosionCooldown, new ConfigDescription("Global explosion cooldown.", new AcceptableValueRange<float>(.5f, 30)));
+        tuning["ExplosionRadius"] = Config.Bind("Tuning", "ExplosionRadius", RogueGolfDefaults.ExplosionRadius, new ConfigDescription("Native explosion radius, Nuclear Golf doubles it up to 12.", new AcceptableValueRange<float>(1, 12)));
+        var balance0101Migration = Config.Bind("Compatibility", "Balance0101", false, "Tracks the one-time 0.10.1 balance-default migration; custom values are preserved.");
+        if (!balance0101Migration.Value)
         {
             // The migration works on a plain copy. Every key is then written back to its config
             // entry.
             var current = tuning.ToDictionary(p => p.Key, p => p.Value.Value);
             int updated = BalanceMigration.Apply0101(current, false);
-            foreach (var value in current) tuning[value.Key].Value = value.Value;
-            balanceV2.Value = true; Config.Save(); Logger.LogInfo("[CONFIG] 0.10.1 balance migration updated " + updated + " legacy defaults");
+            foreach (var pair in current) tuning[pair.Key].Value = pair.Value;
+            balance0101Migration.Value = true; Config.Save(); Logger.LogInfo("[CONFIG] 0.10.1 balance migration updated " + updated + " legacy defaults");
         }
         var gravityApply = AccessTools.DeclaredMethod(typeof(GolfBall), "ApplyGravity", Type.EmptyTypes);
         var playerGravity = AccessTools.DeclaredMethod(typeof(PlayerMovement), "GetBaseGravitySpeedDelta", Type.EmptyTypes);
@@ -210,7 +210,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         dampingTraced = false; var previousAmmo = effects[Parameter.Ammo];
         effects = values; RefreshMechanics();
         if (values[Parameter.Ammo] < previousAmmo) TrimAmmo();
-        sharedGravity.Underlying(new Vector3(baseline.X, baseline.Y, baseline.Z), values.Gravity);
+        sharedGravity.SetUnderlying(new Vector3(baseline.X, baseline.Y, baseline.Z), values.Gravity);
         // Destroyed rigidbodies compare equal to null in Unity, so their leases are dropped.
         foreach (var rigidbody in massLeases.Keys.Where(b => b == null).ToArray()) massLeases.Remove(rigidbody);
         foreach (var ball in UnityEngine.Object.FindObjectsByType<GolfBall>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
@@ -265,7 +265,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         peerSceneRefreshFrame = -1;
         // A previous ammo factor above 1 means extra ammo was granted, so ammo is trimmed when
         // returning to normal.
-        sharedGravity.ClearModifiers(); var previousAmmo = effects[Parameter.Ammo] > 1; effects = EffectValues.Normal; if (previousAmmo) TrimAmmo();
+        sharedGravity.ClearModifiers(); var hadExtraAmmo = effects[Parameter.Ammo] > 1; effects = EffectValues.Normal; if (hadExtraAmmo) TrimAmmo();
         foreach (var lease in massLeases)
             if (lease.Key != null)
             {

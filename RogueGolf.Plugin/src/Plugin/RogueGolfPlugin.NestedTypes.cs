@@ -176,10 +176,10 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
             ItemType itemType,
             ItemUseId itemUseId,
             Vector3 point,
-            float strength,
+            float distance,
             Vector3 impulse,
-            bool affectedFlag,
-            bool extraFlag,
+            bool isReflected,
+            bool isExplosion,
             ProtectiveState protectiveState
         ) {
             sourceHits++;
@@ -189,10 +189,10 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
             ItemType itemType,
             ItemUseId itemUseId,
             Vector3 point,
-            float strength,
+            float distance,
             Vector3 impulse,
-            bool affectedFlag,
-            bool extraFlag,
+            bool isReflected,
+            bool isExplosion,
             ProtectiveState protectiveState
         ) {
             // Sums impulse magnitudes, so opposing impulses add up instead of cancelling.
@@ -314,13 +314,13 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
             mesh.Clear();
             var rect = rectTransform.rect;
             float radius = Mathf.Min(rect.width, rect.height) / 2f;
-            const int R = 64;
+            const int Segments = 64;
             // 64 segments run clockwise from twelve o'clock. A segment is lit when its start
             // fraction is below progress, so 0.5 lights segments 0 to 31.
-            for (int i = 0; i < R; i++) {
-                float from = (90f - i * 360f / R) * Mathf.Deg2Rad;
-                float to = (90f - (i + 1) * 360f / R) * Mathf.Deg2Rad;
-                Color32 color = i / (float)R < progress
+            for (int i = 0; i < Segments; i++) {
+                float from = (90f - i * 360f / Segments) * Mathf.Deg2Rad;
+                float to = (90f - (i + 1) * 360f / Segments) * Mathf.Deg2Rad;
+                Color32 color = i / (float)Segments < progress
                     ? new Color32(237, 207, 107, 255)
                     : new Color32(150, 163, 138, 70);
                 var p0 = new Vector2(Mathf.Cos(from), Mathf.Sin(from));
@@ -367,12 +367,12 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin {
                 foreach (ConfigEntryBase entry in entries) {
                     // The three threshold keys map to PhaseThresholds at index + 1, so the first
                     // key reads element 1. Element 0 is not assigned to any key here.
-                    int threshold = Array.IndexOf(new[] {
+                    int thresholdIndex = Array.IndexOf(new[] {
                         "EarlyMidStartsAtPercent", "MidLateStartsAtPercent",
                         "LateStartsAtPercent"
                     }, entry.Definition.Key);
-                    entry.BoxedValue = entry.Definition.Section == "Progression" && threshold >= 0
-                        ? (object)RogueGolfDefaults.PhaseThresholds[threshold + 1]
+                    entry.BoxedValue = entry.Definition.Section == "Progression" && thresholdIndex >= 0
+                        ? RogueGolfDefaults.PhaseThresholds[thresholdIndex + 1]
                         : entry.DefaultValue;
                 }
                 config.Save();

@@ -58,9 +58,9 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
                 Logger.LogInfo("[LAB] Native player-hit knockback=" + attack.magnitude);
             }
             finally { EndHit(previous); }
-            foreach (var inventory in player.Inventory.slots.Where(s => s.itemType != ItemType.None))
-                Logger.LogInfo("[LAB] Inventory " + inventory.itemType + " uses=" + inventory.remainingUses +
-                    " valid=" + (inventory.remainingUses <= 0 || player.Inventory.ServerValidateItemUse(inventory.GetUsageValidationHash(-1))));
+            foreach (var slot in player.Inventory.slots.Where(s => s.itemType != ItemType.None))
+                Logger.LogInfo("[LAB] Inventory " + slot.itemType + " uses=" + slot.remainingUses +
+                    " valid=" + (slot.remainingUses <= 0 || player.Inventory.ServerValidateItemUse(slot.GetUsageValidationHash(-1))));
         }
     }
 
@@ -332,18 +332,18 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             "NoNewModifier retains the stack; VanillaHole suspends it for one affected hole.");
         bossEnabled = Config.Bind("Progression", "BossEnabled", true,
             "Boss cards are offered only in scheduled Boss selections.");
-        bossInterval = Config.Bind("Progression", "BossInterval", 4,
+        bossInterval = Config.Bind("Progression", "BossInterval", RogueGolfDefaults.BossInterval,
             new ConfigDescription("Every Nth inter-hole round is a Boss round, including skips/empty rounds.", new AcceptableValueRange<int>(1, 99)));
         randomSkips = Config.Bind("Progression", "RandomSkipsEnabled", false,
             "Allow automatic skips when the budget permits. Personal mode requires every eligible player to afford one; all pay.");
-        randomSkipWeight = WeightConfig("Progression", "RandomSkipWeight", 10);
-        randomModifierWeight = Config.Bind("Progression", "RandomModifierWeight", 100,
+        randomSkipWeight = WeightConfig("Progression", "RandomSkipWeight", RogueGolfDefaults.AutomaticSkipWeight);
+        randomModifierWeight = Config.Bind("Progression", "RandomModifierWeight", RogueGolfDefaults.AutomaticModifierWeight,
             new ConfigDescription("Weight of choosing a modifier versus an automatic skip.", new AcceptableValueRange<int>(1, 10000)));
         densityMode = Config.Bind("Density", "Mode", SelectionDensityMode.Standard,
             "Standard: short-course floor; SinglePick: one vote per round; Custom: editable floor/cap. High is reserved and unavailable.");
-        densityFloor = Config.Bind("Density", "ShortRunSelectionFloor", 11,
+        densityFloor = Config.Bind("Density", "ShortRunSelectionFloor", RogueGolfDefaults.ShortRunSelectionFloor,
             new ConfigDescription("Target minimum opportunities, subject to ordinary-round cap.", new AcceptableValueRange<int>(0, 999)));
-        densityCap = Config.Bind("Density", "MaxSelectionsPerOrdinaryRound", 2,
+        densityCap = Config.Bind("Density", "MaxSelectionsPerOrdinaryRound", RogueGolfDefaults.MaxSelectionsPerOrdinaryRound,
             new ConfigDescription("Custom cap 1-5; Standard never exceeds two. Boss rounds always one.", new AcceptableValueRange<int>(1, 5)));
         var tiers = new[] { "Early", "EarlyMid", "MidLate", "Late" };
         var defaults = RogueGolfDefaults.TierWeights;
@@ -359,8 +359,8 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // The registry is built with throwaway settings here only to enumerate modifier IDs for
         // their weight entries.
         foreach (var definition in ModifierRegistry.Create(new ModifierSettings(
-            1.2f, 2, .5f, .6f, 1.5f, null)).Definitions)
-            modifierWeights.Add(definition.Id, WeightConfig("Weights.Modifiers", definition.Id, 100));
+            RogueGolfDefaults.PowerSurge, RogueGolfDefaults.HeavyBall, RogueGolfDefaults.Featherweight, RogueGolfDefaults.LowGravity, RogueGolfDefaults.HighGravity, null)).Definitions)
+            modifierWeights.Add(definition.Id, WeightConfig("Weights.Modifiers", definition.Id, RogueGolfDefaults.ModifierWeight));
     }
 
     private ConfigEntry<int> WeightConfig(string section, string key, int value) =>

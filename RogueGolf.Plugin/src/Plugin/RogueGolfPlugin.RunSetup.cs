@@ -154,7 +154,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
             // across pages. The host steps them by 25 within 0..10000.
             foreach(var definition in UiRegistry.Definitions.OrderBy(d=>d.Rarity).ThenBy(d=>d.Name))
                 rows.Add(host ? IntRow(definition.Name+(modifierEnabled[definition.Id].Value?"":" (disabled)"),modifierWeights[definition.Id],0,10000,25)
-                 : new(){Name=definition.Name,Value=(View?.Progression.Weight(definition.Id)??100).ToString()});
+                 : new(){Name=definition.Name,Value=(View?.Progression.Weight(definition.Id)??RogueGolfDefaults.ModifierWeight).ToString()});
         }
         if(pauseTab==1)
         {
@@ -250,10 +250,10 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
         {
             // Choice rows use the choice arrow glyphs. Numeric rows get minus and plus steppers and a
             // framed value box.
-            var staggered=row.Kind!=SettingControlKind.Enum;
+            var numeric=row.Kind!=SettingControlKind.Enum;
             SetupAction(panel,473,y+1,24,24,()=>{if(NetworkServer.active)row.Previous?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Minus : SetupGlyph.Left);
-            if(staggered)
+                Gold,host,numeric ? SetupGlyph.Minus : SetupGlyph.Left);
+            if(numeric)
             {
                 SetupSurface(panel,502,y+1,117,24,SetupBorder,8);
                 SetupSurface(panel,504,y+3,113,20,SetupCream,6);
@@ -263,7 +263,7 @@ public sealed partial class RogueGolfPlugin:BaseUnityPlugin
                 ? "Every "+row.Value+" rounds" : row.Value.Replace(" For "," for ");
             Label(panel,501,y+1,120,24,displayed,14,null,true).alignment=TMPro.TextAlignmentOptions.Center;
             SetupAction(panel,623,y+1,24,24,()=>{if(NetworkServer.active)row.Next?.Invoke();},
-                Gold,host,staggered ? SetupGlyph.Plus : SetupGlyph.Right);
+                Gold,host,numeric ? SetupGlyph.Plus : SetupGlyph.Right);
         }
         // Only the actions added for this row receive its help text, because firstAction was
         // recorded before they were created.

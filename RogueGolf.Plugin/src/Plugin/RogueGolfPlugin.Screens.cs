@@ -37,8 +37,7 @@ namespace RogueGolf.Plugin
                     // Shown only if this player has a rank-based factor. The composed shot power
                     // times that factor is clamped to 0.25–3, e.g. 2.0 × 1.8 = 3.6 is shown as ×3.
                     if (View.PlayerShotFactors.TryGetValue(SteamClient.SteamId.Value, out var shotFactor)) text += "\nYour rank-adjusted shot speed ×" + EffectPresentation.Number(Mathf.Clamp(UiRegistry.Compose(active).ShotPower * shotFactor, .25f, 3f));
-                    var lines = text.Split('\n');
-                    Label(p, 25, 215, 450, 295, string.Join("\n", lines), 17, null, false);
+                    Label(p, 25, 215, 450, 295, text, 17, null, false);
                 }
                 else if (ae != null)
                 {
@@ -136,22 +135,22 @@ namespace RogueGolf.Plugin
                 // This checks the local recipient's own ballot; a missing entry means no vote has
                 // been cast yet.
                 var mine = s.Ballots.TryGetValue(s.Recipient, out var v) && v == option.Id;
-                var card2 = Panel(card, 30 + n * width, 173, width - 12, 276, new Color32(248, 242, 213, 255), true);
-                if (d != null) { Icon(card2, (width - 76) / 2, 12, 64, d); Label(card2, 12, 79, width - 36, 17, d.Rarity.ToString(), 12, Muted, true).alignment = TextAlignmentOptions.Center; }
-                else if (option.IsSkip) { Shape(card2, (width - 12) / 2 - 16, 27, 10, 35, Muted, 3); Shape(card2, (width - 12) / 2 + 6, 27, 10, 35, Muted, 3); }
-                else { var icon = Rect(card2, (width - 76) / 2, 17, 64, 64, "Element").gameObject.AddComponent<EffectIconGraphic>(); icon.Symbol = new EffectSymbol(EffectGlyph.Seal, 0); icon.color = Muted; icon.raycastTarget = false; }
-                Label(card2, 10, 94, width - 32, 60, option.Name, count > 4 ? 18 : 23, null, true).alignment = TextAlignmentOptions.Center;
+                var optionCard = Panel(card, 30 + n * width, 173, width - 12, 276, new Color32(248, 242, 213, 255), true);
+                if (d != null) { Icon(optionCard, (width - 76) / 2, 12, 64, d); Label(optionCard, 12, 79, width - 36, 17, d.Rarity.ToString(), 12, Muted, true).alignment = TextAlignmentOptions.Center; }
+                else if (option.IsSkip) { Shape(optionCard, (width - 12) / 2 - 16, 27, 10, 35, Muted, 3); Shape(optionCard, (width - 12) / 2 + 6, 27, 10, 35, Muted, 3); }
+                else { var icon = Rect(optionCard, (width - 76) / 2, 17, 64, 64, "Element").gameObject.AddComponent<EffectIconGraphic>(); icon.Symbol = new EffectSymbol(EffectGlyph.Seal, 0); icon.color = Muted; icon.raycastTarget = false; }
+                Label(optionCard, 10, 94, width - 32, 60, option.Name, count > 4 ? 18 : 23, null, true).alignment = TextAlignmentOptions.Center;
                 // Options without a registry entry, such as skip, use their own description.
                 // law_of_zeus deliberately hides its details behind flavour text.
-                Label(card2, 12, 157, width - 36, 56, d == null ? option.Description : d.Id == "law_of_zeus" ? "The gods are displeased." : EffectPresentation.Details(d, s.ModifierSettings, null), count > 4 ? 14 : 16, Muted).alignment = TextAlignmentOptions.Center;
+                Label(optionCard, 12, 157, width - 36, 56, d == null ? option.Description : d.Id == "law_of_zeus" ? "The gods are displeased." : EffectPresentation.Details(d, s.ModifierSettings, null), count > 4 ? 14 : 16, Muted).alignment = TextAlignmentOptions.Center;
                 // Run-wide persistence can still be cut to one hole, either by the progression
                 // mode or by the modifier's own duration.
                 var duration = d == null ? "" : s.Progression.Persistence == PersistenceMode.PerHole || d.Duration == EffectDuration.OneHole ? "ONE HOLE" : "THIS RUN";
-                Label(card2, 12, 218, width - 36, 20, duration, 12, Muted, true).alignment = TextAlignmentOptions.Center;
-                var target = mine ? "Your vote" : (n + 1) + " · " + s.Ballots.Values.Count(b => b == option.Id) + " votes";
+                Label(optionCard, 12, 218, width - 36, 20, duration, 12, Muted, true).alignment = TextAlignmentOptions.Center;
+                var voteLabel = mine ? "Your vote" : (n + 1) + " · " + s.Ballots.Values.Count(b => b == option.Id) + " votes";
                 // The button label uses a 1-based index to match the 1–6 number keys. It is
                 // clickable only when input is free and the option is choosable.
-                Button(card2, 10, 239, width - 32, 30, target, () => Choose(option.Id), mine ? Green : Gold, InputAvailable && CanChoose(s, option.Id));
+                Button(optionCard, 10, 239, width - 32, 30, voteLabel, () => Choose(option.Id), mine ? Green : Gold, InputAvailable && CanChoose(s, option.Id));
             }
             Label(card, 30, 473, 1070, 40, tie ? "Host chooses a tied card. The timer provides a random fallback." : (s.Progression.Selection != SelectionMode.Vote ? "Chosen automatically from the host's weighted pool." : "1–6: vote    D-pad + A: vote    Your effects are listed in the pause menu."), 17, Muted);
             // Only the host sees this during PostHole, because releasing the intermission is a

@@ -163,7 +163,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     private bool RangeTesting => testingRangeId != "";
     private bool EffectsPlaying => Run.State == RunState.PlayingHole || RangeTesting;
     private string EffectRunId => RangeTesting ? testingRangeId : Run.RunId;
-    private int TestHole => RangeTesting ? 0 : Run.HoleIndex;
+    private int EffectHole => RangeTesting ? 0 : Run.HoleIndex;
 
     private void ConfigureTestingMenu()
     {
@@ -356,7 +356,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         {
             // The stack is built before anything is torn down. A conflicting or invalid set throws
             // here, and the current effects stay in place.
-            var built = TestStack.Build(ModifierRegistry.Create(modifierSettings), copy, TestHole,
+            var built = TestStack.Build(ModifierRegistry.Create(modifierSettings), copy, EffectHole,
                 progression.Persistence, Capabilities, AllowsContext);
             // Old effects are restored before the new ones apply, so baselines such as gravity
             // don't stack.
@@ -365,7 +365,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
             ApplyEffects(EffectRunId, gravityBaseline, modifiers.Values);
             // Restarting the hole effects resets durations, cycles and starting items, which
             // matches the success message.
-            StartHoleEffects(TestHole);
+            StartHoleEffects(EffectHole);
             TickWorldEffects();
             testingDraft.Clear();
             foreach (var id in copy) testingDraft.Add(id);
@@ -426,7 +426,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         Button(p, 553, 535, 152, 28, "Thunder nearby", () => TestAction(() => SpawnThunderProof(false), "One vanilla storm spawned nearby. Its lightning can hit players."), Gold);
         Button(p, 718, 535, 152, 28, "Thunder here", () => TestAction(() => SpawnThunderProof(true), "One vanilla storm centered here. Its lightning can hit players."), Gold);
         Button(p, 883, 535, 152, 28, "Stop thunder", () => TestAction(StopThunderProof, "Test storm cancelled."), Green);
-        Button(p, 553, 570, 152, 28, "Spawn dummy", () => TestAction(SpawnDummy, "Training golfer spawned. Close console to hit it."), Gold, dummyHooks);
+        Button(p, 553, 570, 152, 28, "Spawn dummy", () => TestAction(SpawnDummy, "Training golfer spawned. Close console to hit it."), Gold, dummyHooksInstalled);
         Button(p, 718, 570, 152, 28, "Reset dummy", () => TestAction(ResetDummy, "Training golfer reset."), Gold, dummy != null);
         Button(p, 883, 570, 152, 28, "Remove dummy", () => TestAction(RemoveDummy, "Training golfer removed."), Green, dummy != null);
         Label(p, 24, 608, 1020, 28, testingMessage, 15, Ink);

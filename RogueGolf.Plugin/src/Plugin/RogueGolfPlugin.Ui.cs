@@ -277,7 +277,7 @@ namespace RogueGolf.Plugin
             if(mode=="testing")DrawTestingMenu();
             else if(mode=="setup")DrawRunSetup();
             else if(mode=="setupLink")Button(uiContent,795,646,240,38,"RogueGolf Settings  F7",OpenRunSetup,Gold,true);
-            else if(mode=="pause")DrawPause(); else if(mode=="summary")DrawRunSummary(); else if(mode=="vote")DrawVote(); else if(mode=="hud"){DrawModifierHud();DrawCycles();}
+            else if(mode=="pause")DrawPause(); else if(mode=="summary")DrawRunSummary(); else if(mode=="vote")DrawVote(); else if(mode=="hud"){DrawModifierHud();DrawConditions();}
             if(mode!="pause"&&mode!="testing"&&notice!=""&&Time.realtimeSinceStartup<noticeUntil){var n=Panel(uiContent,320,20,640,54,Paper,false);Label(n,18,12,604,34,notice,18,null,false);}
             // This clamps selection after a rebuild that produced fewer actions. With no actions,
             // Min gives -1 and Max lifts it back to 0, so selected is never negative.

@@ -56,7 +56,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         // native storm radius capped at 12 units; a radius of 10 gives 7.5 units, and a radius of
         // 20 gives 12.
         if (!here) { var ahead = golfer.transform.forward; ahead.y = 0; at += ahead.normalized * Math.Min(12f, GameManager.ItemSettings.ThunderstormRadius * .75f); }
-        thunderProofNext = Time.timeAsDouble + 2; thunderProof = thunderAdapter.Spawn(at); thunderProofRun = EffectRunId; thunderProofHole = TestHole; thunderProofStrikes = 0;
+        thunderProofNext = Time.timeAsDouble + 2; thunderProof = thunderAdapter.Spawn(at); thunderProofRun = EffectRunId; thunderProofHole = EffectHole; thunderProofStrikes = 0;
         Logger.LogInfo("[THUNDER] Spawned one ownerless vanilla storm netId=" + thunderProof.Storm.netId + " position=" + thunderProof.Storm.NetworkaimPoint + " " + ThunderstormAdapter.SettingsSummary());
     }
     void TickThunderProof()
@@ -64,7 +64,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         if (thunderProof == null) return;
         // The storm belongs to one run and one hole. Any change of run id, hole, host role or
         // bridge readiness cancels it, so it cannot carry over.
-        if (!NetworkServer.active || !enabledMode.Value || !EffectsPlaying || EffectRunId != thunderProofRun || TestHole != thunderProofHole || bridge == null || !bridge.CanStart(out _)) { StopThunderProof(); return; }
+        if (!NetworkServer.active || !enabledMode.Value || !EffectsPlaying || EffectRunId != thunderProofRun || EffectHole != thunderProofHole || bridge == null || !bridge.CanStart(out _)) { StopThunderProof(); return; }
         // StrikeCount is the number of strikes alive at this moment, so this keeps the highest
         // value seen over the storm's life for the expiry log.
         thunderProof.Observe(); thunderProofStrikes = Math.Max(thunderProofStrikes, thunderProof.StrikeCount);
@@ -131,17 +131,17 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     }
     void ConfigureVoting()
     {
-        candidateCount = Config.Bind("Voting", "CandidateCount", 4, new ConfigDescription("Maximum candidate count; smaller pools offer fewer cards.", new AcceptableValueRange<int>(2, 5)));
-        voteSeconds = Config.Bind("Voting", "DurationSeconds", 15f, new ConfigDescription("Host-authoritative voting deadline.", new AcceptableValueRange<float>(1, 120)));
-        revealSeconds = Config.Bind("Voting", "RevealSeconds", 3f, new ConfigDescription("Result display before next hole.", new AcceptableValueRange<float>(1, 15)));
-        skipBudget = Config.Bind("Voting", "SharedSkips", 2, new ConfigDescription("Soft skips per run; zero disables Skip.", new AcceptableValueRange<int>(0, 99)));
+        candidateCount = Config.Bind("Voting", "CandidateCount", RogueGolfDefaults.CandidateCards, new ConfigDescription("Maximum candidate count; smaller pools offer fewer cards.", new AcceptableValueRange<int>(2, 5)));
+        voteSeconds = Config.Bind("Voting", "DurationSeconds", RogueGolfDefaults.VoteSeconds, new ConfigDescription("Host-authoritative voting deadline.", new AcceptableValueRange<float>(1, 120)));
+        revealSeconds = Config.Bind("Voting", "RevealSeconds", RogueGolfDefaults.RevealSeconds, new ConfigDescription("Result display before next hole.", new AcceptableValueRange<float>(1, 15)));
+        skipBudget = Config.Bind("Voting", "SharedSkips", RogueGolfDefaults.StartingSkips, new ConfigDescription("Soft skips per run; zero disables Skip.", new AcceptableValueRange<int>(0, 99)));
         voteChanges = Config.Bind("Voting", "AllowChanges", true, "Players may replace their vote until close.");
         earlyClose = Config.Bind("Voting", "CloseWhenAllVote", true, "Resolve once every eligible player has voted.");
         tieRule = Config.Bind("Voting", "TieRule", TieRule.Random, "Ties always use an equal-chance host random draw. Legacy values are reset to Random.");
         // TieRule is forced back to Random and saved, so the file always matches the behaviour:
         // ties are drawn at random whatever the stored value was.
         if (tieRule.Value != TieRule.Random) { tieRule.Value = TieRule.Random; Config.Save(); }
-        seed = Config.Bind("Voting", "Seed", 0, "Zero chooses a seed each run; nonzero is reproducible.");
+        seed = Config.Bind("Voting", "Seed", RogueGolfDefaults.Seed, "Zero chooses a seed each run; nonzero is reproducible.");
         ConfigureProgression();
         bridge = new NetworkBridge(this);
         PatchNetwork("OnStartServer", nameof(ServerStarted), false);
@@ -312,13 +312,13 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
         var vote = voting?.Vote;
         // Every snapshot gets a higher revision number so clients can order the snapshots they
         // receive. During range testing the state is reported as Playing.
-        bridge.SendSnapshot(new RunSnapshot { Session = bridge.Session, Revision = ++snapshotRevision, RunId = EffectRunId, State = RangeTesting ? RunState.PlayingHole : Run.State, Hole = TestHole, Density = density,
+        bridge.SendSnapshot(new RunSnapshot { Session = bridge.Session, Revision = ++snapshotRevision, RunId = EffectRunId, State = RangeTesting ? RunState.PlayingHole : Run.State, Hole = EffectHole, Density = density,
             RoundOrdinal = roundSelections.RoundOrdinal, AcquisitionOrdinal = roundSelections.AcquisitionOrdinal, CurrentRoundPickIndex = roundSelections.PickIndex, CurrentRoundPickCount = roundSelections.PickCount,
             Progression = progression, SelectionNumber = selectionNumber, BossSelection = bossSelection, SummaryComplete = summaryComplete,
             History = runHistory.ToArray(), PersonalSkips = PersonalSkipView(), ModifierMode = runStage == PrototypeStage.Modifiers, GravityBaseline = gravityBaseline,
             ModifierSettings = modifierSettings, PlayerShotFactors = new Dictionary<ulong, float>(playerShotFactors),
             AvailableModifiers = modifiers?.Available ?? new string[0], ActiveModifiers = modifiers?.Active ?? new ActiveModifier[0],
-            Skips = runStage == PrototypeStage.Modifiers ? skipLedger?.Shared ?? 0 : voting?.Skips ?? 0, Seed = progressionSeed, Settings = voting?.Settings ?? new VoteSettings(4,15,true,true,TieRule.Random,2,3),
+            Skips = runStage == PrototypeStage.Modifiers ? skipLedger?.Shared ?? 0 : voting?.Skips ?? 0, Seed = progressionSeed, Settings = voting?.Settings ?? new VoteSettings(RogueGolfDefaults.CandidateCards,RogueGolfDefaults.VoteSeconds,true,true,TieRule.Random,RogueGolfDefaults.StartingSkips,RogueGolfDefaults.RevealSeconds),
             Host = bridge.HostId, VoteId = vote?.Id ?? 0, Deadline = vote?.Deadline ?? releaseAt, TieDeadline = vote?.TieDeadline ?? 0, RevealUntil = voting?.RevealUntil ?? 0,
             NextCycleAt = EffectsPlaying ? nextWorldTick : 0, Winner = vote?.Winner ?? "", Options = vote?.Options ?? new VoteOption[0],
             Eligible = vote?.Eligible ?? new int[0], Ballots = vote == null ? new Dictionary<int,string>() : vote.Ballots.ToDictionary(x => x.Key, x => x.Value), Tied = vote?.Tied ?? new string[0], Notice = notice });
@@ -343,7 +343,7 @@ public sealed partial class RogueGolfPlugin : BaseUnityPlugin
     /// The registry is rebuilt only when the snapshot's settings object changes identity. Fallback
     /// defaults are used when there is no snapshot yet.
     /// </summary>
-    ModifierRegistry UiRegistry { get { if (!ReferenceEquals(hudSettings, View?.ModifierSettings) || hudRegistry == null) { hudSettings = View?.ModifierSettings ?? new ModifierSettings(1.2f, 2f, .5f, .6f, 1.5f, null); hudRegistry = ModifierRegistry.Create(hudSettings); } return hudRegistry; } }
+    ModifierRegistry UiRegistry { get { if (!ReferenceEquals(hudSettings, View?.ModifierSettings) || hudRegistry == null) { hudSettings = View?.ModifierSettings ?? new ModifierSettings(RogueGolfDefaults.PowerSurge, RogueGolfDefaults.HeavyBall, RogueGolfDefaults.Featherweight, RogueGolfDefaults.LowGravity, RogueGolfDefaults.HighGravity, null); hudRegistry = ModifierRegistry.Create(hudSettings); } return hudRegistry; } }
     /// <summary>Skip is legal only while the player's own counter remains positive.</summary>
     bool CanChoose(RunSnapshot s, string option) { if (s.ModifierMode && s.Progression.Selection != SelectionMode.Vote) return false; if (s.State == RunState.ResolvingVote) return s.Recipient == s.Host && s.Tied.Contains(option) && s.Winner == ""; if (s.ModifierMode && option == "skip" && (!s.PersonalSkips.TryGetValue(s.Recipient, out var personal) || personal <= 0)) return false; return s.State == RunState.Voting && s.Eligible.Contains(s.Recipient) && (s.Settings.AllowChanges || !s.Ballots.ContainsKey(s.Recipient)); }
     void Choose(string option) { if (InputAvailable && View is { } s && CanChoose(s, option)) bridge.Vote(option, s.State == RunState.ResolvingVote); }

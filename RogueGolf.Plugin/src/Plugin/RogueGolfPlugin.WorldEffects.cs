@@ -318,7 +318,7 @@ namespace RogueGolf.Plugin
         private readonly Dictionary<Hittable, ImpactRearm> impactRearming = [];
         private readonly HashSet<Hittable> pendingPlayerImpacts = [];
         private readonly SharedGravity sharedGravity = new();
-        private ModifierSettings modifierSettings = new(1.2f, 2f, .5f, .6f, 1.5f);
+        private ModifierSettings modifierSettings = new(RogueGolfDefaults.PowerSurge, RogueGolfDefaults.HeavyBall, RogueGolfDefaults.Featherweight, RogueGolfDefaults.LowGravity, RogueGolfDefaults.HighGravity);
         private EffectValues effects = EffectValues.Normal;
         private readonly Dictionary<UnityEngine.Rigidbody, ScalarLease> massLeases = [];
         private readonly Dictionary<string, BepInEx.Configuration.ConfigEntry<bool>> modifierEnabled = [];
@@ -337,10 +337,10 @@ namespace RogueGolf.Plugin
         private readonly List<BepInEx.Configuration.ConfigEntry<int>> tierWeights = [];
         private readonly List<BepInEx.Configuration.ConfigEntry<float>> phaseThresholds = [];
         private readonly Dictionary<string, BepInEx.Configuration.ConfigEntry<int>> modifierWeights = [];
-        private ProgressionSettings progression = new(default(SelectionMode), default(PersistenceMode), default(SkipMode), default(SkipBehavior), true, 4, false, 10, 100, null, null, null);
+        private ProgressionSettings progression = new(default(SelectionMode), default(PersistenceMode), default(SkipMode), default(SkipBehavior), true, RogueGolfDefaults.BossInterval, false, RogueGolfDefaults.AutomaticSkipWeight, RogueGolfDefaults.AutomaticModifierWeight, null, null, null);
         private readonly Dictionary<int, ulong> votePlayers = [];
         private readonly List<RunChoice> runHistory = [];
-        private DensitySettings density = new(default(SelectionDensityMode), 11, 2);
+        private DensitySettings density = new(default(SelectionDensityMode), RogueGolfDefaults.ShortRunSelectionFloor, RogueGolfDefaults.MaxSelectionsPerOrdinaryRound);
         private RoundSelectionState roundSelections = new();
         private int[] densityPlan = [];
         private string dismissedSummary = "";

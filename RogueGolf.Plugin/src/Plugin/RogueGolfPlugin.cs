@@ -70,16 +70,16 @@ namespace RogueGolf.Plugin
         private CycleRing cycleRing;
         private void ConfigureActiveEvents()
         {
-            stormCap = Config.Bind("LawOfZeus", "MaxActiveStorms", 7, new ConfigDescription("Maximum RogueGolf storms, including fading clouds. Existing vanilla item storms consume free capacity. Captured when the event starts.", new AcceptableValueRange<int>(1, 7)));
-            burstMin = Config.Bind("LawOfZeus", "MinBurstSize", 1, new ConfigDescription(
+            stormCap = Config.Bind("LawOfZeus", "MaxActiveStorms", RogueGolfDefaults.Zeus.StormCap, new ConfigDescription("Maximum RogueGolf storms, including fading clouds. Existing vanilla item storms consume free capacity. Captured when the event starts.", new AcceptableValueRange<int>(1, 7)));
+            burstMin = Config.Bind("LawOfZeus", "MinBurstSize", RogueGolfDefaults.Zeus.MinBurst, new ConfigDescription(
                 "Whole storms per burst, not individual bolts.", new AcceptableValueRange<int>(1, 3)));
-            burstMax = Config.Bind("LawOfZeus", "MaxBurstSize", 2, new ConfigDescription(
+            burstMax = Config.Bind("LawOfZeus", "MaxBurstSize", RogueGolfDefaults.Zeus.MaxBurst, new ConfigDescription(
                 "Maximum whole storms per burst.", new AcceptableValueRange<int>(1, 3)));
-            burstIntervalMin = Config.Bind("LawOfZeus", "MinBurstInterval", 0.8f, new ConfigDescription(
+            burstIntervalMin = Config.Bind("LawOfZeus", "MinBurstInterval", RogueGolfDefaults.Zeus.MinInterval, new ConfigDescription(
                 "Scaled seconds between bursts.", new AcceptableValueRange<float>(0.4f, 10f)));
-            burstIntervalMax = Config.Bind("LawOfZeus", "MaxBurstInterval", 1.5f, new ConfigDescription(
+            burstIntervalMax = Config.Bind("LawOfZeus", "MaxBurstInterval", RogueGolfDefaults.Zeus.MaxInterval, new ConfigDescription(
                 "Maximum scaled seconds between bursts.", new AcceptableValueRange<float>(0.4f, 10f)));
-            eventVerbose = Config.Bind("LawOfZeus", "VerboseSpawns", false,
+            eventVerbose = Config.Bind("LawOfZeus", "VerboseSpawns", RogueGolfDefaults.Zeus.Verbose,
                 "Log each chosen storm center; normal logs summarize bursts only.");
             var names = new[] { "GreenWeight", "PlayerWeight", "BallWeight", "ItemPointWeight", "FairwayWeight" };
             int[] defaults = RogueGolfDefaults.Zeus.TargetWeights;
@@ -100,7 +100,7 @@ namespace RogueGolf.Plugin
         {
             string ignored;
             if (!NetworkServer.active || !enabledMode.Value || !EffectsPlaying ||
-                modifiers == null || !modifiers.Active.Any(e => e.Id == "law_of_zeus" && !e.Suspended && e.FirstHole <= TestHole) ||
+                modifiers == null || !modifiers.Active.Any(e => e.Id == "law_of_zeus" && !e.Suspended && e.FirstHole <= EffectHole) ||
                 bridge == null || !bridge.CanStart(out ignored))
             {
                 StopActiveEvents();
@@ -113,11 +113,11 @@ namespace RogueGolf.Plugin
             {
                 // A new run or hole tears down the controller so that the next block rebuilds it
                 // with fresh seed, locations and live settings.
-                if (worldEvents != null && (eventRun != EffectRunId || eventHole != TestHole)) StopActiveEvents();
+                if (worldEvents != null && (eventRun != EffectRunId || eventHole != EffectHole)) StopActiveEvents();
                 if (worldEvents == null)
                 {
                     StopThunderProof();
-                    eventRun = EffectRunId; eventHole = TestHole;
+                    eventRun = EffectRunId; eventHole = EffectHole;
                     eventLocations = new WorldSpawnLocations();
                     int cap = LiveSetting(stormCap);
                     int[] weights = eventWeights.Select(w => LiveSetting(w)).ToArray();
@@ -127,7 +127,7 @@ namespace RogueGolf.Plugin
                     // The controller seed mixes the event seed with the hole, so each hole gets
                     // its own spawn sequence. For hole 0 the value XORed in is 7919, for hole 1 it
                     // is 15838. unchecked keeps a large hole count from throwing on overflow.
-                    worldEvents = new WorldEventController(eventSeed ^ unchecked((uint)((TestHole + 1) * 7919)), cap, cap, cap, 4);
+                    worldEvents = new WorldEventController(eventSeed ^ unchecked((uint)((EffectHole + 1) * 7919)), cap, cap, cap, 4);
                     new LawOfZeusEvent(() => SpawnZeusStorm(weights),
                         (burst, count) => { if (count > 0) Logger.LogInfo($"[EVENT] LawOfZeus burst={burst} count={count} active={worldEvents.ActiveCount}/{cap}"); },
                         LiveSetting(burstIntervalMin), Mathf.Max(LiveSetting(burstIntervalMin), LiveSetting(burstIntervalMax)),
@@ -230,7 +230,7 @@ namespace RogueGolf.Plugin
             }
         }
         private void FixedUpdate() => TickCustomItems(true);
-        private void DrawCycles()
+        private void DrawConditions()
         {
             RunSnapshot view = View;
             // Remembered values and change times belong to one run. A new run id drops them so
@@ -305,7 +305,7 @@ namespace RogueGolf.Plugin
         private const ulong DummyGuid = 0xffffffffffffffd5UL;
         private PlayerInfo dummy;
         private int dummyScene;
-        private bool dummyHooks, dummyNeedsReset;
+        private bool dummyHooksInstalled, dummyNeedsReset;
         private GolfHole dunkHole;
         private Vector3 dunkCenter;
         private float dunkRadius;
@@ -399,7 +399,7 @@ namespace RogueGolf.Plugin
             try
             {
                 // The same transpiler is applied to each listed method. If any patch throws, the
-                // hooks after it are not installed and dummyHooks stays false.
+                // hooks after it are not installed and dummyHooksInstalled stays false.
                 foreach (string method in new[] { "FixedUpdate", "LateUpdate", "OnCollisionEnter", "OnCollisionStay", "RemoveStatusEffect" })
                     harmony.Patch(AccessTools.DeclaredMethod(typeof(PlayerMovement), method),
                         transpiler: new HarmonyMethod(typeof(RogueGolfPlugin), nameof(DummyMovementAuthority)));
@@ -410,7 +410,7 @@ namespace RogueGolf.Plugin
                 NativeHook(typeof(PlayerInfo), nameof(PlayerInfo.ExitGolfCart), nameof(DummyExitGolfCart), null);
                 NativeHook(typeof(PlayerInfo), nameof(PlayerInfo.CanEnterGolfCart), nameof(DummyCanEnterGolfCart), null);
                 NativeHook(typeof(PlayerGolfer), nameof(PlayerGolfer.ServerEliminate), nameof(DummyEliminate), null);
-                dummyHooks = true;
+                dummyHooksInstalled = true;
             }
             catch (Exception ex) { Logger.LogWarning("[DUMMY] Unavailable: " + ex.Message); }
         }

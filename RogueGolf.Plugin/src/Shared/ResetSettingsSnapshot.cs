@@ -13,11 +13,11 @@ namespace RogueGolf.Shared
     {
         private readonly Dictionary<ConfigEntryBase, object> values;
 
-        internal ResetSettingsSnapshot(ConfigFile config, Func<string, bool> section)
+        internal ResetSettingsSnapshot(ConfigFile config, Func<string, bool> includeSection)
         {
             // Entries are keyed by instance and boxed at construction; later edits to the live
             // values leave the captured ones unchanged.
-            values = config.Where(p => section(p.Key.Section)).ToDictionary(p => p.Value, p => p.Value.BoxedValue);
+            values = config.Where(p => includeSection(p.Key.Section)).ToDictionary(p => p.Value, p => p.Value.BoxedValue);
         }
 
         /// <summary>

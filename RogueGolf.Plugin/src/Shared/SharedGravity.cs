@@ -19,7 +19,7 @@ namespace RogueGolf.Shared
         internal float Effective => Resolver.Resolve(NetworkTime.time);
         internal Vector3 Base => owned ? baseline : UnityEngine.Physics.gravity;
 
-        internal void Underlying(Vector3 baseVector, float combined)
+        internal void SetUnderlying(Vector3 baseVector, float combined)
         {
             // Taking ownership first captures the live vector; the caller's base vector then
             // replaces it.

@@ -28,10 +28,10 @@ namespace RogueGolf.CustomItems.Assets
                         // coordinate-derived value keeps the pattern stable without noise.
                         int panel = x / 32, row = y / 32;
                         // The hash is cast to uint so negative XOR results wrap instead of going
-                        // negative; mod 997 gives 0..996, so dividing by 996 keeps judged in 0..1
+                        // negative; mod 997 gives 0..996, so dividing by 996 keeps tone in 0..1
                         // and the same panel always gets the same shade.
-                        float judged = (uint)(panel * 73856093 ^ row * 19349663 ^ 83492791) % 997u / 996f;
-                        Color color = Color.Lerp(new(0.52f, 0.59f, 0.63f), new(0.66f, 0.85f, 0.96f), judged);
+                        float tone = (uint)(panel * 73856093 ^ row * 19349663 ^ 83492791) % 997u / 996f;
+                        Color color = Color.Lerp(new(0.52f, 0.59f, 0.63f), new(0.66f, 0.85f, 0.96f), tone);
                         // The first two pixels of each 32-pixel panel, in both directions, form
                         // the see-through cyan grout lines at alpha 0.28.
                         if (x % 32 < 2 || y % 32 < 2) color = new(0.2f, 0.78f, 1f, 0.28f);
@@ -116,15 +116,15 @@ namespace RogueGolf.CustomItems.Assets
             vertices.AddRange(inside.vertices);
             // Inner-shell indices are offset by the outer vertex count because both shells share
             // one vertex list.
-            int second = outside.vertexCount;
+            int innerStart = outside.vertexCount;
             var triangles = new List<int>(outside.triangles);
             var innerTriangles = inside.triangles;
             for (int i = 0; i < innerTriangles.Length; i += 3)
-            { triangles.Add(innerTriangles[i] + second); triangles.Add(innerTriangles[i + 2] + second); triangles.Add(innerTriangles[i + 1] + second); }
+            { triangles.Add(innerTriangles[i] + innerStart); triangles.Add(innerTriangles[i + 2] + innerStart); triangles.Add(innerTriangles[i + 1] + innerStart); }
             // The first 65 vertices of each shell are the skirt ring at y = -4; these triangles
             // bridge the two skirts so the bottom rim is closed.
             for (int i = 0; i < 64; i++)
-            { triangles.Add(i); triangles.Add(i + 1); triangles.Add(second + i); triangles.Add(i + 1); triangles.Add(second + i + 1); triangles.Add(second + i); }
+            { triangles.Add(i); triangles.Add(i + 1); triangles.Add(innerStart + i); triangles.Add(i + 1); triangles.Add(innerStart + i + 1); triangles.Add(innerStart + i); }
             var mesh = new Mesh { name = "CustomItems two-way dome shell" };
             mesh.SetVertices(vertices); mesh.SetTriangles(triangles, 0); mesh.RecalculateBounds();
             // Destroy is deferred, and the vertex and triangle data were already copied into the
@@ -134,7 +134,7 @@ namespace RogueGolf.CustomItems.Assets
         }
         internal GameObject Barrier(float radius)
         {
-            float topRadius = DomeHeight(radius);
+            float height = DomeHeight(radius);
             var root = new GameObject("CustomItems.GreenProtector.Visual");
             var visual = root.AddComponent<GreenFieldVisual>();
             for (int layerIndex = 0; layerIndex < 2; layerIndex++)
@@ -143,7 +143,7 @@ namespace RogueGolf.CustomItems.Assets
                 layer.transform.SetParent(root.transform, false);
                 // The mosaic layer sits 0.015 outside the cyan layer so the two transparent
                 // surfaces do not z-fight.
-                var mesh = FieldDome(radius + layerIndex * 0.015f, topRadius + layerIndex * 0.015f, layerIndex == 1);
+                var mesh = FieldDome(radius + layerIndex * 0.015f, height + layerIndex * 0.015f, layerIndex == 1);
                 layer.AddComponent<MeshFilter>().sharedMesh = mesh;
                 // Each runtime dome mesh is handed to OwnedMesh rather than added to owned, since
                 // it belongs to this one barrier instance.
@@ -170,15 +170,15 @@ namespace RogueGolf.CustomItems.Assets
                     // apart.
                     float vertical = s * Mathf.PI / 48, theta = i * Mathf.PI / 4;
                     seam.SetPosition(s, new(
-                        Mathf.Cos(theta) * radius * Mathf.Cos(vertical), topRadius * Mathf.Sin(vertical),
+                        Mathf.Cos(theta) * radius * Mathf.Cos(vertical), height * Mathf.Sin(vertical),
                         Mathf.Sin(theta) * radius * Mathf.Cos(vertical)));
                 }
                 visual.Add(seam);
             }
             // The mini-green device is a fresh instance of the green_protector template, placed
             // just outside the perimeter ring.
-            var button = Create("green_protector");
-            button.transform.SetParent(root.transform, false); button.transform.localPosition = new(radius + .5f, .2f, 0);
+            var device = Create("green_protector");
+            device.transform.SetParent(root.transform, false); device.transform.localPosition = new(radius + .5f, .2f, 0);
             return root;
         }
         internal void TintBarrier(GameObject go, float opacity, float pulse)
@@ -326,13 +326,13 @@ namespace RogueGolf.CustomItems.Assets
         }
         internal void Animate(GameObject model, bool occupied, bool blowing)
         {
-            var core = model.transform.Find("occupied");
-            if (core != null)
+            var occupiedRing = model.transform.Find("occupied");
+            if (occupiedRing != null)
             {
-                core.gameObject.SetActive(occupied);
-                core.localRotation = Quaternion.Euler(Time.time * 75, 0, 45);
+                occupiedRing.gameObject.SetActive(occupied);
+                occupiedRing.localRotation = Quaternion.Euler(Time.time * 75, 0, 45);
                 // The pulse scales between 0.85 and 1.15 about twelve radians per second.
-                core.localScale = Vector3.one * (1 + .15f * Mathf.Sin(Time.time * 12));
+                occupiedRing.localScale = Vector3.one * (1 + .15f * Mathf.Sin(Time.time * 12));
             }
             var air = model.transform.Find("air");
             if (air != null) { air.gameObject.SetActive(blowing); air.localRotation = Quaternion.Euler(0, 0, Time.time * 100); }

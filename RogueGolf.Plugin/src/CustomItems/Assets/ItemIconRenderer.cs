@@ -42,24 +42,24 @@ namespace RogueGolf.CustomItems.Assets
             // pixels already in place.
             foreach (MeshFilter filter in filters.OrderBy(f => f.GetComponent<Renderer>().sharedMaterial.color.a < 0.999f ? 1 : 0))
             {
-                Vector3[] raw = filter.sharedMesh.vertices;
-                Vector3[] smooth = filter.sharedMesh.normals;
-                int[] order = filter.sharedMesh.triangles;
+                Vector3[] vertices = filter.sharedMesh.vertices;
+                Vector3[] normals = filter.sharedMesh.normals;
+                int[] triangles = filter.sharedMesh.triangles;
                 Color color = filter.GetComponent<Renderer>().sharedMaterial.color;
                 Matrix4x4 matrix = model.transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
                 // The inverse transpose keeps normals perpendicular under non-uniform scale.
                 Matrix4x4 normalMatrix = matrix.inverse.transpose;
-                for (int index = 0; index < raw.Length; index++)
+                for (int index = 0; index < vertices.Length; index++)
                 {
-                    Vector3 transformed = rotation * model.transform.InverseTransformPoint(filter.transform.TransformPoint(raw[index]));
+                    Vector3 transformed = rotation * model.transform.InverseTransformPoint(filter.transform.TransformPoint(vertices[index]));
                     // Maps to pixel space centred on 64; z stays in model units and is used only
                     // for depth comparison.
-                    raw[index] = new Vector3((transformed.x - center.x) * scale + 64f, (transformed.y - center.y) * scale + 64f, transformed.z);
-                    smooth[index] = (rotation * normalMatrix.MultiplyVector(smooth[index])).normalized;
+                    vertices[index] = new Vector3((transformed.x - center.x) * scale + 64f, (transformed.y - center.y) * scale + 64f, transformed.z);
+                    normals[index] = (rotation * normalMatrix.MultiplyVector(normals[index])).normalized;
                 }
-                for (int index = 0; index < order.Length; index += 3)
+                for (int index = 0; index < triangles.Length; index += 3)
                 {
-                    Vector3 a = raw[order[index]], b = raw[order[index + 1]], c = raw[order[index + 2]];
+                    Vector3 a = vertices[triangles[index]], b = vertices[triangles[index + 1]], c = vertices[triangles[index + 2]];
                     float denominator = (b.y - c.y) * (a.x - c.x) + (c.x - b.x) * (a.y - c.y);
                     // Skips triangles whose screen winding gives a zero or negative area, so back
                     // faces and slivers are not drawn.
@@ -80,7 +80,7 @@ namespace RogueGolf.CustomItems.Assets
                         // Larger z counts as nearer; a pixel is kept only if it is in front of
                         // what is already stored.
                         int pixel = y * Size + x; if (z <= depth[pixel]) continue;
-                        Vector3 normal = (smooth[order[index]] * w0 + smooth[order[index + 1]] * w1 + smooth[order[index + 2]] * w2).normalized;
+                        Vector3 normal = (normals[triangles[index]] * w0 + normals[triangles[index + 1]] * w1 + normals[triangles[index + 2]] * w2).normalized;
                         // Shading stays between 0.62 and 1, so faces turned away from the light
                         // are dimmed but never black.
                         float shade = 0.62f + .38f * Mathf.SmoothStep(0, 1, Mathf.Max(0, Vector3.Dot(normal, light)));

@@ -63,8 +63,8 @@ namespace RogueGolf.CustomItems.Assets
             {
                 // Rings 0 and 3 are the inset end caps at minus l and plus l. Rings 1 and 2 are
                 // full size, set one bevel in from each end.
-                float local = ring == 0 || ring == 3 ? bevel : 0f;
-                float x = w - local, y = h - local, z = ring == 2 ? l - bevel : ring == 1 ? -l + bevel : ring == 0 ? -l : l;
+                float inset = ring == 0 || ring == 3 ? bevel : 0f;
+                float x = w - inset, y = h - inset, z = ring == 2 ? l - bevel : ring == 1 ? -l + bevel : ring == 0 ? -l : l;
                 // Each ring is an octagon with its corners cut by 60 percent of the bevel.
                 float cut = bevel * .6f;
                 rings[ring] = new[] { new Vector3(-x+cut,-y,z), new Vector3(x-cut,-y,z), new Vector3(x,-y+cut,z), new Vector3(x,y-cut,z), new Vector3(x-cut,y,z), new Vector3(-x+cut,y,z), new Vector3(-x,y-cut,z), new Vector3(-x,-y+cut,z) };
